@@ -3,6 +3,7 @@ using System.IO;
 using MelonLoader;
 using MelonLoader.Utils;
 using UnityEngine;
+using UnityVRMod.Mimesis;
 
 [assembly: MelonInfo(typeof(UnityVRMod.Core.VRModCore), "MimesisVR", "1.0.0", "MimesisVR")]
 [assembly: MelonGame(null, "MIMESIS")]
@@ -31,6 +32,9 @@ namespace UnityVRMod.Core
 			Log($"[MimesisVR] Config: {MvrPaths.ConfigDir}  Data: {MvrPaths.DataDir}  Natives: {MvrPaths.NativeDir}");
 			// The natives load before anything can call into them.
 			MvrPaths.PreloadNatives();
+			// VR does not start when the game runs on another graphics API (VRModBehaviour reads D3D11Missing).
+			MimesisBinds.CheckD3D11();
+			MimesisInput.Install();
 
 			var go = new GameObject("MimesisVR_Core");
 			UnityEngine.Object.DontDestroyOnLoad(go);

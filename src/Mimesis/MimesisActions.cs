@@ -73,6 +73,31 @@ namespace UnityVRMod.Mimesis
             }
         }
 
+        /// <summary>Item actions (hits, shots, throws) start at the right hand's aim and go
+        /// where it points, instead of the gaze.</summary>
+        private static void MyPosWithAngle_Postfix(ProtoActor __instance, ref PosWithAngle __result)
+        {
+            // Errors are swallowed so a failure here leaves the game's gaze result.
+            try
+            {
+                // Without a valid aim (menu open, hand not tracked) the gaze stays. Other actors
+                // keep the game's result.
+                if (!ByHand || !MimesisInput.VrActive || !MimesisInput.AimValid) return;
+                if (__instance == null || !__instance.AmIAvatar()) return;
+                Vector3 dir = MimesisInput.AimDir;
+                if (dir.sqrMagnitude < 1e-6f) return;
+                __result.pos = MimesisInput.AimOrigin;
+                // The game reads the angle back as Euler degrees: pitch and yaw of the aim, no roll.
+                __result.angle = Quaternion.LookRotation(dir).eulerAngles;
+                if (_logged < 1)
+                {
+                    _logged++;
+                    VRModCore.Log($"[MimesisVR] Item action by hand: from {__result.pos} toward {dir}.");
+                }
+            }
+            catch { }
+        }
+
         private static AccessTools.FieldRef<FPSCameraInterpolation, float> _yOrigin;
         private static AccessTools.FieldRef<FPSCameraInterpolation, float> _zOrigin;
         private static AccessTools.FieldRef<FPSCameraInterpolation, float> _jumpY;

@@ -26,7 +26,7 @@ namespace UnityVRMod.Mimesis
         private static int _shown = -1, _frames;
         private static float _windowStart = -1f;
         // rows top->bottom, 3 px wide digits
-        private static readonly int[][] Font = new int[][]
+        internal static readonly int[][] Font = new int[][]
         {
             new[]{7,5,5,5,7}, new[]{2,6,2,2,7}, new[]{7,1,7,4,7}, new[]{7,1,7,1,7}, new[]{5,5,7,1,1},
             new[]{7,4,7,1,7}, new[]{7,4,7,5,7}, new[]{7,1,2,2,2}, new[]{7,5,7,5,7}, new[]{7,5,7,1,7}

@@ -300,7 +300,7 @@ namespace UnityVRMod.Mimesis
         }
 
         /// <summary>Whether walking, slot switching or a mapped button press
-        /// (other than the emote binds) should end the local emote.</summary>
+        /// (other than the voice and emote binds) should end the local emote.</summary>
         private static bool EmoteBreak()
         {
             // The break threshold is never below 0.3, even with a smaller walking deadzone.
@@ -311,10 +311,10 @@ namespace UnityVRMod.Mimesis
                 !MimesisBinds.WheelUsesStick(!MimesisBinds.SwapSticks)) { return true; }
             foreach (var s in MimesisBinds.Slots)
             {
-                // The emote and pose-toggle binds are excluded so pressing them does not
+                // The voice and emote binds are excluded so pressing them does not
                 // immediately end the emote.
-                if (s.Cur == MimesisBinds.Btn.None || s.Action == InputAction.Emote ||
-                    s.Action == InputAction.PoseToggle) { continue; }
+                if (s.Cur == MimesisBinds.Btn.None || s.Action == InputAction.PushToTalk ||
+                    s.Action == InputAction.Emote) { continue; }
                 bool d2, p2, r2;
                 Btn(s.Cur, out d2, out p2, out r2);
                 if (p2) { return true; }
@@ -383,10 +383,10 @@ namespace UnityVRMod.Mimesis
                 }
 
                 // While the mod's own settings are open the game underneath only
-                // receives the emote bind.
+                // receives the voice bind.
                 if (MimesisSettingsUI.BlockGame)
                 {
-                    ApplyBind(states, InputAction.Emote);
+                    ApplyBind(states, InputAction.PushToTalk);
                     MimesisBinds.TrackWheel(false, false);
                     return;
                 }
@@ -419,7 +419,7 @@ namespace UnityVRMod.Mimesis
                     ApplyB(states, InputAction.Pause, XrControllerInput.B.Menu);
                     // The menu button feeds both Pause and this second action.
                     ApplyB(states, (InputAction)10008, XrControllerInput.B.Menu);
-                    ApplyBind(states, InputAction.Emote);
+                    ApplyBind(states, InputAction.PushToTalk);
 
                     // Turn stick: with the right grip held it moves the panel nearer
                     // or farther, otherwise it scrolls.
@@ -448,7 +448,7 @@ namespace UnityVRMod.Mimesis
                 // Room-scale walking
                 MimesisRoomScale.MoveNow();
 
-                // A swing can press or release the primary action.
+                // A swing can press or release Fire.
                 bool thrown;
                 bool thrownHold;
                 MimesisSwing.Tick(out thrown, out thrownHold);
@@ -458,33 +458,33 @@ namespace UnityVRMod.Mimesis
                     thrown = false;
                     thrownHold = false;
                 }
-                // BlockButton keeps the bound button from driving the primary action, so only the
+                // BlockButton keeps the bound button from driving Fire, so only the
                 // swing does.
                 if (!MimesisSwing.BlockButton)
                 {
-                    ApplyBind(states, InputAction.PrimaryAction);
+                    ApplyBind(states, InputAction.Fire);
                 }
                 // The bound button is applied first. Because Apply ORs, a swing release cannot
                 // cancel a held button; it only adds a release edge.
                 if (thrown)
                 {
-                    Apply(states, InputAction.PrimaryAction, true, true, false);
+                    Apply(states, InputAction.Fire, true, true, false);
                 }
                 else if (thrownHold)
                 {
-                    Apply(states, InputAction.PrimaryAction, false, false, true);
+                    Apply(states, InputAction.Fire, false, false, true);
                 }
-                ApplyBind(states, InputAction.AlternativeAction);
+                ApplyBind(states, InputAction.SecondaryFire);
                 ApplyBind(states, InputAction.Jump);
-                ApplyBind(states, InputAction.Emote);
-                ApplyBind(states, InputAction.Special);
-                ApplyBind(states, InputAction.Interect);
-                ApplyBind(states, InputAction.Enter);
-                ApplyBind(states, InputAction.WatchToggle);
                 ApplyBind(states, InputAction.PushToTalk);
-                // These actions share the buttons of the primary and alternative actions.
-                ApplyBindAs(states, InputAction.LookBehind, InputAction.PrimaryAction);
-                ApplyBindAs(states, InputAction.ShortcutAction, InputAction.AlternativeAction);
+                ApplyBind(states, InputAction.DropItem);
+                ApplyBind(states, InputAction.Interact);
+                ApplyBind(states, InputAction.Status);
+                ApplyBind(states, InputAction.ReloadOrOpenInventory);
+                ApplyBind(states, InputAction.TramSettings);
+                // Attack and ReverseTurn share the buttons of Fire and SecondaryFire.
+                ApplyBindAs(states, InputAction.Attack, InputAction.Fire);
+                ApplyBindAs(states, InputAction.ReverseTurn, InputAction.SecondaryFire);
                 ApplyB(states, InputAction.Pause, XrControllerInput.B.Menu);
                 // Moving or pressing a mapped button ends the local emote.
                 if (MimesisHands.LocalEmote && LocalActor != null && EmoteBreak())
@@ -493,15 +493,15 @@ namespace UnityVRMod.Mimesis
                 }
 
                 // The emote wheel follows its bound button.
-                MimesisBinds.TrackWheel(BindDown(InputAction.PoseToggle, out bool coRaw), coRaw);
-                ApplyBind(states, InputAction.PoseToggle);
+                MimesisBinds.TrackWheel(BindDown(InputAction.Emote, out bool coRaw), coRaw);
+                ApplyBind(states, InputAction.Emote);
 
                 // Run: while on, it feeds the game's own run action, so the
                 // game decides for itself whether running is allowed right now.
                 bool prevRun = _runToggle;
                 // coRel carries the bind's press edge, so in toggle mode running flips when the
                 // button goes down.
-                bool coPress = BindDown(InputAction.Co, out bool coRel);
+                bool coPress = BindDown(InputAction.Sprint, out bool coRel);
                 if (RunHold)
                 {
                     _runToggle = coPress;
@@ -519,7 +519,7 @@ namespace UnityVRMod.Mimesis
                         _runToggle = false; // full stop when you let go
                     }
                 }
-                Apply(states, InputAction.Co, _runToggle,
+                Apply(states, InputAction.Sprint, _runToggle,
                     _runToggle && !prevRun, !_runToggle && prevRun);
 
                 // Turn stick up/down switches slots unless the wheel uses that stick.

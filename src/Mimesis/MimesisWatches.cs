@@ -1341,7 +1341,7 @@ namespace UnityVRMod.Mimesis
             V(cx, cy);
         }
 
-        private static void Rect(float x, float y, float w, float h, Color c)
+        internal static void Rect(float x, float y, float w, float h, Color c)
         {
             if (w <= 0f || h <= 0f)
                 return;
@@ -1396,7 +1396,7 @@ namespace UnityVRMod.Mimesis
             }
         }
 
-        private static void RoundRect(float x, float y, float w, float h, float r, Color c)
+        internal static void RoundRect(float x, float y, float w, float h, float r, Color c)
         {
             // The radius is kept to half the shorter side.
             r = Mathf.Min(r, Mathf.Min(w, h) * 0.5f);
@@ -1409,7 +1409,7 @@ namespace UnityVRMod.Mimesis
             Fan(x + r, y + h - r, r, Mathf.PI * 0.5f, Mathf.PI, c, 8);
         }
 
-        private static void RoundFrame(float x, float y, float w, float h, float r, float th, Color c)
+        internal static void RoundFrame(float x, float y, float w, float h, float r, float th, Color c)
         {
             r = Mathf.Min(r, Mathf.Min(w, h) * 0.5f);
             Rect(x + r, y, w - 2f * r, th, c);

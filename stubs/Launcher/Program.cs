@@ -49,6 +49,8 @@ static class Program
         Directory.CreateDirectory(Path.Combine(game, "UserData"));
         Directory.CreateDirectory(Path.Combine(game, "MIMESIS_Data"));
         File.Copy(Path.Combine(baseDir, "mod", "MimesisVR.dll"), Path.Combine(mods, "MimesisVR.dll"), true);
+        // The graphics helper sits beside the mod, where the mod's native imports look first.
+        File.Copy(Path.Combine(baseDir, "libUnityGraphicsHelper.so"), Path.Combine(mods, "libUnityGraphicsHelper.so"), true);
         MelonEnvironment.GameRootDirectory = game;
         MelonEnvironment.ModsDirectory = mods;
         MelonEnvironment.UserDataDirectory = Path.Combine(game, "UserData");
@@ -70,6 +72,7 @@ static class Program
         mod.OnEarlyInitializeMelon();
         mod.OnInitializeMelon();
         mod.OnLateInitializeMelon();
+        GameStandIn.Level.Load();
         mod.OnSceneWasLoaded(1, "Level");
         mod.OnSceneWasInitialized(1, "Level");
         EngineLoop.Updated += mod.OnUpdate;

@@ -68,8 +68,6 @@ namespace UnityEngine
             set => _projection = value;
         }
 
-        public void ResetProjectionMatrix() => _projection = null;
-
         // View space looks down -Z: scale(1,1,-1) * inverse(position, rotation); the transform's scale is ignored.
         public Matrix4x4 worldToCameraMatrix
         {

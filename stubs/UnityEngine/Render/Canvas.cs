@@ -3,7 +3,11 @@ namespace UnityEngine
 {
     public enum RenderMode { ScreenSpaceOverlay = 0, ScreenSpaceCamera = 1, WorldSpace = 2 }
 
-    public sealed partial class Sprite : Object { }
+    public sealed partial class Sprite : Object
+    {
+        public Texture2D texture { get; set; }
+        public Rect textureRect => texture != null ? new Rect(0f, 0f, texture.width, texture.height) : default(Rect);
+    }
 
     public sealed partial class Canvas : Behaviour
     {

@@ -12,12 +12,9 @@ namespace UnityEngine
         public const int QUADS = 7;
 
         static readonly Stack<(Matrix4x4 modelview, Matrix4x4 projection)> s_stack = new Stack<(Matrix4x4, Matrix4x4)>();
-        static Matrix4x4 s_projection;
+        static Matrix4x4 s_projection = Matrix4x4.identity;
 
-        public static Matrix4x4 modelview { get; set; }
-        public static Color color { get; private set; }
-        public static int mode { get; private set; } = -1;
-        public static int vertexCount { get; private set; }
+        public static Matrix4x4 modelview { get; set; } = Matrix4x4.identity;
 
         public static void PushMatrix() => s_stack.Push((modelview, s_projection));
 
@@ -28,12 +25,12 @@ namespace UnityEngine
 
         public static void LoadPixelMatrix(float left, float right, float bottom, float top) { }
         public static void LoadProjectionMatrix(Matrix4x4 mat) => s_projection = mat;
-        public static void Begin(int mode) { GL.mode = mode; vertexCount = 0; }
-        public static void End() => mode = -1;
-        public static void Color(Color c) => color = c;
+        public static void Begin(int mode) { }
+        public static void End() { }
+        public static void Color(Color c) { }
         public static void TexCoord2(float x, float y) { }
-        public static void Vertex(Vector3 v) => vertexCount++;
-        public static void Vertex3(float x, float y, float z) => vertexCount++;
+        public static void Vertex(Vector3 v) { }
+        public static void Vertex3(float x, float y, float z) { }
         public static void Clear(bool clearDepth, bool clearColor, Color backgroundColor) { }
     }
 

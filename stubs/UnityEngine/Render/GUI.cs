@@ -2,7 +2,7 @@
 namespace UnityEngine
 {
     public enum TextAnchor { UpperLeft = 0, MiddleCenter = 4 }
-    public enum EventType { Repaint = 7, Layout = 8 }
+    public enum EventType { MouseDown = 0, ScrollWheel = 6, Repaint = 7, Layout = 8 }
 
     public sealed partial class Event
     {
@@ -11,6 +11,9 @@ namespace UnityEngine
         // The stand-in's OnGUI pass is always a repaint.
         public static Event current { get => s_current; set => s_current = value; }
         public EventType type { get; set; }
+        public int button { get; set; }
+        public Vector2 delta { get; set; }
+        public Vector2 mousePosition { get; set; }
     }
 
     public sealed partial class GUIStyleState

@@ -86,7 +86,6 @@ namespace UnityEngine
         public string[] GetTexturePropertyNames() => new[] { "_MainTex", "_BaseMap" }.Union(_textures.Keys).ToArray();
 
         public void EnableKeyword(string keyword) => _keywords.Add(keyword);
-        public void DisableKeyword(string keyword) => _keywords.Remove(keyword);
         public bool IsKeywordEnabled(string keyword) => _keywords.Contains(keyword);
 
         public bool SetPass(int pass) => true;

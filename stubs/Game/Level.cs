@@ -1,0 +1,219 @@
+// Stand-in for the game's level: builds a plain scene (hub, local avatar with bones, items, HUD canvases, menus).
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using Bifrost.ConstEnum;
+using Bifrost.Cooked;
+using Mimic;
+using Mimic.Actors;
+using Mimic.Animation;
+using Mimic.InputSystem;
+using Mimic.Objects.Items;
+using TMPro;
+using UnityEngine;
+using UnityEngine.Rendering;
+using UnityEngine.Rendering.Universal;
+using UnityEngine.UI;
+
+namespace GameStandIn
+{
+    public static class Level
+    {
+        public static void Log(string m) => Console.WriteLine("[game] " + m);
+        public static string F(float f) => f.ToString("0.00", CultureInfo.InvariantCulture);
+        public static string V(Vector3 v) => "(" + F(v.x) + ", " + F(v.y) + ", " + F(v.z) + ")";
+
+        // Humanoid bones: name, parent, local position (T-pose, metres, facing +z).
+        private static readonly (string name, string parent, float x, float y, float z)[] Bones =
+        {
+            ("Hips", null, 0f, 1f, 0f), ("Spine", "Hips", 0f, 0.1f, 0f), ("Chest", "Spine", 0f, 0.15f, 0f),
+            ("UpperChest", "Chest", 0f, 0.15f, 0f), ("Neck", "UpperChest", 0f, 0.12f, 0f), ("Head", "Neck", 0f, 0.1f, 0f),
+            ("LeftShoulder", "UpperChest", -0.05f, 0.08f, 0f), ("LeftUpperArm", "LeftShoulder", -0.12f, 0f, 0f),
+            ("LeftLowerArm", "LeftUpperArm", -0.28f, 0f, 0f), ("LeftHand", "LeftLowerArm", -0.25f, 0f, 0f),
+            ("LeftHandThumb1", "LeftHand", -0.03f, -0.01f, 0.04f), ("LeftHandIndex1", "LeftHand", -0.09f, 0f, 0.03f),
+            ("LeftHandIndex2", "LeftHandIndex1", -0.035f, 0f, 0f), ("LeftHandMiddle1", "LeftHand", -0.095f, 0f, 0.005f),
+            ("RightShoulder", "UpperChest", 0.05f, 0.08f, 0f), ("RightUpperArm", "RightShoulder", 0.12f, 0f, 0f),
+            ("RightLowerArm", "RightUpperArm", 0.28f, 0f, 0f), ("RightHand", "RightLowerArm", 0.25f, 0f, 0f),
+            ("RightHandThumb1", "RightHand", 0.03f, -0.01f, 0.04f), ("RightHandIndex1", "RightHand", 0.09f, 0f, 0.03f),
+            ("RightHandIndex2", "RightHandIndex1", 0.035f, 0f, 0f), ("RightHandMiddle1", "RightHand", 0.095f, 0f, 0.005f),
+            ("WeaponSocket", "RightHand", 0.08f, -0.03f, 0.02f),
+            ("LeftUpperLeg", "Hips", -0.1f, -0.05f, 0f), ("LeftLowerLeg", "LeftUpperLeg", 0f, -0.43f, 0f),
+            ("LeftFoot", "LeftLowerLeg", 0f, -0.42f, 0f), ("LeftToes", "LeftFoot", 0f, -0.07f, 0.12f),
+            ("RightUpperLeg", "Hips", 0.1f, -0.05f, 0f), ("RightLowerLeg", "RightUpperLeg", 0f, -0.43f, 0f),
+            ("RightFoot", "RightLowerLeg", 0f, -0.42f, 0f), ("RightToes", "RightFoot", 0f, -0.07f, 0.12f),
+        };
+
+        /// <summary>Builds the level once; the launcher calls it after the mod has initialised.</summary>
+        public static void Load()
+        {
+            var hubGo = new GameObject("Hub");
+            Hub hub = hubGo.AddComponent<Hub>();
+            Hub.s = hub;
+            hub.inputman = new InputManager();
+            hub.tableman = new TableManager();
+            hub.uiman = hubGo.AddComponent<UIManager>();
+            LootTable(hub.tableman.lootingObject);
+
+            ProtoActor me = Avatar();
+            hub.avatar = me;
+            Hud(hub.uiman);
+            World();
+
+            var vol = new GameObject("GlobalVolume").AddComponent<Volume>();
+            vol.sharedProfile = new VolumeProfile { name = "LevelProfile" };
+            GraphicsSettings.defaultRenderPipeline = UniversalRenderPipelineAsset.Create(new UniversalRendererData { name = "LevelRenderer" });
+
+            me.SelectSlot(0);
+            hub.inputman.SetCapturing(true);
+            Log("level loaded: avatar " + me.name + " at " + V(me.transform.position) + ", holding " + me.GetHandheldItem().name);
+        }
+
+        private static Transform Child(Transform parent, string name, Vector3 local, bool ui = false)
+        {
+            var go = ui ? new GameObject(name, typeof(RectTransform)) : new GameObject(name);
+            go.transform.SetParent(parent, false);
+            go.transform.localPosition = local;
+            return go.transform;
+        }
+
+        private static Transform Ui(Transform parent, string name) => Child(parent, name, Vector3.zero, true);
+
+        private static ProtoActor Avatar()
+        {
+            var p = new GameObject("Player(Clone)");
+            p.AddComponent<CharacterController>();
+            ProtoActor actor = p.AddComponent<ProtoActor>();
+
+            Transform puppetT = Child(p.transform, "Puppet", Vector3.zero);
+            PuppetScript puppet = puppetT.gameObject.AddComponent<PuppetScript>();
+            var bones = new Dictionary<string, Transform>();
+            foreach (var b in Bones)
+                bones[b.name] = Child(b.parent == null ? puppetT : bones[b.parent], b.name, new Vector3(b.x, b.y, b.z));
+
+            Transform camRoot = Child(p.transform, "FpvCameraRoot", new Vector3(0f, 1.6f, 0f));
+            Transform camT = Child(camRoot, "Main Camera", new Vector3(0f, 0f, 0.08f));
+            camT.gameObject.AddComponent<Camera>();
+            camT.gameObject.tag = "MainCamera";
+            FPSCameraInterpolation interp = camRoot.gameObject.AddComponent<FPSCameraInterpolation>();
+            interp.Init(camT.gameObject, actor);
+            actor.Setup(true, 7, puppet, camRoot, camT, interp, bones["WeaponSocket"]);
+
+            actor.inventory[0] = Item("Shovel", new ItemEquipmentInfo { id = 101, WeaponType = WeaponType.Blunt }, bones["WeaponSocket"]);
+            actor.inventory[1] = Item("Flashlight", new ItemEquipmentInfo { id = 102, WeaponType = WeaponType.None }, bones["WeaponSocket"]);
+            actor.inventory[2] = Item("Scrap", new ItemMasterInfo { id = 201 }, bones["WeaponSocket"]);
+            return actor;
+        }
+
+        private static InventoryItem Item(string name, ItemMasterInfo info, Transform parent)
+        {
+            Transform t = Child(parent, name + "(Clone)", Vector3.zero);
+            Child(t, "Model", new Vector3(0f, 0f, 0.3f));
+            return new InventoryItem(name, info, t.gameObject);
+        }
+
+        private static void World()
+        {
+            // A loose item on a crate in front of the spawn, and a training dummy to hit, front right.
+            Transform battery = Child(null, "Battery(Clone)", new Vector3(0f, 1.45f, 1.4f));
+            battery.gameObject.AddComponent<LootingObject>().item = new InventoryItem("Battery", new ItemMasterInfo { id = 202 }, battery.gameObject);
+            LevelObjectUtility.Pickables.Add(battery.gameObject);
+            LevelObjectUtility.Targets.Add(Child(null, "TrainingDummy", new Vector3(0.6f, 1.2f, 1.6f)).gameObject);
+        }
+
+        private static void LootTable(MMLootingObjectTable table)
+        {
+            // The compass prefab carries the cover mesh and material the watches borrow.
+            var compass = new GameObject("LT_Compass");
+            compass.SetActive(false);
+            Transform cover = Child(compass.transform, "Cover", Vector3.zero);
+            cover.gameObject.AddComponent<MeshFilter>().sharedMesh = new Mesh { name = "LT_Compass_cover" };
+            cover.gameObject.AddComponent<MeshRenderer>().sharedMaterial =
+                new Material(Shader.Find("Universal Render Pipeline/Lit")) { name = "LT_Compass" };
+            table.rows.Add(new MMLootingObjectTable.Row { id = 301, prefab = compass });
+        }
+
+        private static Transform Canvas(string name)
+        {
+            var go = new GameObject(name, typeof(RectTransform));
+            go.AddComponent<Canvas>().renderMode = RenderMode.ScreenSpaceOverlay;
+            return Ui(go.transform, "Panels");
+        }
+
+        private static TMP_Text Text(Transform parent, string name, string text)
+        {
+            var t = Ui(parent, name).gameObject.AddComponent<TextMeshProUGUI>();
+            t.text = text;
+            return t;
+        }
+
+        private static Image Img(Transform parent, string name) => Ui(parent, name).gameObject.AddComponent<Image>();
+
+        private static void Hud(UIManager ui)
+        {
+            Transform hud = Canvas("Canvas_HUD");
+
+            Transform ig = Ui(hud, "UIPrefab_InGame(Clone)");
+            ui.inGame = ig.gameObject.AddComponent<UIPrefab_InGame>();
+            Transform hp = Ui(ig, "HPGraph");
+            Img(hp, "hp_Fill_01").fillAmount = 0.8f;
+            ui.inGame.UE_HPGraph = hp.gameObject;
+            Transform oxy = Ui(ig, "OxyGauge");
+            ui.inGame.UE_OxyGaugeSlider = oxy.gameObject.AddComponent<Slider>();
+            ui.inGame.UE_OxyGaugeSlider.fillRect = (RectTransform)Img(oxy, "Fill").transform;
+            ui.inGame.UE_OxyGaugeSlider.value = 0.2f;
+            ui.inGame.staminaFill = Img(Ui(ig, "StaminaGauge"), "StaminaGaugeFilled");
+
+            Transform inv = Ui(hud, "UIPrefab_Inventory(Clone)");
+            ui.inventoryUi = inv.gameObject.AddComponent<UIPrefab_Inventory>();
+            for (int i = 0; i < 4; i++)
+            {
+                Transform slot = Ui(inv, "Slot_" + i);
+                ui.inventoryUi.AddSlot(new UIPrefab_Inventory.Slot
+                {
+                    root = slot.gameObject, frame = Img(slot, "Frame"), icon = Img(slot, "Icon"),
+                    number = Text(slot, "Number", (i + 1).ToString()),
+                });
+            }
+
+            Img(Ui(hud, "UIPrefab_Crosshair(Clone)"), "Dot");
+
+            Transform tips = Ui(hud, "UIPrefab_GameTips(Clone)");
+            Text(Ui(tips, "RT"), "Objective", "Find the tram");
+            Transform keyIcon = Ui(Ui(tips, "RB"), "UIPrefab_KeyIcon(Clone)");
+            ui.keyIcon = keyIcon.gameObject.AddComponent<UIPrefab_KeyIcon>();
+            Transform key = Ui(keyIcon, "Key");
+            ui.keyIcon.UE_Key = (RectTransform)key;
+            ui.keyIcon.UE_KeySprite = key.gameObject.AddComponent<Image>();
+            ui.keyIcon.UE_UI_KeyText = Text(key, "KeyText", "");
+            Text(keyIcon, "Label", "Take");
+            keyIcon.gameObject.SetActive(false);
+            Ui(tips, "UI_GameTip_PublicTram").gameObject.SetActive(false);
+            ui.effectsRoot = Ui(hud, "ScreenEffects");
+
+            Transform pop = Canvas("Canvas_Popup");
+            Transform wheel = Ui(pop, "UIPrefab_GamepadEmote(Clone)");
+            ui.emoteWheel = wheel.gameObject.AddComponent<UIPrefab_GamepadEmote>();
+            Img(wheel, "Bg").color = new Color(0f, 0f, 0f, 0.8f);
+            foreach (string e in new[] { "Wave", "Point", "Dance", "Sit" }) Img(wheel, "Emote_" + e);
+            wheel.gameObject.SetActive(false);
+
+            ui.pauseMenu = Menu(pop, "PauseMenu", 1, "Resume", "Settings", "Invite", "Quit to lobby");
+            ui.pauseMenu.submenu = Menu(pop, "Settings", 2, "Sound", "Graphics", "Controls", "Language", "Back");
+            ui.statusScreen = Ui(pop, "UIPrefab_Status(Clone)").gameObject;
+            Text(ui.statusScreen.transform, "Players", "1 player, day 1");
+            ui.statusScreen.SetActive(false);
+        }
+
+        private static UIMenuPanel Menu(Transform parent, string title, int columns, params string[] buttons)
+        {
+            Transform t = Ui(parent, "UIPrefab_" + title + "(Clone)");
+            UIMenuPanel m = t.gameObject.AddComponent<UIMenuPanel>();
+            m.Title = title;
+            m.columns = columns;
+            m.buttons = buttons;
+            foreach (string b in buttons) Text(Ui(t, "Button_" + b), "Label", b);
+            t.gameObject.SetActive(false);
+            return m;
+        }
+    }
+}
