@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using UnityEngine;
 using UnityVRMod.Features.VrVisualization;
+using UnityVRMod.Mimesis;
 
 namespace UnityVRMod.Core
 {
@@ -31,13 +32,17 @@ namespace UnityVRMod.Core
 
 		private void Update()
 		{
-			if (Vr == null && !_vrTried && Camera.main != null)
+			// MimesisBinds.CheckD3D11 ran at start: on another graphics API the session could not be
+			// made, and the notice tells the player how to switch.
+			if (Vr == null && !_vrTried && Camera.main != null && !MimesisBinds.D3D11Missing)
 			{
 				_vrTried = true;
 				var vr = new VrCameraSetup_CoreOpenXR();
 				if (vr.Start(Camera.main)) Vr = vr;
 			}
 			Guard(() => Vr?.Update(), "update");
+			// Writes back what changed elsewhere (keys, wrist controls); throttled inside.
+			Guard(MimesisSettings.Sync, "settings sync");
 		}
 
 		private void LateUpdate()
@@ -64,6 +69,8 @@ namespace UnityVRMod.Core
 
 		private void OnApplicationQuit()
 		{
+			// The settings are written first, so a failing VR shutdown cannot lose them.
+			Guard(MimesisSettings.SyncNow, "settings save");
 			if (Vr == null) return;
 			Vr.Shutdown();
 			Vr = null;

@@ -262,6 +262,8 @@ namespace UnityVRMod.Mimesis
                     UpdateSlotRects(uiCam, W, H);
                     DrawSlotHighlight(r);
                     MeasureWrist(uiCam, W, H);
+                    // The monitor's corner view shows the cut piece as it shows the own panel.
+                    MimesisStream.CopyWrist(s.Tex, w, h);
                 }
                 s.Active = true;
                 s.CutTime = Time.unscaledTime;

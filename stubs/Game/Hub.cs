@@ -204,6 +204,7 @@ public partial class UIPrefab_Inventory : MonoBehaviour
         {
             inventorySlots[i].frame.color = i == a.CurrentSlot ? new Color(1f, 0.85f, 0.3f, 1f) : new Color(0.5f, 0.5f, 0.5f, 0.8f);
             inventorySlots[i].icon.enabled = a.inventory[i] != null;
+            inventorySlots[i].icon.sprite = a.inventory[i]?.Icon;
         }
     }
 }

@@ -3,7 +3,9 @@ using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using UnityEngine;
 using UnityEngine.Experimental.Rendering;
+using UnityEngine.Rendering.Universal;
 using UnityVRMod.Core;
+using UnityVRMod.Features.Util;
 using UnityVRMod.Features.VRVisualization.OpenXR;
 using UnityVRMod.Mimesis;
 
@@ -41,15 +43,11 @@ namespace UnityVRMod.Features.VrVisualization
         readonly RenderTexture[] _eyeRt = new RenderTexture[2], _eyeOut = new RenderTexture[2];
         Vector3 _recenterHead = new Vector3(0f, 1.6f, 0f);
         bool _recenterPending = true;
-
-        public Vector3 HeadLocalPos = new Vector3(0f, 1.6f, 0f);
-        public Quaternion HeadLocalRot = Quaternion.identity;
-        public bool HeadValid;
-        float _rigYaw;
-        bool _rigYawInit;
-
-        public XrControllerInput Controllers => _input;
-        public Transform Rig => _rig;
+        int _recW, _recH;
+        // One quad layer per overlay, by name, made on first use.
+        readonly Dictionary<string, XrQuadLayer> _quads = new Dictionary<string, XrQuadLayer>();
+        uint _layerCount;
+        static bool _camerasDumped;
 
         // --- Start ---------------------------------------------------------------
 
@@ -72,6 +70,7 @@ namespace UnityVRMod.Features.VrVisualization
                 if (!CreateSession()) { Shutdown(); return false; }
                 if (!CreateEyeSwapchains()) { Shutdown(); return false; }
                 _input = new XrControllerInput(_instance, _session, _space);
+                MimesisInput.Controllers = _input;
                 RtSubmit.Init(_device, _instance);
                 if (RtSubmit.RuntimeName == "") LogRuntime();
                 // Layer memory lives for the session: RtSubmit's render thread reads the layers
@@ -81,6 +80,7 @@ namespace UnityVRMod.Features.VrVisualization
                 _layerList = Marshal.AllocHGlobal(MaxLayers * IntPtr.Size);
                 _eventBuf = Marshal.AllocHGlobal(4016);
                 BuildRig(gameCam);
+                MimesisInput.VrActive = true;
                 VRModCore.Log($"[MimesisVR] OpenXR session created: {_w}x{_h} per eye, {(RtSubmit.NativeActive ? "render-thread" : "main-thread")} submit.");
                 return true;
             }
@@ -155,9 +155,22 @@ namespace UnityVRMod.Features.VrVisualization
             var vc = new XrViewConfigurationView[2];
             for (int i = 0; i < 2; i++) vc[i].type = XrStructureType.XR_TYPE_VIEW_CONFIGURATION_VIEW;
             if (!Ok(OpenXRAPI.xrEnumerateViewConfigurationViews(_instance, _system, XrConst.VIEW_CONFIGURATION_TYPE_PRIMARY_STEREO, 2, out uint n, vc), "xrEnumerateViewConfigurationViews")) return false;
-            float scale = EyeScale();
-            _w = Mathf.Max(64, Mathf.RoundToInt(vc[0].recommendedImageRectWidth * scale));
-            _h = Mathf.Max(64, Mathf.RoundToInt(vc[0].recommendedImageRectHeight * scale));
+            _recW = (int)vc[0].recommendedImageRectWidth;
+            _recH = (int)vc[0].recommendedImageRectHeight;
+            EyeSize(out _w, out _h);
+            return MakeEyeSwapchains();
+        }
+
+        /// <summary>The recommended size times the render scale setting.</summary>
+        void EyeSize(out int w, out int h)
+        {
+            float scale = Mathf.Clamp(MimesisImage.RenderScale, 0.25f, 2f);
+            w = Mathf.Max(64, Mathf.RoundToInt(_recW * scale));
+            h = Mathf.Max(64, Mathf.RoundToInt(_recH * scale));
+        }
+
+        bool MakeEyeSwapchains()
+        {
             for (int e = 0; e < 2; e++)
             {
                 var ci = new XrSwapchainCreateInfo
@@ -183,6 +196,28 @@ namespace UnityVRMod.Features.VrVisualization
             return true;
         }
 
+        void DestroyEyeSwapchains()
+        {
+            for (int i = 0; i < 2; i++)
+            {
+                if (_eyeSc[i] != 0) OpenXRAPI.xrDestroySwapchain(_eyeSc[i]);
+                _eyeSc[i] = 0; _eyeImages[i].Clear();
+            }
+        }
+
+        /// <summary>
+        /// A changed render scale takes effect between frames: no image is acquired then, and on
+        /// the native path the render thread finished its job in WaitPrevious.
+        /// </summary>
+        void ApplyRenderScale()
+        {
+            EyeSize(out int w, out int h);
+            if (w == _w && h == _h) return;
+            DestroyEyeSwapchains();
+            _w = w; _h = h;
+            if (MakeEyeSwapchains()) VRModCore.Log($"[MimesisVR] Eye resolution {_w}x{_h} (render scale {MimesisImage.RenderScale:F2}).");
+        }
+
         void BuildRig(Camera gameCam)
         {
             var go = new GameObject("XrVrRig");
@@ -193,13 +228,24 @@ namespace UnityVRMod.Features.VrVisualization
                 // MimesisVrExtras finds the left eye by this name, and the diagnostics skip both.
                 var e = new GameObject(i == 0 ? "XrVrCamera_Left" : "XrVrCamera_Right");
                 e.transform.SetParent(_rig, false);
-                e.transform.localPosition = HeadLocalPos;
+                e.transform.localPosition = MimesisInput.HeadLocalPos;
                 _eyes[i] = e.AddComponent<Camera>();
                 // Rendered by hand with Render(), once per frame, never by the engine.
                 _eyes[i].enabled = false;
             }
-            _gameCam = gameCam.transform;
+            AttachGameCamera(gameCam);
             Follow();
+            // Hands, panel and laser hang off the rig; Setup tears down any earlier set first.
+            MimesisVrExtras.Setup(_rig);
+            if (!_camerasDumped) { _camerasDumped = true; MimesisDiagnostics.DumpCameras(gameCam); }
+        }
+
+        /// <summary>The game camera stops drawing the VR-only layer (hands, pointer, panel mesh) that the eyes add.</summary>
+        void AttachGameCamera(Camera cam)
+        {
+            _gameCam = cam.transform;
+            cam.cullingMask &= ~MimesisVrExtras.VrOnlyLayerMask;
+            MimesisInput.GameCamera = _gameCam;
         }
 
         // --- Frame -----------------------------------------------------------------
@@ -233,6 +279,7 @@ namespace UnityVRMod.Features.VrVisualization
                 if (!OkFrame(OpenXRAPI.xrBeginFrame(_session, in bi), "xrBeginFrame")) return;
             }
             _frameOpen = true;
+            MimesisPerf.PeriodMs = _fs.predictedDisplayPeriod / 1e6f;
             _input?.Sync(_fs.predictedDisplayTime);
             LocateViews();
         }
@@ -257,13 +304,15 @@ namespace UnityVRMod.Features.VrVisualization
             var r = OpenXRAPI.xrLocateViews(_session, in li, ref vs, 2, out uint n, _views);
             const ulong need = XrConst.ORIENTATION_VALID | XrConst.POSITION_VALID;
             _viewsValid = r == XrResult.XR_SUCCESS && n == 2 && (vs.viewStateFlags & need) == need;
-            HeadValid = _viewsValid;
+            MimesisInput.HeadValid = _viewsValid;
             if (!_viewsValid) return;
             // The head is midway between the eyes, turned as the eyes are.
             var l = XrControllerInput.ToUnity(_views[0].pose.position);
             var rr = XrControllerInput.ToUnity(_views[1].pose.position);
-            HeadLocalPos = (l + rr) * 0.5f;
-            HeadLocalRot = XrControllerInput.ToUnity(_views[0].pose.orientation);
+            MimesisInput.HeadLocalPos = (l + rr) * 0.5f;
+            MimesisInput.HeadLocalRot = XrControllerInput.ToUnity(_views[0].pose.orientation);
+            // The game turns the body to this in its RotateByInput postfix, before LateUpdate.
+            MimesisInput.HeadWorldRot = Quaternion.Euler(0f, MimesisInput.RigYaw, 0f) * MimesisInput.HeadLocalRot;
             for (int i = 0; i < 2; i++)
                 _eyes[i].transform.SetLocalPositionAndRotation(i == 0 ? l : rr, XrControllerInput.ToUnity(_views[i].pose.orientation));
         }
@@ -318,7 +367,7 @@ namespace UnityVRMod.Features.VrVisualization
         /// <summary>Moves the rig after the game placed its camera; also run on demand before poses are read.</summary>
         public void RefollowNow() => Follow();
 
-        public void RequestRecenter() { _recenterPending = true; }
+        public void RequestRecenter() { _recenterPending = true; MimesisVrExtras.RequestPanelReplace(); }
 
         public void LateUpdate() => Follow();
 
@@ -330,22 +379,29 @@ namespace UnityVRMod.Features.VrVisualization
                 // Scene changes replace the game camera; the rig waits for the new one.
                 var m = Camera.main;
                 if (m == null) return;
-                _gameCam = m.transform;
+                AttachGameCamera(m);
             }
-            if (!_rigYawInit) { _rigYaw = _gameCam.eulerAngles.y; _rigYawInit = true; }
-            var rot = Quaternion.Euler(0f, _rigYaw, 0f);
-            bool recentered = _recenterPending && HeadValid;
+            // The rig keeps only the turning (snap/smooth) as yaw: the body follows the head, so
+            // taking the camera's yaw as well would turn the view twice.
+            if (!MimesisInput.RigYawInitialized) { MimesisInput.RigYaw = _gameCam.eulerAngles.y; MimesisInput.RigYawInitialized = true; }
+            var rot = Quaternion.Euler(0f, MimesisInput.RigYaw, 0f);
+            var head = MimesisInput.HeadLocalPos;
+            bool recentered = _recenterPending && MimesisInput.HeadValid;
             if (recentered)
             {
                 _recenterPending = false;
                 // The head's place in the room now maps onto the game camera.
-                _recenterHead = HeadLocalPos;
+                _recenterHead = head;
             }
-            var anchor = _gameCam.position;
+            // Room-scale folds what the body walked into the recentre point and asks the body to
+            // follow the head; the rig keeps the recentre point on the camera.
+            MimesisRoomScale.Step(_gameCam, rot, _rig.lossyScale.x, ref _recenterHead, head);
+            var anchor = _gameCam.position + Vector3.up * MimesisSettings.HeightOffset + MimesisHands.EmoteCamOffset;
             _rig.SetPositionAndRotation(anchor - rot * _recenterHead, rot);
+            MimesisInput.HeadWorldRot = rot * MimesisInput.HeadLocalRot;
             if (recentered)
-                VRModCore.Log($"[MimesisVR] Recentered on the head at {HeadLocalPos.ToString("F3")} in the room; eyes at {_eyes[0].transform.localPosition.ToString("F3")} / {_eyes[1].transform.localPosition.ToString("F3")}; " +
-                              $"head now at {_rig.TransformPoint(HeadLocalPos).ToString("F2")}, game camera at {anchor.ToString("F2")}.");
+                VRModCore.Log($"[MimesisVR] Recentered on the head at {head.ToString("F3")} in the room; eyes at {_eyes[0].transform.localPosition.ToString("F3")} / {_eyes[1].transform.localPosition.ToString("F3")}; " +
+                              $"head now at {_rig.TransformPoint(head).ToString("F2")}, game camera at {anchor.ToString("F2")}.");
         }
 
         /// <summary>End of the frame: eyes rendered, copied and submitted with their layers.</summary>
@@ -353,14 +409,20 @@ namespace UnityVRMod.Features.VrVisualization
         {
             if (!_frameOpen) return;
             _frameOpen = false;
-            uint count = 0;
+            _layerCount = 0;
+            bool rendered = false;
             try
             {
                 Follow();
+                MimesisVrExtras.BeforeEyeRender(this);
                 if (_fs.shouldRender != 0 && _viewsValid && _gameCam != null)
                 {
-                    RenderEyes();
-                    if (CopyEyes()) Marshal.WriteIntPtr(_layerList, (int)count++ * IntPtr.Size, WriteProjection());
+                    ApplyRenderScale();
+                    MimesisVrExtras.PreEyes(_eyes[0], _eyes[1]);
+                    try { RenderEyes(); } finally { MimesisVrExtras.PostEyes(); }
+                    rendered = true;
+                    if (CopyEyes()) AddLayer(WriteProjection());
+                    SubmitQuads();
                 }
             }
             catch (Exception ex)
@@ -371,10 +433,66 @@ namespace UnityVRMod.Features.VrVisualization
             var end = new XrFrameEndInfo
             {
                 type = XrStructureType.XR_TYPE_FRAME_END_INFO, displayTime = _fs.predictedDisplayTime,
-                environmentBlendMode = XrConst.ENVIRONMENT_BLEND_MODE_OPAQUE, layerCount = count, layers = _layerList
+                environmentBlendMode = XrConst.ENVIRONMENT_BLEND_MODE_OPAQUE, layerCount = _layerCount, layers = _layerList
             };
             RtSubmit.Submit(_session, end);
-            if (++_frames == 1) VRModCore.Log($"[MimesisVR] First VR frame submitted ({count} layers).");
+            if (++_frames == 1) VRModCore.Log($"[MimesisVR] First VR frame submitted ({_layerCount} layers).");
+            if (rendered)
+            {
+                // The image as Unity sees it (not the flipped copy), from the eye the setting picks.
+                int m = MimesisVrExtras.MirrorRightEye ? 1 : 0;
+                MimesisVrExtras.MirrorToScreen(LegacyFlip ? _eyeOut[m] : _eyeRt[m], _eyes[m], _rig);
+            }
+        }
+
+        void AddLayer(IntPtr layer)
+        {
+            if (_layerCount < MaxLayers) Marshal.WriteIntPtr(_layerList, (int)_layerCount++ * IntPtr.Size, layer);
+        }
+
+        /// <summary>
+        /// One quad layer per overlay the Mimesis files fill, in drawing order (later on top), and
+        /// the same quads for the monitor's world view. Poses are rig-local, i.e. in the layer space.
+        /// </summary>
+        void SubmitQuads()
+        {
+            const ulong alpha = XrQuadLayer.FLAG_BLEND_SOURCE_ALPHA;
+            MimesisStream.BeginFrame();
+            Quad("Menu panel", MimesisVrExtras.PanelLayerActive, MimesisVrExtras.PanelOutput, MimesisVrExtras.PanelLocalPos, MimesisVrExtras.PanelLocalRot, MimesisVrExtras.PanelSize, MimesisVrExtras.PanelLayerFlags);
+            Quad("HUD", MimesisHud.Active && MimesisHud.OutputReady, MimesisHud.Output, MimesisHud.LocalPos, MimesisHud.LocalRot, MimesisHud.Size, alpha);
+            foreach (var s in MimesisHudSegments.All)
+            {
+                // DrawTex, when set, replaces the cut piece (the own wrist panel); either way only
+                // the used corner of the texture is shown.
+                bool own = s.DrawTex != null;
+                Quad("HUD " + s.Name, s.Active, own ? s.DrawTex : s.Tex, s.LocalPos, s.LocalRot, s.Size, alpha, own ? s.DrawW : s.W, own ? s.DrawH : s.H);
+            }
+            Quad("Watch screen", MimesisWatches.ScreenActive, MimesisWatches.ScreenTex, MimesisWatches.ScreenPos, MimesisWatches.ScreenRot, MimesisWatches.ScreenSize, alpha);
+            Quad("FPS counter", MimesisFps.Active, MimesisFps.Tex, MimesisFps.LocalPos, MimesisFps.LocalRot, MimesisFps.Size, alpha);
+            Quad("Settings gear", MimesisSettingsUI.GearActive, MimesisSettingsUI.GearTex, MimesisSettingsUI.GearPos, MimesisSettingsUI.GearRot, MimesisSettingsUI.GearSize, alpha);
+            Quad("Settings panel", MimesisSettingsUI.PanelActive, MimesisSettingsUI.RawTex, MimesisSettingsUI.PanelPos, MimesisSettingsUI.PanelRot, MimesisSettingsUI.PanelSize, alpha);
+            Quad("Laser", MimesisVrExtras.LaserLayerActive, MimesisVrExtras.LaserTex, MimesisVrExtras.LaserLocalPos, MimesisVrExtras.LaserLocalRot, MimesisVrExtras.LaserSize, alpha);
+        }
+
+        void Quad(string name, bool active, RenderTexture tex, Vector3 pos, Quaternion rot, Vector2 size, ulong flags, int w = 0, int h = 0)
+        {
+            if (!active || tex == null) return;
+            MimesisStream.Add(tex, pos, rot, size, w, h);
+            if (_layerCount >= MaxLayers) return;
+            if (!_quads.TryGetValue(name, out var q)) _quads[name] = q = new XrQuadLayer(name);
+            if (q.Submit(_session, _space, Dxgi(tex.graphicsFormat), tex, pos, rot, size, flags, w, h)) AddLayer(q.LayerPtr);
+        }
+
+        /// <summary>The swapchain format that matches a texture's, so the copy is a plain CopyResource.</summary>
+        static long Dxgi(GraphicsFormat f)
+        {
+            switch (f)
+            {
+                case GraphicsFormat.R8G8B8A8_UNorm: return 28;
+                case GraphicsFormat.R8G8B8A8_SRGB: return 29;
+                case GraphicsFormat.B8G8R8A8_UNorm: return 87;
+                default: return 91;   // B8G8R8A8_SRGB, what the mod's own textures use
+            }
         }
         int _renderFails;
 
@@ -389,10 +507,13 @@ namespace UnityVRMod.Features.VrVisualization
                 {
                     cam.clearFlags = game.clearFlags;
                     cam.backgroundColor = game.backgroundColor;
-                    cam.cullingMask = game.cullingMask;
+                    // The eyes add the VR-only layer the game camera leaves out.
+                    cam.cullingMask = game.cullingMask | MimesisVrExtras.VrOnlyLayerMask;
                     cam.nearClipPlane = game.nearClipPlane;
-                    cam.farClipPlane = game.farClipPlane;
+                    cam.farClipPlane = MimesisImage.DrawDistance > 0f ? MimesisImage.DrawDistance : game.farClipPlane;
                 }
+                var urp = cam.GetUniversalAdditionalCameraData();
+                if (urp != null) urp.renderPostProcessing = MimesisImage.EyePost;
                 var f = _views[i].fov;
                 float n = cam.nearClipPlane;
                 // The eye's own asymmetric frustum from the runtime's tangents.
@@ -407,15 +528,25 @@ namespace UnityVRMod.Features.VrVisualization
                     cam.targetTexture = _eyeOut[i];
                     GL.invertCulling = true;
                     try { cam.Render(); } finally { GL.invertCulling = false; }
+                    Composite(_eyeOut[i], f);
                 }
                 else
                 {
                     cam.projectionMatrix = proj;
                     cam.targetTexture = _eyeRt[i];
                     cam.Render();
+                    // Composited before the flip: both draw with Unity's top-left pixel origin.
+                    Composite(_eyeRt[i], f);
                     Graphics.Blit(_eyeRt[i], _eyeOut[i], new Vector2(1f, -1f), new Vector2(0f, 1f));
                 }
             }
+        }
+
+        /// <summary>Screen effects and the damage vignette go into each eye image.</summary>
+        static void Composite(RenderTexture eye, XrFovf f)
+        {
+            MimesisHud.CompositeFx(eye, f.angleLeft, f.angleRight, f.angleUp, f.angleDown);
+            MimesisWatches.CompositeDamage(eye);
         }
 
         void EnsureEyeTextures(int i)
@@ -465,11 +596,8 @@ namespace UnityVRMod.Features.VrVisualization
             return _projection;
         }
 
-        // --- Settings read by the core (phase 1: fixed) ------------------------------
-
-        static float EyeScale() => 1f;
-        static int Msaa => 1;
-        static bool LegacyFlip => false;
+        static int Msaa => Mathf.Clamp(MimesisVrExtras.MsaaSamples, 1, 8);
+        static bool LegacyFlip => MimesisVrExtras.LegacyFlip;
 
         // --- Shutdown ----------------------------------------------------------------
 
@@ -488,11 +616,15 @@ namespace UnityVRMod.Features.VrVisualization
                     EndSession();
                 }
                 RtSubmit.ResetFrame();
+                MimesisInput.VrActive = false;
+                MimesisInput.Controllers = null;
+                MimesisVrExtras.Teardown();
+                foreach (var q in _quads.Values) q.Dispose();
+                _quads.Clear();
                 _input?.Dispose(); _input = null;
+                DestroyEyeSwapchains();
                 for (int i = 0; i < 2; i++)
                 {
-                    if (_eyeSc[i] != 0) OpenXRAPI.xrDestroySwapchain(_eyeSc[i]);
-                    _eyeSc[i] = 0; _eyeImages[i].Clear();
                     if (_eyeRt[i] != null) { _eyeRt[i].Release(); UnityEngine.Object.Destroy(_eyeRt[i]); _eyeRt[i] = null; }
                     if (_eyeOut[i] != null) { _eyeOut[i].Release(); UnityEngine.Object.Destroy(_eyeOut[i]); _eyeOut[i] = null; }
                 }

@@ -13,9 +13,25 @@ namespace UnityEngine
     {
         public Canvas() { gameObject?.UseRectTransform(); }
 
-        public RenderMode renderMode { get; set; } = RenderMode.ScreenSpaceOverlay;
-        public Camera worldCamera { get; set; }
-        public float planeDistance { get; set; } = 100f;
+        RenderMode _mode = RenderMode.ScreenSpaceOverlay;
+        Camera _cam;
+        float _plane = 100f;
+
+        public RenderMode renderMode { get => _mode; set { _mode = value; Place(); } }
+        public Camera worldCamera { get => _cam; set { _cam = value; Place(); } }
+        public float planeDistance { get => _plane; set { _plane = value; Place(); } }
+
+        // As Unity keeps a Screen Space - Camera canvas: planeDistance ahead of its camera, facing
+        // it, one unit a pixel, scaled to fill the camera's view there.
+        void Place()
+        {
+            if (_mode != RenderMode.ScreenSpaceCamera || _cam == null || !(transform is RectTransform rt)) return;
+            float h = Mathf.Max(1, _cam.pixelHeight), s = 2f * _plane * Mathf.Tan(_cam.fieldOfView * 0.5f * Mathf.Deg2Rad) / h;
+            rt.SetPositionAndRotation(_cam.transform.position + _cam.transform.forward * _plane, _cam.transform.rotation);
+            rt.sizeDelta = new Vector2(_cam.pixelWidth, h);
+            rt.localScale = new Vector3(s, s, s);
+        }
+
         public int sortingOrder { get; set; }
 
         // Root when no parent object carries a Canvas.

@@ -1,0 +1,118 @@
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using Xunit;
+
+namespace MimesisVR.Tests
+{
+    /// <summary>The mod's jobs as the game stand-in sees them: controller input through the launcher,
+    /// the game's reactions in its "[game]" log lines.</summary>
+    public class GameTests
+    {
+        /// <summary>A press and release of a controller input on the given frame.</summary>
+        static string Click(int frame, string hand, string input, string on = "1", string off = "0") =>
+            $"{frame} {hand} {input} {on}\n{frame + 4} {hand} {input} {off}\n";
+
+        static string[] Lines(string log, string start) =>
+            log.Split('\n').Select(l => l.Trim()).Where(l => l.StartsWith(start)).ToArray();
+
+        [Fact]
+        public void BoundButtonReachesTheGameAndThePromptShowsItsVrLabel()
+        {
+            // The hand points away from the item and back, so the prompt shows again once VR runs.
+            string log = Launch.Run("20 right pose 0.2 1.3 -0.3 60 0 0\n30 right pose 0.2 1.3 -0.3 0 0 0\n"
+                + Click(40, "right", "squeeze/value"), 90);
+            Assert.Contains("[MimesisVR] Game input patches installed.", log);
+            // Interact is on the right grip: the prompt names it, and the grip picks the item up.
+            Assert.Contains("[game] prompt [RG] take Battery(Clone)", log);
+            Assert.Contains("[game] picked up Battery into slot 4", log);
+        }
+
+        [Fact]
+        public void StandardLayoutDrivesEachGameAction()
+        {
+            string script = Click(30, "right", "a/click") + Click(45, "left", "x/click") + Click(60, "left", "squeeze/value")
+                + Click(75, "right", "thumbstick/click") + Click(90, "left", "trigger/value") + Click(105, "right", "trigger/value")
+                + Click(130, "left", "y/click") + Click(145, "right", "b/click");
+            string log = Launch.Run(script, 170);
+            foreach (string reaction in new[]
+            {
+                "[game] jump", "[game] status screen shown", "[game] voice on", "[game] voice off", "[game] reload",
+                "[game] secondary action: Shovel", "[game] swing Shovel", "[game] emote wheel shown", "[game] dropped Shovel",
+            })
+                Assert.Contains(reaction, log);
+            // The wheel keeps the cursor captured in VR, so no menu panel opens for it.
+            Assert.DoesNotContain("[game] menu", log);
+        }
+
+        [Fact]
+        public void StickWalksWhereTheHeadTurnedTheBody()
+        {
+            // Yaw -90 turns the head to the right; the body follows it, and forward on the stick walks along +x.
+            string log = Launch.Run("20 head 0 1.6 0 -90 0 0\n40 left thumbstick 0 1\n130 left thumbstick 0 0\n", 160);
+            string last = Lines(log, "[game] avatar at").Last();
+            float[] n = last.Replace("[game] avatar at (", "").Replace(")", "").Replace(" yaw", ",")
+                .Split(',').Select(s => float.Parse(s.Trim(), CultureInfo.InvariantCulture)).ToArray();
+            Assert.InRange(n[3], 89f, 91f);
+            Assert.True(n[0] > 1.5f, last);
+            Assert.InRange(n[2], -0.2f, 0.2f);
+            Assert.Contains("[game] puppet: walk", log);
+        }
+
+        [Fact]
+        public void SwingingTheShovelHitsTheDummyAndTheHandFeelsIt()
+        {
+            // A fast forward jab of the right hand (0.3 m in one frame) is a swing.
+            string log = Launch.Run("40 right pose 0.2 1.3 -0.2 0 0 0\n41 right pose 0.2 1.3 -0.5 0 0 0\n", 120);
+            Assert.Contains("[MimesisVR] Swing: hit started", log);
+            Assert.Contains("[MimesisVR] Item action by hand", log);
+            Assert.Contains("[game] swing Shovel", log);
+            Assert.Contains("[game] hit result for actor 7: 1 target(s)", log);
+            Assert.Contains("[MimesisVR] Hit landed on 1 target(s)", log);
+            Assert.Contains("[xr] haptic right", log);
+        }
+
+        [Fact]
+        public void MenuIsSteppedByTheStickAndPressedWithAAndB()
+        {
+            string script = Click(30, "left", "menu/click")
+                + Click(50, "left", "thumbstick", "0 -1", "0 0")     // down: Settings
+                + Click(65, "right", "a/click")                     // opens Settings
+                + Click(80, "left", "thumbstick", "1 0", "0 0")      // right: Graphics
+                + Click(95, "right", "b/click")                     // back to the pause menu
+                + Click(110, "left", "menu/click");                 // leaves the menus
+            string log = Launch.Run(script, 140);
+            string[] game = Lines(log, "[game] menu");
+            Assert.Equal(new[]
+            {
+                "[game] menu PauseMenu opened, selected Resume", "[game] menu PauseMenu: selected Settings",
+                "[game] menu PauseMenu: pressed Settings", "[game] menu Settings opened, selected Sound",
+                "[game] menu Settings: selected Graphics", "[game] menu Settings: back", "[game] menu Settings closed",
+                "[game] menu PauseMenu closed",
+            }, game);
+            Assert.Contains("[MimesisVR] Game menu: menus closed by the menu button.", log);
+            Assert.EndsWith("[game] cursor captured (Locked)", Lines(log, "[game] cursor").Last());
+        }
+
+        [Fact]
+        public void TurnStickUpAndDownSwitchesTheSlot()
+        {
+            string log = Launch.Run(Click(40, "right", "thumbstick", "0 -1", "0 0") + Click(60, "right", "thumbstick", "0 -1", "0 0")
+                + Click(80, "right", "thumbstick", "0 1", "0 0"), 100);
+            Assert.Equal(new[] { "[game] slot 2: Flashlight", "[game] slot 3: Scrap", "[game] slot 2: Flashlight" },
+                Lines(log, "[game] slot"));
+        }
+
+        [Fact]
+        public void OtherGraphicsApiWritesBootConfigAndKeepsVrOff()
+        {
+            string game = Launch.NewGameDir();
+            string log = Launch.Run("", 10, game, "--gfx", "Vulkan");
+            Assert.Contains("VR needs Direct3D 11", log);
+            Assert.Contains("force-d3d11=1", File.ReadAllText(Path.Combine(game, "MIMESIS_Data", "boot.config")));
+            Assert.DoesNotContain("[xr] session", log);
+            // A second start finds the line already there and asks for the launch option instead.
+            Assert.Contains("-force-d3d11", Launch.Run("", 5, game, "--gfx", "Vulkan"));
+        }
+    }
+}
