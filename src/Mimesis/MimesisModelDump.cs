@@ -199,10 +199,10 @@ namespace UnityVRMod.Mimesis
         private static void WriteObj(Mesh m, string file)
         {
             var sb = new StringBuilder();
-            foreach (var v in m.vertices) sb.AppendLine(string.Format("v {0:F5} {1:F5} {2:F5}", -v.x, v.y, v.z));
+            foreach (var v in m.vertices) sb.AppendLine(string.Format(System.Globalization.CultureInfo.InvariantCulture, "v {0:F5} {1:F5} {2:F5}", -v.x, v.y, v.z));
             var uvs = m.uv;
-            foreach (var u in uvs) sb.AppendLine(string.Format("vt {0:F5} {1:F5}", u.x, u.y));
-            foreach (var n in m.normals) sb.AppendLine(string.Format("vn {0:F5} {1:F5} {2:F5}", -n.x, n.y, n.z));
+            foreach (var u in uvs) sb.AppendLine(string.Format(System.Globalization.CultureInfo.InvariantCulture, "vt {0:F5} {1:F5}", u.x, u.y));
+            foreach (var n in m.normals) sb.AppendLine(string.Format(System.Globalization.CultureInfo.InvariantCulture, "vn {0:F5} {1:F5} {2:F5}", -n.x, n.y, n.z));
             // vt lines are written whenever there are any UVs, but faces reference them only when
             // there is exactly one UV per vertex.
             bool hasUv = uvs != null && uvs.Length == m.vertexCount;

@@ -107,7 +107,11 @@ namespace GameStandIn
         private static InventoryItem Item(string name, ItemMasterInfo info, Transform parent)
         {
             Transform t = Child(parent, name + "(Clone)", Vector3.zero);
-            Child(t, "Model", new Vector3(0f, 0f, 0.3f));
+            // A small textured box for a model, as the item's renderer that the mod's item dump writes out.
+            Transform model = Child(t, "Model", new Vector3(0f, 0f, 0.3f));
+            model.gameObject.AddComponent<MeshFilter>().sharedMesh = Mesh.Primitive(PrimitiveType.Cube);
+            model.gameObject.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Universal Render Pipeline/Lit"))
+                { name = name, mainTexture = new Texture2D(4, 4, TextureFormat.RGBA32, false) { name = name + "_albedo" } };
             return new InventoryItem(name, info, t.gameObject);
         }
 

@@ -37,7 +37,13 @@ namespace UnityEngine
     public static partial class Graphics
     {
         public static void Blit(Texture source, RenderTexture dest) { }
-        public static void Blit(Texture source, RenderTexture dest, Vector2 scale, Vector2 offset) { }
+        static bool s_window;
+
+        // A null target is the game window (the monitor); the first picture put there is logged.
+        public static void Blit(Texture source, RenderTexture dest, Vector2 scale, Vector2 offset)
+        {
+            if (dest == null && !s_window) { s_window = true; System.Console.WriteLine($"[window] first picture: {source?.width}x{source?.height}"); }
+        }
         public static void CopyTexture(Texture src, Texture dst) { }
         public static void CopyTexture(Texture src, int srcElement, int srcMip, int srcX, int srcY, int srcWidth, int srcHeight,
             Texture dst, int dstElement, int dstMip, int dstX, int dstY) { }
