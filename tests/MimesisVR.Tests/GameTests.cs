@@ -2,6 +2,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using Xunit;
+using static MimesisVR.Tests.Script;
 
 namespace MimesisVR.Tests
 {
@@ -9,10 +10,6 @@ namespace MimesisVR.Tests
     /// the game's reactions in its "[game]" log lines.</summary>
     public class GameTests
     {
-        /// <summary>A press and release of a controller input on the given frame.</summary>
-        static string Click(int frame, string hand, string input, string on = "1", string off = "0") =>
-            $"{frame} {hand} {input} {on}\n{frame + 4} {hand} {input} {off}\n";
-
         static string[] Lines(string log, string start) =>
             log.Split('\n').Select(l => l.Trim()).Where(l => l.StartsWith(start)).ToArray();
 
@@ -21,7 +18,7 @@ namespace MimesisVR.Tests
         {
             // The hand points away from the item and back, so the prompt shows again once VR runs.
             string log = Launch.Run("20 right pose 0.2 1.3 -0.3 60 0 0\n30 right pose 0.2 1.3 -0.3 0 0 0\n"
-                + Click(40, "right", "squeeze/value"), 90);
+                + Press(40, "right", "squeeze/value"), 90);
             Assert.Contains("[MimesisVR] Game input patches installed.", log);
             // Interact is on the right grip: the prompt names it, and the grip picks the item up.
             Assert.Contains("[game] prompt [RG] take Battery(Clone)", log);
@@ -31,9 +28,9 @@ namespace MimesisVR.Tests
         [Fact]
         public void StandardLayoutDrivesEachGameAction()
         {
-            string script = Click(30, "right", "a/click") + Click(45, "left", "x/click") + Click(60, "left", "squeeze/value")
-                + Click(75, "right", "thumbstick/click") + Click(90, "left", "trigger/value") + Click(105, "right", "trigger/value")
-                + Click(130, "left", "y/click") + Click(145, "right", "b/click");
+            string script = Press(30, "right", "a/click") + Press(45, "left", "x/click") + Press(60, "left", "squeeze/value")
+                + Press(75, "right", "thumbstick/click") + Press(90, "left", "trigger/value") + Press(105, "right", "trigger/value")
+                + Press(130, "left", "y/click") + Press(145, "right", "b/click");
             string log = Launch.Run(script, 170);
             foreach (string reaction in new[]
             {
@@ -75,12 +72,13 @@ namespace MimesisVR.Tests
         [Fact]
         public void MenuIsSteppedByTheStickAndPressedWithAAndB()
         {
-            string script = Click(30, "left", "menu/click")
-                + Click(50, "left", "thumbstick", "0 -1", "0 0")     // down: Settings
-                + Click(65, "right", "a/click")                     // opens Settings
-                + Click(80, "left", "thumbstick", "1 0", "0 0")      // right: Graphics
-                + Click(95, "right", "b/click")                     // back to the pause menu
-                + Click(110, "left", "menu/click");                 // leaves the menus
+            string script = Press(30, "left", "menu/click")
+                // Down: Settings; eased to 0.5 and pushed again it stays latched, at 0.3 it re-arms.
+                + "50 left thumbstick 0 -1\n54 left thumbstick 0 -0.5\n58 left thumbstick 0 -1\n62 left thumbstick 0 -0.3\n"
+                + Press(65, "right", "a/click")                     // opens Settings
+                + Press(80, "left", "thumbstick", "1 0", "0 0")      // right: Graphics
+                + Press(95, "right", "b/click")                     // back to the pause menu
+                + Press(110, "left", "menu/click");                 // leaves the menus
             string log = Launch.Run(script, 140);
             string[] game = Lines(log, "[game] menu");
             Assert.Equal(new[]
@@ -95,24 +93,31 @@ namespace MimesisVR.Tests
         }
 
         [Fact]
-        public void TurnStickUpAndDownSwitchesTheSlot()
+        public void TurnStickSwitchesTheSlotAndSnapsOncePerPush()
         {
-            string log = Launch.Run(Click(40, "right", "thumbstick", "0 -1", "0 0") + Click(60, "right", "thumbstick", "0 -1", "0 0")
-                + Click(80, "right", "thumbstick", "0 1", "0 0"), 100);
+            // Snap: pushed, eased to 0.5 (still latched), pushed again, at 0.3 re-armed, pushed: two snaps.
+            string log = Launch.Run(Stick(40, "0 -1") + Stick(60, "0 -1") + Stick(80, "0 1") + "100 right thumbstick 1 0\n"
+                + "105 right thumbstick 0.5 0\n110 right thumbstick 1 0\n115 right thumbstick 0.3 0\n120 right thumbstick 1 0\n125 right thumbstick 0 0\n", 160);
             Assert.Equal(new[] { "[game] slot 2: Flashlight", "[game] slot 3: Scrap", "[game] slot 2: Flashlight" },
                 Lines(log, "[game] slot"));
+            Assert.EndsWith("yaw 90.00", Lines(log, "[game] avatar at").Last());
         }
 
         [Fact]
         public void OtherGraphicsApiWritesBootConfigAndKeepsVrOff()
         {
             string game = Launch.NewGameDir();
-            string log = Launch.Run("", 10, game, "--gfx", "Vulkan");
+            string[] vulkan = { "--gfx", "Vulkan" };
+            string log = Launch.Run("", 10, game, vulkan);
+            string boot = Path.Combine(game, "MIMESIS_Data", "boot.config");
             Assert.Contains("VR needs Direct3D 11", log);
-            Assert.Contains("force-d3d11=1", File.ReadAllText(Path.Combine(game, "MIMESIS_Data", "boot.config")));
+            Assert.Contains("force-d3d11=1", File.ReadAllText(boot));
             Assert.DoesNotContain("[xr] session", log);
-            // A second start finds the line already there and asks for the launch option instead.
-            Assert.Contains("-force-d3d11", Launch.Run("", 5, game, "--gfx", "Vulkan"));
+            // A second start finds a force-d3d11 line (any value, case or indent), leaves the file
+            // as it is and asks for the launch option instead.
+            File.WriteAllText(boot, "a=1\n  Force-D3D11=0");
+            Assert.Contains("-force-d3d11", Launch.Run("", 5, game, vulkan));
+            Assert.Equal("a=1\n  Force-D3D11=0", File.ReadAllText(boot));
         }
     }
 }

@@ -1,43 +1,19 @@
-using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
+using static MimesisVR.Tests.Script;
 
 namespace MimesisVR.Tests
 {
     /// <summary>
     /// The mod's jobs run through the launcher, one short test each, and the settings rules they rest
-    /// on. The settings panel is worked as in SettingsUiTests: the gear beside the left hand
-    /// (GearPlace 0) is pressed with the right hand, tabs and rows are pointed at with the right aim.
+    /// on; the settings panel is worked as Script describes.
     /// </summary>
     public class JobTests
     {
-        const string Gear0 = "[watchR]\nGearPlace = 0\n";
-        const string OpenGear = "20 left pose 0 1.3 -0.3 0 0 0\n30 right pose 0 1.46 -0.35 0 0 0\n";
         // The right hand turned up and away from the panel, so the ray points at nothing.
         static string Away(int f) => $"{f} right pose 0.2 1.3 -0.3 0 60 0\n";
-        static string Aim(int f, float x, float y) => string.Format(CultureInfo.InvariantCulture,
-            "{0} right pose {1:F4} {2:F4} -0.2 0 0 0\n", f, (x / 1024f - 0.5f) * 0.8f, 1.48f + (0.5f - y / 768f) * 0.6f);
-        static string Press(int f, string hand, string input, string on = "1", string off = "0") => $"{f} {hand} {input} {on}\n{f + 3} {hand} {input} {off}\n";
-        static string Trigger(int f) => Press(f, "right", "trigger/value");
-        static string Stick(int f, string xy) => Press(f, "right", "thumbstick", xy, "0 0");
-        static string Tab(int f, int i) => Aim(f, 128, 86 + 48 * i) + Trigger(f + 2);
-        static string Row(int f, int k) => Aim(f, 636, 84 + 44 * k);
-
-        static string Dir(string game) => Path.Combine(game, "UserData", "MimesisVR");
-        static string CfgOf(string game) => File.ReadAllText(Path.Combine(Dir(game), "MimesisVR.cfg"));
-
-        /// <summary>A run in a new game folder whose settings file starts as <paramref name="cfg"/>.</summary>
-        static string Run(string cfg, string script, int frames, out string game)
-        {
-            game = Launch.NewGameDir();
-            Directory.CreateDirectory(Dir(game));
-            File.WriteAllText(Path.Combine(Dir(game), "MimesisVR.cfg"), cfg);
-            return Launch.Run(script, frames, game);
-        }
-
-        static string[] Panels(string log) => log.Split('\n').Where(l => l.Contains("Settings panel: ")).ToArray();
 
         [Fact]
         public void SettingsFileGetsEveryKeyAndAChangeIsThereOnTheNextRun()
@@ -45,7 +21,7 @@ namespace MimesisVR.Tests
             // F1 turns the headset view on the monitor off; the file is written when the game quits.
             string log = Run(Gear0, "20 key F1\n", 40, out string game);
             Assert.Contains("[MimesisVR] Mirror to monitor: False", log);
-            string cfg = CfgOf(game);
+            string cfg = Cfg(game);
             foreach (string s in new[] { "General", "controls", "binds", "hands", "ui", "watchL", "watchR", "video", "perf", "comfort", "service", "items" })
                 Assert.Contains($"[{s}]", cfg);
             Assert.Contains("Mirror = 0", cfg);
@@ -73,7 +49,7 @@ namespace MimesisVR.Tests
             string flash = Panels(afterFlash).First(), shovel = Panels(afterFlash.Substring(afterFlash.IndexOf("In hand 'Shovel'"))).First();
             Assert.Matches("Item in hand: back/forward = -?0 cm$", flash.TrimEnd());
             Assert.EndsWith("Item in hand: back/forward = +1 cm", shovel.TrimEnd());
-            Assert.Contains("Grips = Shovel=0,0,0.01,0,0,0;", CfgOf(game));
+            Assert.Contains("Grips = Shovel=0,0,0.01,0,0,0;", Cfg(game));
         }
 
         [Fact]
@@ -104,7 +80,7 @@ namespace MimesisVR.Tests
             Assert.Contains("[MimesisVR] Eye resolution 1152x1267 (render scale 0.80).", log);
             Assert.Contains("[MimesisVR] Shadow distance 38 (game 50)", log);
             Assert.Contains("[MimesisVR] Shadow map 1024 (game 2048)", log);
-            Assert.Contains("RenderScale2 = 8", CfgOf(game));
+            Assert.Contains("RenderScale2 = 8", Cfg(game));
         }
 
         [Fact]
@@ -114,7 +90,7 @@ namespace MimesisVR.Tests
             int on = log.IndexOf("[MimesisVR] Mirror to monitor: True");
             Assert.True(on > 0, log);
             Assert.True(log.IndexOf("[window] first picture: 1440x1584") > on);
-            Assert.Contains("Mirror = 1", CfgOf(game));
+            Assert.Contains("Mirror = 1", Cfg(game));
         }
 
         [Fact]
@@ -139,7 +115,7 @@ namespace MimesisVR.Tests
             Assert.Contains("\n@ Controls\n= \n", text);
             File.WriteAllText(Path.Combine(Dir(game), "Lang", "de.txt"), text
                 .Replace("@ Controls\n= ", "@ Controls\n= Steuerung").Replace("@ Turning\n= ", "@ Turning\n= Drehen"));
-            File.WriteAllText(Path.Combine(Dir(game), "MimesisVR.cfg"), CfgOf(game).Replace("LanguageCode = auto", "LanguageCode = de"));
+            File.WriteAllText(Path.Combine(Dir(game), "MimesisVR.cfg"), Cfg(game).Replace("LanguageCode = auto", "LanguageCode = de"));
 
             log = Launch.Run(OpenGear, 50, game);
             Assert.Contains("[MimesisVR] Language file de.txt: 2 lines (new language).", log);
@@ -152,7 +128,7 @@ namespace MimesisVR.Tests
         {
             // Out of range, unreadable, an old key (SnapAngle index 4 = 90°) and a later good line.
             string log = Run("[controls]\nTurnMode = 7\nDeadzone2 = fast\nSnapAngle = 4\n[perf]\nRenderScale2 = 8\n", "", 20, out string game);
-            string cfg = CfgOf(game);
+            string cfg = Cfg(game);
             Assert.Contains("TurnMode = 1", cfg);
             Assert.Contains("Deadzone2 = 3", cfg);
             Assert.Contains("[MimesisVR] Setting SnapAngle -> SnapAngle2: kept value 90", log);
@@ -167,7 +143,7 @@ namespace MimesisVR.Tests
             string log = Run("[General]\nLanguage = 1\n", "", 5, out string game);
             Assert.Contains("[MimesisVR] Language setting carried over: ru.", log);
             Assert.Contains("language ru -> ru", log);
-            Assert.Contains("LanguageCode = ru", CfgOf(game));
+            Assert.Contains("LanguageCode = ru", Cfg(game));
         }
     }
 }

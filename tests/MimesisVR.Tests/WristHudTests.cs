@@ -1,8 +1,8 @@
 using System.Globalization;
-using System.IO;
 using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
+using static MimesisVR.Tests.Script;
 
 namespace MimesisVR.Tests
 {
@@ -12,14 +12,6 @@ namespace MimesisVR.Tests
         // The tuned defaults put the panel on the forearm; these runs keep it above the left controller.
         const string Controller = "[ui]\nWristPanelMount = 0\n";
         static readonly Vector3 Head = new Vector3(0f, 1.6f, 0f);
-
-        static string Run(string cfg, string script, int frames = 90)
-        {
-            string game = Launch.NewGameDir();
-            Directory.CreateDirectory(Path.Combine(game, "UserData", "MimesisVR"));
-            File.WriteAllText(Path.Combine(game, "UserData", "MimesisVR", "MimesisVR.cfg"), cfg);
-            return Launch.Run(script, frames, game);
-        }
 
         /// <summary>The first "Wrist panel shown" line: texture px, size m, centre (rig-local), cells.</summary>
         static Match Shown(string log)
@@ -55,7 +47,7 @@ namespace MimesisVR.Tests
         [Fact]
         public void ShowsTheLevelsItemsInTheirSlotsWithTheirNumbers()
         {
-            string log = Run(Controller, "");
+            string log = Run(Controller, "", 90, out _);
             Match m = Shown(log);
             Assert.Equal("above the left controller", m.Groups["where"].Value);
             Assert.Matches(@"^ \[1 Shovel \* @\d+,\d+\] \[2 Flashlight @\d+,\d+\] \[3 Scrap @\d+,\d+\] \[4 - @\d+,\d+\]", m.Groups["cells"].Value);
@@ -66,7 +58,7 @@ namespace MimesisVR.Tests
         [Fact]
         public void FollowsTheCurrentSlot()
         {
-            string log = Run(Controller, "60 key Alpha3\n");
+            string log = Run(Controller, "60 key Alpha3\n", 90, out _);
             int at = log.IndexOf("[game] slot 3: Scrap");
             Assert.True(at >= 0, log);
             Assert.Matches(@"\[1 Shovel @[^\]]+\] \[2 Flashlight @[^\]]+\] \[3 Scrap \* @", Shown(log.Substring(at)).Groups["cells"].Value);
@@ -77,9 +69,7 @@ namespace MimesisVR.Tests
         {
             // Forearm by default. The settings gear beside the left hand opens the panel; the
             // Interface tab, its bottom row pointed at, two rows down to "attached to", stick left.
-            string log = Run("[watchR]\nGearPlace = 0\n", "20 left pose 0 1.3 -0.3 0 0 0\n30 right pose 0 1.46 -0.35 0 0 0\n"
-                + "40 right pose -0.3 1.6003 -0.2 0 0 0\n42 right trigger/value 1\n45 right trigger/value 0\n50 right pose 0.0969 1.3706 -0.2 0 0 0\n"
-                + "60 right thumbstick 0 -1\n63 right thumbstick 0 0\n66 right thumbstick 0 -1\n69 right thumbstick 0 0\n75 right thumbstick -1 0\n78 right thumbstick 0 0\n", 100);
+            string log = Run(Gear0, OpenGear + Tab(40, 3) + Row(50, 10) + Stick(60, "0 -1") + Stick(66, "0 -1") + Stick(75, "-1 0"), 100, out _);
             int watch = log.IndexOf("Wrist panel shown on the left watch"), back = log.IndexOf("[MimesisVR] Setting WristPanelMount = Controller");
             Assert.True(watch >= 0 && back > watch, log);
             Assert.Contains("[MimesisVR] Wrist panel: on, above the left controller.", log.Substring(back));
@@ -90,7 +80,7 @@ namespace MimesisVR.Tests
         public void FadesByGaze()
         {
             // Looking at the left hand, a hand above the controller, then ahead again.
-            string log = Run(Controller, $"40 head {Pose(Head, new Vector3(-0.2f, -0.1f, 0.3f))}\n70 head 0 1.6 0 0 0 0\n", 110);
+            string log = Run(Controller, $"40 head {Pose(Head, new Vector3(-0.2f, -0.1f, 0.3f))}\n70 head 0 1.6 0 0 0 0\n", 110, out _);
             int idle = log.IndexOf("Wrist panel: not looked at"), seen = log.IndexOf("Wrist panel: looked at, fully shown.");
             Assert.True(idle >= 0 && seen > idle && log.LastIndexOf("Wrist panel: not looked at") > seen, log);
         }
@@ -99,13 +89,13 @@ namespace MimesisVR.Tests
         public void SlotAtUvAndGearCellAgreeWithTheDrawing()
         {
             const string cfg = Controller + "[watchR]\nGearPlace = 4\n";
-            Match m = Shown(Run(cfg, ""));
+            Match m = Shown(Run(cfg, "", 90, out _));
             var slot2 = Regex.Match(m.Value, @"\[2 Flashlight @(\d+),(\d+)\]");
             var gear = Regex.Match(m.Value, @"gear @(\d+),(\d+) 88 px");
             Assert.True(slot2.Success && gear.Success, m.Value);
             Vector3 cell = OnPanel(m, slot2.Groups[1].Value, slot2.Groups[2].Value);
             // The right ray from the eyes through slot 2, then the right hand's tip on the gear.
-            string log = Run(cfg, $"1 right aim/pose {Pose(Head, cell - Head)}\n40 right aim/pose {Pose(OnPanel(m, gear.Groups[1].Value, gear.Groups[2].Value), Vector3.forward)}\n");
+            string log = Run(cfg, $"1 right aim/pose {Pose(Head, cell - Head)}\n40 right aim/pose {Pose(OnPanel(m, gear.Groups[1].Value, gear.Groups[2].Value), Vector3.forward)}\n", 90, out _);
             Assert.Contains("[MimesisVR] Wrist panel: pointing at slot 2 (cell 1).", log);
             Assert.Contains("[MimesisVR] Settings opened", log);
         }

@@ -75,5 +75,16 @@ namespace MimesisVR.Tests
             Assert.Contains("[gfx] first DirectCopyResource (non-null dst, non-null src)", log);
             Assert.Matches(@"\[xr\] frame 1: \d+ layers", log);
         }
+
+        [Fact]
+        public void WithoutAHeadsetVrStaysOffAndTheGameStillRunsAndQuits()
+        {
+            string log = Launch.Run("60 key Alpha3\n", 90, env: ("XR_RUNTIME_JSON", "/nonexistent/openxr.json"));
+            // One try, one error saying why; the game takes its keys and ends its frames.
+            Assert.Contains("xrCreateInstance (no OpenXR runtime", Assert.Single(log.Split('\n'), l => l.StartsWith("[Error]")));
+            Assert.DoesNotContain("[xr]", log);
+            Assert.Contains("[game] slot 3: Scrap", log);
+            Assert.Contains("[Launcher] Quit after 90 frames", log);
+        }
     }
 }
