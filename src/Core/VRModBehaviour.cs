@@ -15,7 +15,8 @@ namespace UnityVRMod.Core
 	public class VRModBehaviour : MonoBehaviour
 	{
 		public static VRModBehaviour Instance;
-		internal static VrCameraSetup_CoreOpenXR Vr;
+		// Static, so the per-frame lambdas below capture nothing and are not allocated anew.
+		private static VrCameraSetup_CoreOpenXR _vr;
 		// One attempt: a missing headset or runtime is logged once, not every frame.
 		private bool _vrTried;
 		private int _errors;
@@ -34,20 +35,20 @@ namespace UnityVRMod.Core
 		{
 			// MimesisBinds.CheckD3D11 ran at start: on another graphics API the session could not be
 			// made, and the notice tells the player how to switch.
-			if (Vr == null && !_vrTried && Camera.main != null && !MimesisBinds.D3D11Missing)
+			if (!_vrTried && Camera.main != null && !MimesisBinds.D3D11Missing)
 			{
 				_vrTried = true;
 				var vr = new VrCameraSetup_CoreOpenXR();
-				if (vr.Start(Camera.main)) Vr = vr;
+				if (vr.Start(Camera.main)) _vr = vr;
 			}
-			Guard(() => Vr?.Update(), "update");
+			Guard(() => _vr?.Update(), "update");
 			// Writes back what changed elsewhere (keys, wrist controls); throttled inside.
 			Guard(MimesisSettings.Sync, "settings sync");
 		}
 
 		private void LateUpdate()
 		{
-			Guard(() => Vr?.LateUpdate(), "late update");
+			Guard(() => _vr?.RefollowNow(), "late update");
 		}
 
 		private IEnumerator EndOfFrame()
@@ -56,7 +57,7 @@ namespace UnityVRMod.Core
 			while (true)
 			{
 				yield return wait;
-				Guard(() => Vr?.EndOfFrame(), "end of frame");
+				Guard(() => _vr?.EndOfFrame(), "end of frame");
 			}
 		}
 
@@ -71,9 +72,8 @@ namespace UnityVRMod.Core
 		{
 			// The settings are written first, so a failing VR shutdown cannot lose them.
 			Guard(MimesisSettings.SyncNow, "settings save");
-			if (Vr == null) return;
-			Vr.Shutdown();
-			Vr = null;
+			_vr?.Shutdown();
+			_vr = null;
 		}
 	}
 }

@@ -83,9 +83,8 @@ namespace UnityVRMod.Mimesis
                 // Without a valid aim (menu open, hand not tracked) the gaze stays. Other actors
                 // keep the game's result.
                 if (!ByHand || !MimesisInput.VrActive || !MimesisInput.AimValid) return;
-                if (__instance == null || !__instance.AmIAvatar()) return;
+                if (!__instance.AmIAvatar()) return;
                 Vector3 dir = MimesisInput.AimDir;
-                if (dir.sqrMagnitude < 1e-6f) return;
                 __result.pos = MimesisInput.AimOrigin;
                 // The game reads the angle back as Euler degrees: pitch and yaw of the aim, no roll.
                 __result.angle = Quaternion.LookRotation(dir).eulerAngles;

@@ -21,15 +21,13 @@ namespace UnityVRMod.Mimesis
         private const int First = 10000;
         private const int Last = 10008;
 
-        private static AccessTools.FieldRef<InputManager, Dictionary<InputAction, InputManager.ActionState>> _states;
         private static int _logged;
 
         public static void Install(Harmony h)
         {
             try
             {
-                _states = AccessTools
-                    .FieldRefAccess<InputManager, Dictionary<InputAction, InputManager.ActionState>>("states");
+                // MimesisInput.Install made the ref to the game's states before calling this.
                 MethodInfo update = AccessTools.Method(typeof(InputManager), "Update");
                 // The prefix makes the states before MimesisInput's postfix ORs into them. This
                 // postfix goes last, so it sees the presses of this frame.
@@ -48,18 +46,16 @@ namespace UnityVRMod.Mimesis
         {
             try
             {
-                Dictionary<InputAction, InputManager.ActionState> st = _states(__instance);
+                Dictionary<InputAction, InputManager.ActionState> st = MimesisInput._statesRef(__instance);
                 if (st == null) return;
                 // The game reads no key for these, so nothing of its own clears them: each frame
                 // starts them released.
                 for (int i = First; i <= Last; i++)
                 {
-                    if (!st.TryGetValue((InputAction)i, out InputManager.ActionState s) || s == null)
-                    {
+                    if (st.TryGetValue((InputAction)i, out InputManager.ActionState s))
+                        s.isPressed = s.wasPressedThisFrame = s.wasRelesedThisFrame = false;
+                    else
                         st[(InputAction)i] = new InputManager.ActionState();
-                        continue;
-                    }
-                    s.isPressed = s.wasPressedThisFrame = s.wasRelesedThisFrame = false;
                 }
             }
             catch (Exception ex)
@@ -73,7 +69,7 @@ namespace UnityVRMod.Mimesis
             if (!MimesisInput.VrActive) return;
             try
             {
-                Dictionary<InputAction, InputManager.ActionState> st = _states(__instance);
+                Dictionary<InputAction, InputManager.ActionState> st = MimesisInput._statesRef(__instance);
                 UIManager ui = Hub.s != null ? Hub.s.uiman : null;
                 if (st == null || ui == null) return;
 
@@ -114,10 +110,10 @@ namespace UnityVRMod.Mimesis
             }
         }
 
+        // Only the prefix makes these states, so none is null.
         private static bool Pressed(Dictionary<InputAction, InputManager.ActionState> st, int action)
         {
-            return st.TryGetValue((InputAction)action, out InputManager.ActionState s) && s != null &&
-                   s.wasPressedThisFrame;
+            return st.TryGetValue((InputAction)action, out InputManager.ActionState s) && s.wasPressedThisFrame;
         }
 
         private static void Note(string what)

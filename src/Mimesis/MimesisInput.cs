@@ -73,7 +73,7 @@ namespace UnityVRMod.Mimesis
         private static bool _slotLatched;
         private static bool _runToggle;
         private static bool _uiMoveLatched;
-        private static AccessTools.FieldRef<InputManager, Dictionary<InputAction, InputManager.ActionState>> _statesRef;
+        internal static AccessTools.FieldRef<InputManager, Dictionary<InputAction, InputManager.ActionState>> _statesRef;
 
         public static bool ForcePanel;
 

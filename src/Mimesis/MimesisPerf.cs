@@ -20,15 +20,13 @@ namespace UnityVRMod.Mimesis
         static int _frames;
         static float _next;
 
-        static double Ms(long ticks) => ticks * 1000.0 / Stopwatch.Frequency;
-
         public static void LapStart()
         {
             _lap = Stopwatch.GetTimestamp();
             _frames++;
             if (Time.unscaledTime < _next) return;
-            // The first call only arms the window, so the first report covers a full 5 s.
-            if (_next > 0f && MimesisSettings.DebugTools && _frames > 1)
+            // The first call only arms the window, so the first report covers a full 5 s (and n ≥ 1).
+            if (_next > 0f && MimesisSettings.DebugTools)
             {
                 int n = _frames - 1;
                 VRModCore.Log($"[MimesisVR] Perf ({n} frames): hand bars {_sum[0] / n:F2} ms, panel/HUD/watches {_sum[1] / n:F2} ms, " +
@@ -43,7 +41,7 @@ namespace UnityVRMod.Mimesis
         public static void Lap(int i)
         {
             long now = Stopwatch.GetTimestamp();
-            if ((uint)i < 3) _sum[i] += Ms(now - _lap);
+            _sum[i] += (now - _lap) * 1000.0 / Stopwatch.Frequency;
             _lap = now;
         }
 

@@ -5,7 +5,6 @@ using HarmonyLib;
 using Mimic.Actors;
 using UnityEngine;
 using UnityEngine.Experimental.Rendering;
-using UnityEngine.Rendering;
 using UnityVRMod.Core;
 using UnityVRMod.Features.VRVisualization.OpenXR;
 
@@ -26,7 +25,7 @@ namespace UnityVRMod.Mimesis
             public static bool OnForearm;
 
             /// <summary>One drawn slot. Px is in panel pixels, from the top-left corner.</summary>
-            public sealed class Cell
+            private sealed class Cell
             {
                 public int Slot;
                 public string Number;
@@ -34,19 +33,19 @@ namespace UnityVRMod.Mimesis
                 public string Item;
                 public bool Bag;
                 public Rect Px;
-                internal Sprite Pic;
+                public Sprite Pic;
             }
 
             /// <summary>
             /// What the panel drew last, in drawing order. The log reads it too, since a plain engine
             /// draws nothing. Current and Hover index into Cells, -1 for none.
             /// </summary>
-            public static readonly List<Cell> Cells = new List<Cell>();
-            public static int Current = -1, Hover = -1;
+            private static readonly List<Cell> Cells = new List<Cell>();
+            private static int Current = -1, Hover = -1;
             /// <summary>The settings gear's own cell (GearPlace 4) or corner (5); empty otherwise.</summary>
-            public static Rect GearPx;
-            public static int TexW, TexH;
-            public static float Alpha;
+            private static Rect GearPx;
+            private static int TexW, TexH;
+            private static float Alpha;
 
             // Panel pixels.
             private const float CellPx = 88f, GapPx = 8f, PadPx = 10f;
@@ -61,7 +60,7 @@ namespace UnityVRMod.Mimesis
             private static float _scale = 1f;
             private static bool _onWatch;
             private static RenderTexture _draw, _out;
-            private static Material _mat, _pic;
+            private static Material _pic;
             private static bool _linear;
             private static int _mode = -1, _logged, _hoverLogged = -1, _lookLogged = -1;
 
@@ -178,11 +177,11 @@ namespace UnityVRMod.Mimesis
                 size = 0f;
                 // The gear fades with the panel when the panel shows by looking.
                 byLook = LookToShow;
-                int place = MimesisWatches.GearPlace;
-                if (!Active || (place != 4 && place != 5) || GearPx.width <= 0f || TexW <= 0) return false;
+                // GearPx is empty unless GearPlace is 4 or 5, the places MimesisWatches asks for this with.
+                if (!Active || GearPx.width <= 0f) return false;
                 float k = _size.x / TexW;
                 // 80 % of its own cell, so the cell's frame stays visible round it.
-                size = GearPx.width * k * (place == 4 ? 0.8f : 1f);
+                size = GearPx.width * k * (MimesisWatches.GearPlace == 4 ? 0.8f : 1f);
                 // 1 mm in front of the panel, which faces away from the eyes along +z.
                 pos = _pos + _rot * new Vector3((GearPx.x + GearPx.width * 0.5f - TexW * 0.5f) * k, (TexH * 0.5f - GearPx.y - GearPx.height * 0.5f) * k, -0.001f);
                 return true;
@@ -299,16 +298,10 @@ namespace UnityVRMod.Mimesis
             /// <summary>The slot under the right hand's aim ray on a panel; -1 while the settings own the ray.</summary>
             private static int Point(XrControllerInput input, Vector3 pos, Quaternion rot, Vector2 size, Func<float, float, int> slotAt)
             {
-                if (input == null || !input.Ready || !input.RightPoseValid || Open || size.x <= 0f || size.y <= 0f) return -1;
-                Vector3 n = rot * Vector3.forward;
-                Vector3 d = input.RightAimRot * Vector3.forward;
-                float den = Vector3.Dot(d, n);
-                if (Mathf.Abs(den) < 1e-4f) return -1;
-                float t = Vector3.Dot(pos - input.RightAimPos, n) / den;
+                if (input == null || !input.Ready || !input.RightPoseValid || Open) return -1;
                 // Behind the hand or further than a room away does not count.
-                if (t < 0f || t > 3f) return -1;
-                Vector3 local = Quaternion.Inverse(rot) * (input.RightAimPos + d * t - pos);
-                return slotAt(local.x / size.x + 0.5f, local.y / size.y + 0.5f);
+                if (!RayOnQuad(input.RightAimPos, input.RightAimRot * Vector3.forward, pos, rot, size, out float t, out Vector2 at) || t > 3f) return -1;
+                return slotAt(at.x + 0.5f, at.y + 0.5f);
             }
 
             private static void Show(MimesisHudSegments.Segment wrist)
@@ -328,23 +321,11 @@ namespace UnityVRMod.Mimesis
                 if (_out != null && _out.IsCreated() && _out.width == TexW && _out.height == TexH && _draw != null && _draw.IsCreated()) return;
                 if (_out != null) { _out.Release(); UnityEngine.Object.Destroy(_out); }
                 if (_draw != null) { _draw.Release(); UnityEngine.Object.Destroy(_draw); }
-                GraphicsFormat format = GraphicsFormat.B8G8R8A8_SRGB;
-                _draw = new RenderTexture(new RenderTextureDescriptor(TexW, TexH, format, 0) { msaaSamples = 4 });
+                _draw = new RenderTexture(new RenderTextureDescriptor(TexW, TexH, GraphicsFormat.B8G8R8A8_SRGB, 0) { msaaSamples = 4 });
                 _draw.Create();
-                _out = new RenderTexture(TexW, TexH, 0, format) { filterMode = FilterMode.Bilinear };
-                _out.Create();
+                _out = NewTarget(TexW, TexH);
                 _linear = QualitySettings.activeColorSpace == ColorSpace.Linear;
-                if (_mat == null)
-                {
-                    // Premultiplied, like the right watch's screen.
-                    _mat = new Material(Shader.Find("Hidden/Internal-Colored"));
-                    _mat.SetInt("_SrcBlend", (int)BlendMode.One);
-                    _mat.SetInt("_DstBlend", (int)BlendMode.OneMinusSrcAlpha);
-                    _mat.SetInt("_ZTest", (int)CompareFunction.Always);
-                    _mat.SetInt("_ZWrite", 0);
-                    _mat.SetInt("_Cull", (int)CullMode.Off);
-                    _pic = new Material(Shader.Find("UI/Default")) { name = "MimesisVR_WristPicture" };
-                }
+                if (_pic == null) _pic = new Material(Shader.Find("UI/Default")) { name = "MimesisVR_WristPicture" };
             }
 
             /// <summary>Premultiplied colour, linear when the project renders linear (as the watch's).</summary>
@@ -358,15 +339,11 @@ namespace UnityVRMod.Mimesis
             private static void Draw()
             {
                 EnsureTargets();
+                if (!EnsureFill()) return;
                 Color gold = new Color(0.8f, 0.66f, 0.42f);
                 Color hl = MimesisHudSegments.Wrist.HighlightColor;
-                RenderTexture prev = RenderTexture.active;
-                RenderTexture.active = _draw;
-                GL.Clear(true, true, new Color(0f, 0f, 0f, 0f));
-                GL.PushMatrix();
                 // y = 0 at the top; the blit at the end flips it, as for the watch.
-                GL.LoadPixelMatrix(0f, TexW, TexH, 0f);
-                _mat.SetPass(0);
+                RenderTexture prev = BeginDraw(_draw, new Color(0f, 0f, 0f, 0f));
                 GL.Begin(GL.TRIANGLES);
                 MimesisWatches.RoundRect(1f, 1f, TexW - 2f, TexH - 2f, 14f, P(new Color(0.035f, 0.04f, 0.045f), Mathf.Max(0.3f, MimesisWatches.L.BgAlpha)));
                 MimesisWatches.RoundFrame(1f, 1f, TexW - 2f, TexH - 2f, 14f, 2f, P(gold, 0.6f));
@@ -383,7 +360,7 @@ namespace UnityVRMod.Mimesis
                 GL.End();
                 foreach (Cell c in Cells)
                     if (c.Pic != null) Picture(c.Pic, c.Px);
-                _mat.SetPass(0);
+                _fill.SetPass(0);
                 GL.Begin(GL.TRIANGLES);
                 foreach (Cell c in Cells) Number(c.Number, c.Px.x + 7f, c.Px.y + 6f, 4f, P(Color.white, 0.9f));
                 GL.End();
@@ -449,7 +426,7 @@ namespace UnityVRMod.Mimesis
                 {
                     h = h * 31 + Current;
                     h = h * 31 + TexW * 7 + TexH;
-                    foreach (Cell c in Cells) h = (h * 31 + c.Slot) * 31 + (c.Number + "|" + c.Item).GetHashCode() + (c.Bag ? 1 : 0);
+                    foreach (Cell c in Cells) h = ((h * 31 + c.Slot) * 31 + c.Number.GetHashCode()) * 31 + c.Item.GetHashCode() + (c.Bag ? 1 : 0);
                 }
                 if (h != _logged)
                 {

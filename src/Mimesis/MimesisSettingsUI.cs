@@ -21,7 +21,6 @@ namespace UnityVRMod.Mimesis
     {
         // Panel image: 1024 x 768 px on 0.8 x 0.6 m, so a 22 px text line is about 17 mm.
         private const int TexW = 1024, TexH = 768, GearPx = 128;
-        private const float PanelW = 0.8f, PanelH = 0.6f;
         private const int VisibleRows = 11;
 
         public static bool Open { get; private set; }
@@ -33,10 +32,10 @@ namespace UnityVRMod.Mimesis
         /// <summary>Set by the "Show the layout" action: the panel shows both controllers instead of the list.</summary>
         public static bool ShowLayout;
 
-        public static bool PanelActive;
+        public static bool PanelActive => Open;
         public static Vector3 PanelPos;
         public static Quaternion PanelRot = Quaternion.identity;
-        public static readonly Vector2 PanelSize = new Vector2(PanelW, PanelH);
+        public static readonly Vector2 PanelSize = new Vector2(0.8f, 0.6f);
         public static bool GearActive;
         public static RenderTexture GearTex;
         public static Vector3 GearPos;
@@ -92,11 +91,10 @@ namespace UnityVRMod.Mimesis
                     trigDown = trig && !_trigWas;
                     _trigWas = trig;
                 }
-                if (!Open) { PanelActive = false; return; }
+                if (!Open) return;
                 if (ready) Handle(c, bDown, trigDown);
                 // Live texts (conflicts, item in hand, frame warning) are refreshed twice a second.
                 if (_dirty || Time.unscaledTime >= _nextBuild) Build();
-                PanelActive = RawTex != null;
             }
             catch (Exception e)
             {
@@ -125,16 +123,14 @@ namespace UnityVRMod.Mimesis
 
         private static void UpdateGear(XrControllerInput c, bool ready)
         {
-            bool has = false; bool byLook = false; float size = 0f;
+            bool has = false, byLook = false; float size = 0f;
             if (ready && GearPose(c, out var pos, out var rot, out size, out byLook))
             {
                 has = true; GearPos = pos; GearRot = rot; GearSize = new Vector2(size, size);
             }
             // Gears that show only when looked at fade in and out like the watch screen (6 per second).
-            float want = !has ? 0f : byLook ? MimesisWatches.Facing(GearPos, GearRot) : 1f;
-            _gearFade = Mathf.MoveTowards(_gearFade, want, Time.unscaledDeltaTime * 6f);
-            if (!has) _gearFade = 0f;
-            GearActive = has && _gearFade > 0.02f;
+            _gearFade = !has ? 0f : Mathf.MoveTowards(_gearFade, byLook ? MimesisWatches.Facing(GearPos, GearRot) : 1f, Time.unscaledDeltaTime * 6f);
+            GearActive = _gearFade > 0.02f;
             if (!GearActive) { _gearNear = false; _gearArmed = true; return; }
 
             // Pressed with the other hand: a left gear with the right hand's tip, a right one with the left's.
@@ -158,52 +154,29 @@ namespace UnityVRMod.Mimesis
 
         private static void DrawGear()
         {
-            if (GearTex == null)
-            {
-                GearTex = new RenderTexture(GearPx, GearPx, 0, GraphicsFormat.B8G8R8A8_SRGB);
-                GearTex.filterMode = FilterMode.Bilinear;
-                GearTex.Create();
-            }
+            if (GearTex == null) GearTex = NewTarget(GearPx, GearPx);
             if (!EnsureFill()) return;
             _gearPaint = false; _gearDrawn = _gearFade;
             // Premultiplied: gold while open, brighter while the pressing hand is on it.
             Color col = Open ? new Color(0.95f, 0.78f, 0.35f, 1f) : _gearNear ? new Color(1f, 1f, 0.9f, 1f) : new Color(0.78f, 0.76f, 0.7f, 1f);
-            var prev = RenderTexture.active;
-            RenderTexture.active = GearTex;
-            GL.Clear(true, true, new Color(0f, 0f, 0f, 0f));
-            GL.PushMatrix();
-            GL.LoadPixelMatrix(0f, GearPx, GearPx, 0f);
-            _fill.SetPass(0);
+            var prev = BeginDraw(GearTex, new Color(0f, 0f, 0f, 0f));
             GL.Begin(GL.TRIANGLES);
-            // Eight teeth: 48 wedges, three at the tooth radius and three at the rim radius in turn.
+            // Eight teeth: 16 fans of three wedges, at the tooth radius and at the rim radius in turn.
             const float c = GearPx * 0.5f;
-            for (int i = 0; i < 48; i++)
-            {
-                float r = (i / 3) % 2 == 0 ? c * 0.94f : c * 0.72f;
-                Wedge(c, c, r, i, 48, col);
-            }
-            for (int i = 0; i < 24; i++) Wedge(c, c, c * 0.3f, i, 24, new Color(0.08f, 0.08f, 0.09f, 1f));
+            for (int i = 0; i < 16; i++)
+                MimesisWatches.Fan(c, c, i % 2 == 0 ? c * 0.94f : c * 0.72f, i * Mathf.PI / 8f, (i + 1) * Mathf.PI / 8f, col, 3);
+            MimesisWatches.Fan(c, c, c * 0.3f, 0f, Mathf.PI * 2f, new Color(0.08f, 0.08f, 0.09f, 1f), 24);
             GL.End();
-            GL.PopMatrix();
-            RenderTexture.active = prev;
+            EndDraw(prev);
             if (_gearFade < 0.999f) MimesisWatches.Fade(GearTex, _gearFade);
         }
 
-        private static void Wedge(float cx, float cy, float r, int i, int n, Color col)
-        {
-            float a0 = i * Mathf.PI * 2f / n, a1 = (i + 1) * Mathf.PI * 2f / n;
-            GL.Color(col);
-            GL.Vertex3(cx, cy, 0f);
-            GL.Vertex3(cx + Mathf.Cos(a0) * r, cy + Mathf.Sin(a0) * r, 0f);
-            GL.Vertex3(cx + Mathf.Cos(a1) * r, cy + Mathf.Sin(a1) * r, 0f);
-        }
-
+        /// <summary>Premultiplied drawing for both panels: blends One / OneMinusSrcAlpha like the watch screen.</summary>
         private static bool EnsureFill()
         {
             if (_fill != null) return true;
             var sh = Shader.Find("Hidden/Internal-Colored");
             if (sh == null) return false;
-            // Blends One / OneMinusSrcAlpha like the watch screen, since the colours are premultiplied.
             _fill = new Material(sh);
             _fill.SetInt("_SrcBlend", (int)BlendMode.One);
             _fill.SetInt("_DstBlend", (int)BlendMode.OneMinusSrcAlpha);
@@ -213,16 +186,53 @@ namespace UnityVRMod.Mimesis
             return true;
         }
 
+        private static RenderTexture NewTarget(int w, int h)
+        {
+            var rt = new RenderTexture(w, h, 0, GraphicsFormat.B8G8R8A8_SRGB) { filterMode = FilterMode.Bilinear };
+            rt.Create();
+            return rt;
+        }
+
+        /// <summary>Cleared, in pixels from the top-left corner, with the fill material set; EndDraw gives back the previous target.</summary>
+        private static RenderTexture BeginDraw(RenderTexture rt, Color clear)
+        {
+            var prev = RenderTexture.active;
+            RenderTexture.active = rt;
+            GL.Clear(true, true, clear);
+            GL.PushMatrix();
+            GL.LoadPixelMatrix(0f, rt.width, rt.height, 0f);
+            _fill.SetPass(0);
+            return prev;
+        }
+
+        private static void EndDraw(RenderTexture prev)
+        {
+            GL.PopMatrix();
+            RenderTexture.active = prev;
+        }
+
+        /// <summary>
+        /// Where a ray meets a quad facing along +z: t along the ray, and the point in fractions of
+        /// the quad's size from its middle (within ±0.5 on it). False when it runs along the quad or
+        /// meets it behind the origin.
+        /// </summary>
+        private static bool RayOnQuad(Vector3 o, Vector3 d, Vector3 pos, Quaternion rot, Vector2 size, out float t, out Vector2 at)
+        {
+            at = default(Vector2);
+            Vector3 n = rot * Vector3.forward;
+            float den = Vector3.Dot(n, d);
+            t = Mathf.Abs(den) > 1e-4f ? Vector3.Dot(pos - o, n) / den : 0f;
+            if (t <= 0f) return false;
+            Vector3 local = Quaternion.Inverse(rot) * (o + d * t - pos);
+            at = new Vector2(local.x / size.x, local.y / size.y);
+            return true;
+        }
+
         // ---------------------------------------------------------------- open / close
 
         private static void OpenPanel()
         {
-            if (RawTex == null)
-            {
-                RawTex = new RenderTexture(TexW, TexH, 0, GraphicsFormat.B8G8R8A8_SRGB);
-                RawTex.filterMode = FilterMode.Bilinear;
-                RawTex.Create();
-            }
+            if (RawTex == null) RawTex = NewTarget(TexW, TexH);
             // The text is drawn in OnGUI, the only place GUI works, by a painter on the mod's own object.
             if (VRModBehaviour.Instance != null && VRModBehaviour.Instance.GetComponent<MimesisSettingsPainter>() == null)
                 VRModBehaviour.Instance.gameObject.AddComponent<MimesisSettingsPainter>();
@@ -241,7 +251,7 @@ namespace UnityVRMod.Mimesis
 
         private static void Close()
         {
-            Open = false; PanelActive = false; ShowLayout = false; UiRayHit = 0f; _gearPaint = true;
+            Open = false; ShowLayout = false; UiRayHit = 0f; _gearPaint = true;
             // Written at once rather than within the next second.
             MimesisSettings.SyncNow();
             VRModCore.Log("[MimesisVR] Settings closed");
@@ -257,24 +267,15 @@ namespace UnityVRMod.Mimesis
             {
                 Vector3 o = c.RightAimPos;
                 Vector3 d = (c.RightAimRot * Vector3.forward).normalized;
-                Vector3 n = PanelRot * Vector3.forward;
-                float den = Vector3.Dot(n, d);
-                float len = 0f;
-                if (Mathf.Abs(den) > 1e-4f)
+                bool on = RayOnQuad(o, d, PanelPos, PanelRot, PanelSize, out float t, out Vector2 at) && Mathf.Abs(at.x) <= 0.5f && Mathf.Abs(at.y) <= 0.5f;
+                if (on)
                 {
-                    float t = Vector3.Dot(PanelPos - o, n) / den;
-                    Vector3 local = Quaternion.Inverse(PanelRot) * (o + d * t - PanelPos);
-                    float nx = local.x / PanelW, ny = local.y / PanelH;
-                    if (t > 0f && Mathf.Abs(nx) <= 0.5f && Mathf.Abs(ny) <= 0.5f)
-                    {
-                        len = t;
-                        UiRayHit = t;
-                        // Panel pixels, top-left origin.
-                        hit = HitItem(new Vector2((nx + 0.5f) * TexW, (0.5f - ny) * TexH));
-                    }
+                    UiRayHit = t;
+                    // Panel pixels, top-left origin.
+                    hit = HitItem(new Vector2((at.x + 0.5f) * TexW, (0.5f - at.y) * TexH));
                 }
                 // Off the panel the beam is drawn 1 m long, so the hand still sees where it points.
-                MimesisVrExtras.ShowLaser(o, d, len > 0f ? len : 1f);
+                MimesisVrExtras.ShowLaser(o, d, on ? t : 1f);
             }
             // Pointing at a new row selects it, so its description shows and the stick works on it.
             int key = hit < 0 ? -1 : (int)_items[hit].Kind * 1000 + _items[hit].Index;
@@ -360,22 +361,20 @@ namespace UnityVRMod.Mimesis
             _items.Add(new Item { Kind = k, R = new Rect(x, y, w, h), Text = text, Value = value, Index = index, Selected = selected });
         }
 
-        private static string Tr(string en, string ru) { return MimesisSettings.T(en, ru); }
-
         private static void Build()
         {
             _dirty = false;
             _nextBuild = Time.unscaledTime + 0.5f;
             _items.Clear();
-            string title = Tr("Settings", "Настройки");
+            string title = MimesisLoc.Tr("Settings", "Настройки");
             if (MimesisSettings.GameVersionDiffers)
                 title += "   " + MimesisLoc.TrF("(game {0}, tested with {1})", "(игра {0}, проверено на {1})", Application.version, MimesisSettings.TestedGameVersion);
             Add(Kind.Title, 16, 8, TexW - 32, 48, title);
             string summary = ShowLayout ? BuildLayout() : BuildList();
-            Add(Kind.Hint, 16, 712, TexW - 32, 24, Tr("Trigger - select     Stick left/right - change, up/down - scroll     B - close",
+            Add(Kind.Hint, 16, 712, TexW - 32, 24, MimesisLoc.Tr("Trigger - select     Stick left/right - change, up/down - scroll     B - close",
                 "Курок - выбрать     Стик влево/вправо - изменить, вверх/вниз - листать     B - закрыть"));
             if (MimesisVrExtras.Mirror)
-                Add(Kind.Hint, 16, 738, TexW - 32, 24, Tr("Click - select or change     Wheel - scroll     Right click - close",
+                Add(Kind.Hint, 16, 738, TexW - 32, 24, MimesisLoc.Tr("Click - select or change     Wheel - scroll     Right click - close",
                     "Клик - выбрать или изменить     Колесо - листать     Правый клик - закрыть"));
             _paint = true;
             // The drawn content goes to the log whenever it changes, so a run shows what the panel shows.
@@ -415,11 +414,8 @@ namespace UnityVRMod.Mimesis
                 string desc = MimesisLoc.Tr(s.Desc);
                 if (s.Id.StartsWith("ItemGrip")) desc += MimesisItemGrips.Label(MimesisSettings.Lang);
                 if (s.Id == "FrameLimit") desc += MimesisImage.FrameWarning;
-                if (s.Tab == "binds")
-                {
-                    string shared = MimesisBinds.Conflicts(MimesisSettings.Lang);
-                    if (shared.Length > 0) desc += "\n" + Tr("Shared: ", "Общие: ") + shared;
-                }
+                string shared = s.Tab == "binds" ? Shared() : "";
+                if (shared.Length > 0) desc += "\n" + shared;
                 Add(Kind.Desc, 256, 560, TexW - 264, 144, desc);
             }
             return sb.ToString();
@@ -428,39 +424,43 @@ namespace UnityVRMod.Mimesis
         /// <summary>Both controllers with what each button does now.</summary>
         private static string BuildLayout()
         {
-            string move = Tr("move", "ходьба"), turn = Tr("turn; up/down - slots", "поворот; вверх/вниз - слоты");
-            var left = new[]
-            {
-                Tr("Left controller", "Левый контроллер"),
-                Tr("Trigger", "Курок") + " - " + Acts(MimesisBinds.Btn.LTrigger),
-                Tr("Grip", "Захват") + " - " + Acts(MimesisBinds.Btn.LGrip),
-                BtnName(MimesisBinds.Btn.X) + " - " + Acts(MimesisBinds.Btn.X),
-                BtnName(MimesisBinds.Btn.Y) + " - " + Acts(MimesisBinds.Btn.Y),
-                Tr("Stick", "Стик") + " - " + (MimesisBinds.SwapSticks ? turn : move),
-                Tr("Stick click", "Нажатие стика") + " - " + Acts(MimesisBinds.Btn.LStick),
-                Tr("Menu", "Меню") + " - " + Tr("game menu", "меню игры"),
-            };
-            var right = new[]
-            {
-                Tr("Right controller", "Правый контроллер"),
-                Tr("Trigger", "Курок") + " - " + Acts(MimesisBinds.Btn.RTrigger),
-                Tr("Grip", "Захват") + " - " + Acts(MimesisBinds.Btn.RGrip),
-                BtnName(MimesisBinds.Btn.A) + " - " + Acts(MimesisBinds.Btn.A),
-                BtnName(MimesisBinds.Btn.B) + " - " + Acts(MimesisBinds.Btn.B),
-                Tr("Stick", "Стик") + " - " + (MimesisBinds.SwapSticks ? move : turn),
-                Tr("Stick click", "Нажатие стика") + " - " + Acts(MimesisBinds.Btn.RStick),
-            };
-            for (int i = 0; i < left.Length; i++) Add(i == 0 ? Kind.Title : Kind.Text, 16, 72 + i * 48, 488, 44, left[i]);
-            for (int i = 0; i < right.Length; i++) Add(i == 0 ? Kind.Title : Kind.Text, 520, 72 + i * 48, 488, 44, right[i]);
-            string summary = string.Join("; ", left) + " | " + string.Join("; ", right);
-            string shared = MimesisBinds.Conflicts(MimesisSettings.Lang);
+            string summary = Controller(true, 16) + " | " + Controller(false, 520);
+            string shared = Shared();
             if (shared.Length > 0)
             {
-                Add(Kind.Desc, 16, 472, TexW - 32, 160, Tr("Shared: ", "Общие: ") + shared);
-                summary += " | " + Tr("Shared: ", "Общие: ") + shared;
+                Add(Kind.Desc, 16, 472, TexW - 32, 160, shared);
+                summary += " | " + shared;
             }
-            Add(Kind.Back, 16, 648, 360, 52, Tr("< Back to the list", "< Назад к списку"));
+            Add(Kind.Back, 16, 648, 360, 52, MimesisLoc.Tr("< Back to the list", "< Назад к списку"));
             return summary;
+        }
+
+        /// <summary>One controller's column at x; its lines joined for the log.</summary>
+        private static string Controller(bool left, float x)
+        {
+            MimesisBinds.Btn upper = left ? MimesisBinds.Btn.Y : MimesisBinds.Btn.B, lower = left ? MimesisBinds.Btn.X : MimesisBinds.Btn.A;
+            var lines = new List<string>
+            {
+                left ? MimesisLoc.Tr("Left controller", "Левый контроллер") : MimesisLoc.Tr("Right controller", "Правый контроллер"),
+                MimesisLoc.Tr("Trigger", "Курок") + " - " + Acts(left ? MimesisBinds.Btn.LTrigger : MimesisBinds.Btn.RTrigger),
+                MimesisLoc.Tr("Grip", "Захват") + " - " + Acts(left ? MimesisBinds.Btn.LGrip : MimesisBinds.Btn.RGrip),
+                BtnName(lower) + " - " + Acts(lower),
+                BtnName(upper) + " - " + Acts(upper),
+                // The left stick moves and the right one turns, unless they are swapped.
+                MimesisLoc.Tr("Stick", "Стик") + " - " + (left == MimesisBinds.SwapSticks
+                    ? MimesisLoc.Tr("turn; up/down - slots", "поворот; вверх/вниз - слоты") : MimesisLoc.Tr("move", "ходьба")),
+                MimesisLoc.Tr("Stick click", "Нажатие стика") + " - " + Acts(left ? MimesisBinds.Btn.LStick : MimesisBinds.Btn.RStick),
+            };
+            if (left) lines.Add(MimesisLoc.Tr("Menu", "Меню") + " - " + MimesisLoc.Tr("game menu", "меню игры"));
+            for (int i = 0; i < lines.Count; i++) Add(i == 0 ? Kind.Title : Kind.Text, x, 72 + i * 48, 488, 44, lines[i]);
+            return string.Join("; ", lines);
+        }
+
+        /// <summary>"Shared: " and the buttons that drive more than one action; "" when none do.</summary>
+        private static string Shared()
+        {
+            string shared = MimesisBinds.Conflicts(MimesisSettings.Lang);
+            return shared.Length == 0 ? "" : MimesisLoc.Tr("Shared: ", "Общие: ") + shared;
         }
 
         private static string BtnName(MimesisBinds.Btn b) { return MimesisLoc.Tr(MimesisBinds.BtnEn[(int)b], MimesisBinds.BtnRu[(int)b]); }
@@ -485,7 +485,7 @@ namespace UnityVRMod.Mimesis
         /// <summary>Draws the laid-out items into RawTex: boxes with GL, texts with GUI.</summary>
         internal static void Paint()
         {
-            if (!_paint || !Open || RawTex == null || !EnsureFill()) return;
+            if (!_paint || !Open || !EnsureFill()) return;
             _paint = false;
             if (_title == null)
             {
@@ -493,12 +493,7 @@ namespace UnityVRMod.Mimesis
                 _text = new GUIStyle(GUI.skin.label) { fontSize = 22, alignment = TextAnchor.UpperLeft, normal = { textColor = new Color(0.92f, 0.92f, 0.9f) } };
                 _small = new GUIStyle(GUI.skin.label) { fontSize = 18, alignment = TextAnchor.UpperLeft, wordWrap = true, normal = { textColor = new Color(0.7f, 0.7f, 0.68f) } };
             }
-            var prev = RenderTexture.active;
-            RenderTexture.active = RawTex;
-            GL.Clear(true, true, new Color(0.06f, 0.06f, 0.07f, 1f));
-            GL.PushMatrix();
-            GL.LoadPixelMatrix(0f, TexW, TexH, 0f);
-            _fill.SetPass(0);
+            var prev = BeginDraw(RawTex, new Color(0.06f, 0.06f, 0.07f, 1f));
             // Boxes with the watch screen's shapes: actions are buttons, the selection is gold.
             GL.Begin(GL.TRIANGLES);
             foreach (var it in _items)
@@ -510,6 +505,7 @@ namespace UnityVRMod.Mimesis
             }
             GL.End();
             GL.PopMatrix();
+            // GUI draws into the active target too, so it is given back only after the texts.
             foreach (var it in _items)
             {
                 var st = it.Kind == Kind.Title ? _title : it.Kind == Kind.Desc || it.Kind == Kind.Hint ? _small : _text;
@@ -527,7 +523,7 @@ namespace UnityVRMod.Mimesis
         /// </summary>
         internal static void OnMouse(Event e)
         {
-            if (!Open || !MimesisVrExtras.Mirror || MimesisStream.Mode == 2 || RawTex == null) return;
+            if (!Open || !MimesisVrExtras.Mirror || MimesisStream.Mode == 2) return;
             if (e.type == EventType.MouseDown && e.button == 1) { Close(); return; }
             if (e.type == EventType.ScrollWheel) { Scroll(e.delta.y > 0f ? 1 : -1); return; }
             if (e.type != EventType.MouseDown || e.button != 0) return;

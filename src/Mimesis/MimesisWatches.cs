@@ -1357,7 +1357,7 @@ namespace UnityVRMod.Mimesis
         /// <summary>
         /// Angles are in radians. Pixel y points down, so π..1.5π is the top-left quarter.
         /// </summary>
-        private static void Fan(float cx, float cy, float r, float a0, float a1, Color c, int seg = 8)
+        internal static void Fan(float cx, float cy, float r, float a0, float a1, Color c, int seg = 8)
         {
             GL.Color(c);
             for (int i = 0; i < seg; i++)

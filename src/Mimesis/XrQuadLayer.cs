@@ -57,8 +57,17 @@ namespace UnityVRMod.Mimesis
                 _swapchain = 0;
                 return false;
             }
+            EnumerateImages(_swapchain, _images);
+            _w = w; _h = h; _format = format;
+            VRModCore.Log($"[MimesisVR] {_name} swapchain {w}x{h}, {_images.Count} images.");
+            return true;
+        }
+
+        /// <summary>Adds a new swapchain's D3D11 textures to images, in image index order (the eye swapchains use it too).</summary>
+        internal static void EnumerateImages(ulong swapchain, List<IntPtr> images)
+        {
             // The first call, with capacity 0, only reports the image count n.
-            OpenXRAPI.xrEnumerateSwapchainImages(_swapchain, 0, out uint n, IntPtr.Zero);
+            OpenXRAPI.xrEnumerateSwapchainImages(swapchain, 0, out uint n, IntPtr.Zero);
             int ss = Marshal.SizeOf<XrSwapchainImageD3D11KHR>();
             // Multiplied as long so a large count cannot overflow int before the cast.
             IntPtr arr = Marshal.AllocHGlobal((int)((long)n * ss));
@@ -68,13 +77,35 @@ namespace UnityVRMod.Mimesis
                 for (int i = 0; i < n; i++)
                     Marshal.StructureToPtr(new XrSwapchainImageD3D11KHR
                     { type = XrStructureType.XR_TYPE_SWAPCHAIN_IMAGE_D3D11_KHR }, arr + i * ss, false);
-                OpenXRAPI.xrEnumerateSwapchainImages(_swapchain, n, out n, arr);
+                OpenXRAPI.xrEnumerateSwapchainImages(swapchain, n, out n, arr);
                 for (int i = 0; i < n; i++)
-                    _images.Add(Marshal.PtrToStructure<XrSwapchainImageD3D11KHR>(arr + i * ss).texture);
+                    images.Add(Marshal.PtrToStructure<XrSwapchainImageD3D11KHR>(arr + i * ss).texture);
             }
             finally { Marshal.FreeHGlobal(arr); }
-            _w = w; _h = h; _format = format;
-            VRModCore.Log($"[MimesisVR] {_name} swapchain {w}x{h}, {n} images.");
+        }
+
+        /// <summary>
+        /// Queues the copy of src into the swapchain's next image (the eye swapchains use it too);
+        /// false if no image could be acquired.
+        /// </summary>
+        internal static bool CopyInto(ulong swapchain, List<IntPtr> images, IntPtr src)
+        {
+            if (RtSubmit.NativeActive)
+            {
+                RtSubmit.AddSwapchainCopy(swapchain, images, src);
+                return true;
+            }
+            var acq = new XrSwapchainImageAcquireInfo
+            { type = XrStructureType.XR_TYPE_SWAPCHAIN_IMAGE_ACQUIRE_INFO };
+            if (OpenXRAPI.xrAcquireSwapchainImage(swapchain, in acq, out uint idx) != XrResult.XR_SUCCESS)
+                return false;
+            var wi = new XrSwapchainImageWaitInfo
+            { type = XrStructureType.XR_TYPE_SWAPCHAIN_IMAGE_WAIT_INFO, timeout = long.MaxValue };
+            OpenXRAPI.xrWaitSwapchainImage(swapchain, in wi);
+            RtSubmit.AddCopy(images[(int)idx], src);
+            // Release is handed to RtSubmit after the copy rather than called here,
+            // keeping it after the copy.
+            RtSubmit.AddRelease(swapchain);
             return true;
         }
 
@@ -92,24 +123,7 @@ namespace UnityVRMod.Mimesis
                 // Failed is never reset, so after one failure every later Submit returns false.
                 if (!Ensure(session, format, tex.width, tex.height)) { Failed = true; return false; }
 
-                if (RtSubmit.NativeActive)
-                {
-                    RtSubmit.AddSwapchainCopy(_swapchain, _images, tex.GetNativeTexturePtr());
-                }
-                else
-                {
-                    var acq = new XrSwapchainImageAcquireInfo
-                    { type = XrStructureType.XR_TYPE_SWAPCHAIN_IMAGE_ACQUIRE_INFO };
-                    if (OpenXRAPI.xrAcquireSwapchainImage(_swapchain, in acq, out uint idx) != XrResult.XR_SUCCESS)
-                        return false;
-                    var wi = new XrSwapchainImageWaitInfo
-                    { type = XrStructureType.XR_TYPE_SWAPCHAIN_IMAGE_WAIT_INFO, timeout = long.MaxValue };
-                    OpenXRAPI.xrWaitSwapchainImage(_swapchain, in wi);
-                    RtSubmit.AddCopy(_images[(int)idx], tex.GetNativeTexturePtr());
-                    // Release is handed to RtSubmit after the copy rather than called here,
-                    // keeping it after the copy.
-                    RtSubmit.AddRelease(_swapchain);
-                }
+                if (!CopyInto(_swapchain, _images, tex.GetNativeTexturePtr())) return false;
 
                 var q = new XrCompositionLayerQuad();
                 q.type = XrStructureType.XR_TYPE_COMPOSITION_LAYER_QUAD;

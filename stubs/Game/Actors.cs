@@ -12,7 +12,7 @@ using static GameStandIn.Level;
 
 namespace Mimic.Actors
 {
-    public enum InputBlockReason { None, TemporaryAllAction }
+    public enum InputBlockReason { TemporaryAllAction = 1 }
 
     /// <summary>Where an actor does an item action from, and which way (Euler degrees).</summary>
     public struct PosWithAngle
@@ -315,7 +315,7 @@ namespace Mimic.Objects.Items
 
 namespace Bifrost.ConstEnum
 {
-    public enum WeaponType { None, Blunt, Gun }
+    public enum WeaponType { None, Blunt }
 }
 
 namespace Bifrost.Cooked

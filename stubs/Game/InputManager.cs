@@ -84,18 +84,6 @@ namespace Mimic.InputSystem
 
 namespace Mimic.Extensions
 {
-    public static class TransformSearch
-    {
-        /// <summary>Depth-first search by exact name.</summary>
-        public static Transform FindDeep(this Transform t, string name)
-        {
-            if (t.name == name) return t;
-            for (int i = 0; i < t.childCount; i++)
-            {
-                Transform r = t.GetChild(i).FindDeep(name);
-                if (r != null) return r;
-            }
-            return null;
-        }
-    }
+    // Present because a file imports the namespace.
+    public static class TransformSearch { }
 }

@@ -78,6 +78,15 @@ namespace GameStandIn
 
         private static Transform Ui(Transform parent, string name) => Child(parent, name, Vector3.zero, true);
 
+        // Places a UI element: centre offset from the parent's centre and size, in canvas pixels.
+        private static Transform At(Transform t, float x, float y, float w, float h)
+        {
+            var rt = (RectTransform)t;
+            rt.sizeDelta = new Vector2(w, h);
+            rt.anchoredPosition = new Vector2(x, y);
+            return t;
+        }
+
         private static ProtoActor Avatar()
         {
             var p = new GameObject("Player(Clone)");
@@ -156,22 +165,23 @@ namespace GameStandIn
         {
             Transform hud = Canvas("Canvas_HUD");
 
-            Transform ig = Ui(hud, "UIPrefab_InGame(Clone)");
+            // The status top left, the slots in a row at the bottom, the tips on the right.
+            Transform ig = At(Ui(hud, "UIPrefab_InGame(Clone)"), -760f, 420f, 360f, 180f);
             ui.inGame = ig.gameObject.AddComponent<UIPrefab_InGame>();
-            Transform hp = Ui(ig, "HPGraph");
+            Transform hp = At(Ui(ig, "HPGraph"), 0f, 50f, 320f, 30f);
             Img(hp, "hp_Fill_01").fillAmount = 0.8f;
             ui.inGame.UE_HPGraph = hp.gameObject;
-            Transform oxy = Ui(ig, "OxyGauge");
+            Transform oxy = At(Ui(ig, "OxyGauge"), 0f, 0f, 320f, 20f);
             ui.inGame.UE_OxyGaugeSlider = oxy.gameObject.AddComponent<Slider>();
             ui.inGame.UE_OxyGaugeSlider.fillRect = (RectTransform)Img(oxy, "Fill").transform;
             ui.inGame.UE_OxyGaugeSlider.value = 0.2f;
-            ui.inGame.staminaFill = Img(Ui(ig, "StaminaGauge"), "StaminaGaugeFilled");
+            ui.inGame.staminaFill = Img(At(Ui(ig, "StaminaGauge"), 0f, -50f, 320f, 20f), "StaminaGaugeFilled");
 
-            Transform inv = Ui(hud, "UIPrefab_Inventory(Clone)");
+            Transform inv = At(Ui(hud, "UIPrefab_Inventory(Clone)"), 0f, -460f, 440f, 110f);
             ui.inventoryUi = inv.gameObject.AddComponent<UIPrefab_Inventory>();
             for (int i = 0; i < 4; i++)
             {
-                Transform slot = Ui(inv, "Slot_" + i);
+                Transform slot = At(Ui(inv, "Slot_" + i), -165f + 110f * i, 0f, 100f, 100f);
                 ui.inventoryUi.AddSlot(new UIPrefab_Inventory.Slot
                 {
                     root = slot.gameObject, frame = Img(slot, "Frame"), icon = Img(slot, "Icon"),
@@ -179,11 +189,11 @@ namespace GameStandIn
                 });
             }
 
-            Img(Ui(hud, "UIPrefab_Crosshair(Clone)"), "Dot");
+            At(Img(At(Ui(hud, "UIPrefab_Crosshair(Clone)"), 0f, 0f, 16f, 16f), "Dot").transform, 0f, 0f, 8f, 8f);
 
-            Transform tips = Ui(hud, "UIPrefab_GameTips(Clone)");
-            Text(Ui(tips, "RT"), "Objective", "Find the tram");
-            Transform keyIcon = Ui(Ui(tips, "RB"), "UIPrefab_KeyIcon(Clone)");
+            Transform tips = At(Ui(hud, "UIPrefab_GameTips(Clone)"), 760f, 200f, 360f, 400f);
+            Text(At(Ui(tips, "RT"), 0f, 150f, 340f, 60f), "Objective", "Find the tram");
+            Transform keyIcon = Ui(At(Ui(tips, "RB"), 0f, -150f, 340f, 60f), "UIPrefab_KeyIcon(Clone)");
             ui.keyIcon = keyIcon.gameObject.AddComponent<UIPrefab_KeyIcon>();
             Transform key = Ui(keyIcon, "Key");
             ui.keyIcon.UE_Key = (RectTransform)key;

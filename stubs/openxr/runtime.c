@@ -6,7 +6,6 @@
  * beyond what the mod does: one frame loop, input set between frames. */
 #define XR_NO_PROTOTYPES
 #include <openxr/openxr.h>
-#include <openxr/openxr_reflection.h>
 #include <stdarg.h>
 #include <stdint.h>
 #include <stdio.h>
@@ -248,14 +247,6 @@ static XrResult XRAPI_CALL xrGetInstanceProperties(XrInstance instance, XrInstan
     return XR_SUCCESS;
 }
 
-static XrResult XRAPI_CALL xrResultToString(XrInstance instance, XrResult value, char buffer[XR_MAX_RESULT_STRING_SIZE]) {
-    GET(Instance, inst, instance, H_INSTANCE); (void)inst;
-    NEED(buffer);
-#define RESULT_CASE(name, val) case name: snprintf(buffer, XR_MAX_RESULT_STRING_SIZE, "%s", #name); return XR_SUCCESS;
-    switch (value) { XR_LIST_ENUM_XrResult(RESULT_CASE) default: break; }
-    snprintf(buffer, XR_MAX_RESULT_STRING_SIZE, "XR_UNKNOWN_%s_%d", value < 0 ? "FAILURE" : "SUCCESS", (int)value);
-    return XR_SUCCESS;
-}
 
 static XrResult XRAPI_CALL xrPollEvent(XrInstance instance, XrEventDataBuffer* ev) {
     GET(Instance, inst, instance, H_INSTANCE); (void)inst;
@@ -276,17 +267,6 @@ static XrResult XRAPI_CALL xrGetSystem(XrInstance instance, const XrSystemGetInf
     return XR_SUCCESS;
 }
 
-static XrResult XRAPI_CALL xrGetSystemProperties(XrInstance instance, XrSystemId id, XrSystemProperties* p) {
-    GET(Instance, inst, instance, H_INSTANCE); (void)inst;
-    if (id != SYSTEM_ID) return XR_ERROR_SYSTEM_INVALID;
-    NEED(p && p->type == XR_TYPE_SYSTEM_PROPERTIES);
-    p->systemId = id; p->vendorId = 0;
-    snprintf(p->systemName, XR_MAX_SYSTEM_NAME_SIZE, "MimesisVR stand-in headset");
-    p->graphicsProperties.maxSwapchainImageWidth = p->graphicsProperties.maxSwapchainImageHeight = 4096;
-    p->graphicsProperties.maxLayerCount = XR_MIN_COMPOSITION_LAYERS_SUPPORTED;
-    p->trackingProperties.orientationTracking = p->trackingProperties.positionTracking = XR_TRUE;
-    return XR_SUCCESS;
-}
 
 static XrResult XRAPI_CALL xrEnumerateViewConfigurationViews(XrInstance instance, XrSystemId id, XrViewConfigurationType vt,
                                                              uint32_t cap, uint32_t* count, XrViewConfigurationView* views) {
@@ -303,15 +283,6 @@ static XrResult XRAPI_CALL xrEnumerateViewConfigurationViews(XrInstance instance
     return XR_SUCCESS;
 }
 
-static XrResult XRAPI_CALL xrEnumerateEnvironmentBlendModes(XrInstance instance, XrSystemId id, XrViewConfigurationType vt,
-                                                            uint32_t cap, uint32_t* count, XrEnvironmentBlendMode* modes) {
-    GET(Instance, inst, instance, H_INSTANCE); (void)inst;
-    if (id != SYSTEM_ID) return XR_ERROR_SYSTEM_INVALID;
-    if (vt != XR_VIEW_CONFIGURATION_TYPE_PRIMARY_STEREO) return XR_ERROR_VIEW_CONFIGURATION_TYPE_UNSUPPORTED;
-    TWO_CALL(cap, count, modes, 1);
-    modes[0] = XR_ENVIRONMENT_BLEND_MODE_OPAQUE;
-    return XR_SUCCESS;
-}
 
 static XrResult XRAPI_CALL xrGetD3D11GraphicsRequirementsKHR(XrInstance instance, XrSystemId id, GraphicsRequirementsD3D11* r) {
     GET(Instance, inst, instance, H_INSTANCE);
@@ -478,12 +449,6 @@ static XrResult XRAPI_CALL xrLocateViews(XrSession session, const XrViewLocateIn
 /* ---- swapchains ---- */
 static const int64_t formats[4] = { 29, 91, 28, 87 }; /* DXGI R8G8B8A8_UNORM_SRGB, B8G8R8A8_UNORM_SRGB, R8G8B8A8_UNORM, B8G8R8A8_UNORM */
 
-static XrResult XRAPI_CALL xrEnumerateSwapchainFormats(XrSession session, uint32_t cap, uint32_t* count, int64_t* out) {
-    GET(Session, s, session, H_SESSION); (void)s;
-    TWO_CALL(cap, count, out, 4);
-    memcpy(out, formats, sizeof formats);
-    return XR_SUCCESS;
-}
 
 static XrResult XRAPI_CALL xrCreateSwapchain(XrSession session, const XrSwapchainCreateInfo* ci, XrSwapchain* out) {
     GET(Session, s, session, H_SESSION);
@@ -625,14 +590,6 @@ static XrResult XRAPI_CALL xrStringToPath(XrInstance instance, const char* str, 
     return XR_SUCCESS;
 }
 
-static XrResult XRAPI_CALL xrPathToString(XrInstance instance, XrPath path, uint32_t cap, uint32_t* count, char* buf) {
-    GET(Instance, inst, instance, H_INSTANCE); (void)inst;
-    const char* s = path_str(path);
-    if (!s) return XR_ERROR_PATH_INVALID;
-    TWO_CALL(cap, count, buf, (uint32_t)strlen(s) + 1);
-    memcpy(buf, s, strlen(s) + 1);
-    return XR_SUCCESS;
-}
 
 static XrResult XRAPI_CALL xrCreateActionSet(XrInstance instance, const XrActionSetCreateInfo* ci, XrActionSet* out) {
     GET(Instance, inst, instance, H_INSTANCE); (void)inst;
@@ -795,9 +752,8 @@ STATE_FN(xrGetActionStateFloat, XrActionStateFloat, XR_TYPE_ACTION_STATE_FLOAT, 
          FILL(st->currentState = s->v[0]))
 STATE_FN(xrGetActionStateVector2f, XrActionStateVector2f, XR_TYPE_ACTION_STATE_VECTOR2F, XR_ACTION_TYPE_VECTOR2F_INPUT,
          FILL(st->currentState.x = s->v[0]; st->currentState.y = s->v[1]))
-STATE_FN(xrGetActionStatePose, XrActionStatePose, XR_TYPE_ACTION_STATE_POSE, XR_ACTION_TYPE_POSE_INPUT, (void)0)
 
-/* Logs a vibration (or its stop, when vib is NULL) on every hand the action's touch bindings reach. */
+/* Logs a vibration on every hand the action's touch bindings reach. */
 static XrResult haptic(XrSession session, const XrHapticActionInfo* hi, const XrHapticVibration* vib) {
     GET(Session, s, session, H_SESSION);
     NEED(hi && hi->type == XR_TYPE_HAPTIC_ACTION_INFO);
@@ -814,8 +770,7 @@ static XrResult haptic(XrSession session, const XrHapticActionInfo* hi, const Xr
         if (strcmp(path_str(a->prof[i]), TOUCH_PROFILE) || !resolve(path_str(a->bind[i]), &hand, &in, &comp)) continue;
         if (in != IN_HAPTIC || (slot && hand != slot - 1) || done[hand]) continue;
         done[hand] = 1;
-        if (!vib) logf_("haptic %s stop", hand_names[hand]);
-        else if (vib->duration <= 0) logf_("haptic %s min s amp %.2f freq %.0f Hz", hand_names[hand], vib->amplitude, vib->frequency);
+        if (vib->duration <= 0) logf_("haptic %s min s amp %.2f freq %.0f Hz", hand_names[hand], vib->amplitude, vib->frequency);
         else logf_("haptic %s %.3f s amp %.2f freq %.0f Hz", hand_names[hand], vib->duration / 1e9, vib->amplitude, vib->frequency);
     }
     return XR_SUCCESS;
@@ -828,34 +783,24 @@ static XrResult XRAPI_CALL xrApplyHapticFeedback(XrSession session, const XrHapt
     return haptic(session, hi, v);
 }
 
-static XrResult XRAPI_CALL xrStopHapticFeedback(XrSession session, const XrHapticActionInfo* hi) { return haptic(session, hi, NULL); }
 
-static XrResult XRAPI_CALL xrGetCurrentInteractionProfile(XrSession session, XrPath topLevel, XrInteractionProfileState* st) {
-    GET(Session, s, session, H_SESSION);
-    NEED(st && st->type == XR_TYPE_INTERACTION_PROFILE_STATE);
-    if (!path_str(topLevel)) return XR_ERROR_PATH_INVALID;
-    if (slot_of(topLevel) <= 0 && strcmp(path_str(topLevel), "/user/head")) return XR_ERROR_PATH_UNSUPPORTED;
-    if (!s->attached) return XR_ERROR_ACTIONSET_NOT_ATTACHED;
-    st->interactionProfile = slot_of(topLevel) > 0 ? path_of(TOUCH_PROFILE) : XR_NULL_PATH;
-    return XR_SUCCESS;
-}
 
 /* ---- dispatch ---- */
 #define FN(name) { #name, (PFN_xrVoidFunction)name }
 static const struct { const char* name; PFN_xrVoidFunction fn; } table[] = {
     FN(xrGetInstanceProcAddr), FN(xrEnumerateInstanceExtensionProperties),
-    FN(xrCreateInstance), FN(xrDestroyInstance), FN(xrGetInstanceProperties), FN(xrResultToString),
-    FN(xrPollEvent), FN(xrGetSystem), FN(xrGetSystemProperties),
-    FN(xrEnumerateViewConfigurationViews), FN(xrEnumerateEnvironmentBlendModes),
+    FN(xrCreateInstance), FN(xrDestroyInstance), FN(xrGetInstanceProperties),
+    FN(xrPollEvent), FN(xrGetSystem),
+    FN(xrEnumerateViewConfigurationViews),
     FN(xrCreateSession), FN(xrDestroySession), FN(xrBeginSession), FN(xrEndSession), FN(xrRequestExitSession),
     FN(xrCreateReferenceSpace), FN(xrCreateActionSpace), FN(xrDestroySpace),
-    FN(xrLocateSpace), FN(xrLocateViews), FN(xrEnumerateSwapchainFormats), FN(xrCreateSwapchain),
+    FN(xrLocateSpace), FN(xrLocateViews), FN(xrCreateSwapchain),
     FN(xrDestroySwapchain), FN(xrEnumerateSwapchainImages), FN(xrAcquireSwapchainImage), FN(xrWaitSwapchainImage),
     FN(xrReleaseSwapchainImage), FN(xrWaitFrame), FN(xrBeginFrame), FN(xrEndFrame), FN(xrStringToPath),
-    FN(xrPathToString), FN(xrCreateActionSet), FN(xrDestroyActionSet), FN(xrCreateAction),
+    FN(xrCreateActionSet), FN(xrDestroyActionSet), FN(xrCreateAction),
     FN(xrSuggestInteractionProfileBindings), FN(xrAttachSessionActionSets), FN(xrSyncActions),
-    FN(xrGetActionStateBoolean), FN(xrGetActionStateFloat), FN(xrGetActionStateVector2f), FN(xrGetActionStatePose),
-    FN(xrApplyHapticFeedback), FN(xrStopHapticFeedback), FN(xrGetCurrentInteractionProfile),
+    FN(xrGetActionStateBoolean), FN(xrGetActionStateFloat), FN(xrGetActionStateVector2f),
+    FN(xrApplyHapticFeedback),
     FN(xrGetD3D11GraphicsRequirementsKHR),
 };
 

@@ -23,21 +23,22 @@ namespace UnityVRMod.Features.VrVisualization
         /// <summary>DXGI_FORMAT_B8G8R8A8_UNORM_SRGB, the eye textures' format; a copy needs the same one.</summary>
         const long EyeFormat = 91;
 
-        ulong _instance, _system, _session, _space;
-        IntPtr _device;
+        ulong _instance, _session, _space;
         bool _running, _frameOpen;
         XrControllerInput _input;
         XrFrameState _fs;
         readonly ulong[] _eyeSc = new ulong[2];
         readonly List<IntPtr>[] _eyeImages = { new List<IntPtr>(), new List<IntPtr>() };
         int _w, _h;
-        readonly XrView[] _views = new XrView[2];
+        // The runtime fills in all but type, so type is set once.
+        readonly XrView[] _views = { new XrView { type = XrStructureType.XR_TYPE_VIEW }, new XrView { type = XrStructureType.XR_TYPE_VIEW } };
         bool _viewsValid;
         IntPtr _eventBuf, _projection, _projViews, _layerList;
         const int MaxLayers = 16;
         int _frames;
 
-        Transform _rig, _gameCam;
+        Transform _rig;
+        Camera _gameCam;
         readonly Camera[] _eyes = new Camera[2];
         // _eyeRt is what the camera renders into, _eyeOut the flipped copy the swapchain gets.
         readonly RenderTexture[] _eyeRt = new RenderTexture[2], _eyeOut = new RenderTexture[2];
@@ -47,7 +48,6 @@ namespace UnityVRMod.Features.VrVisualization
         // One quad layer per overlay, by name, made on first use.
         readonly Dictionary<string, XrQuadLayer> _quads = new Dictionary<string, XrQuadLayer>();
         uint _layerCount;
-        static bool _camerasDumped;
 
         // --- Start ---------------------------------------------------------------
 
@@ -56,40 +56,40 @@ namespace UnityVRMod.Features.VrVisualization
         {
             try
             {
-                if (!OpenXRNativeLoader.Load()) return false;
-                OpenXRAPI.Load(0);
-                if (!CreateInstance()) { Shutdown(); return false; }
-                OpenXRAPI.Load(_instance);
-                var gi = new XrSystemGetInfo { type = XrStructureType.XR_TYPE_SYSTEM_GET_INFO, formFactor = XrConst.FORM_FACTOR_HEAD_MOUNTED_DISPLAY };
-                if (!Ok(OpenXRAPI.xrGetSystem(_instance, in gi, out _system), "xrGetSystem (is the headset on?)")) { Shutdown(); return false; }
-                // The runtime refuses a session unless its requirements were asked for first.
-                var req = new XrGraphicsRequirementsD3D11KHR { type = XrStructureType.XR_TYPE_GRAPHICS_REQUIREMENTS_D3D11_KHR };
-                if (!Ok(OpenXRAPI.xrGetD3D11GraphicsRequirementsKHR(_instance, _system, ref req), "xrGetD3D11GraphicsRequirementsKHR")) { Shutdown(); return false; }
-                _device = NativeBridge.GetD3D11Device_Internal();
-                if (_device == IntPtr.Zero) { VRModCore.LogError("[MimesisVR] No D3D11 device from UnityGraphicsHelper; VR off."); Shutdown(); return false; }
-                if (!CreateSession()) { Shutdown(); return false; }
-                if (!CreateEyeSwapchains()) { Shutdown(); return false; }
-                _input = new XrControllerInput(_instance, _session, _space);
-                MimesisInput.Controllers = _input;
-                RtSubmit.Init(_device, _instance);
-                if (RtSubmit.RuntimeName == "") LogRuntime();
-                // Layer memory lives for the session: RtSubmit's render thread reads the layers
-                // after Submit returns, until the next WaitPrevious.
-                _projection = Marshal.AllocHGlobal(Marshal.SizeOf<XrCompositionLayerProjection>());
-                _projViews = Marshal.AllocHGlobal(2 * Marshal.SizeOf<XrCompositionLayerProjectionView>());
-                _layerList = Marshal.AllocHGlobal(MaxLayers * IntPtr.Size);
-                _eventBuf = Marshal.AllocHGlobal(4016);
-                BuildRig(gameCam);
-                MimesisInput.VrActive = true;
-                VRModCore.Log($"[MimesisVR] OpenXR session created: {_w}x{_h} per eye, {(RtSubmit.NativeActive ? "render-thread" : "main-thread")} submit.");
-                return true;
+                if (Open(gameCam)) return true;
             }
-            catch (Exception ex)
-            {
-                VRModCore.LogError("[MimesisVR] VR start failed:", ex);
-                Shutdown();
-                return false;
-            }
+            catch (Exception ex) { VRModCore.LogError("[MimesisVR] VR start failed:", ex); }
+            Shutdown();
+            return false;
+        }
+
+        bool Open(Camera gameCam)
+        {
+            if (!OpenXRNativeLoader.Load() || !CreateInstance()) return false;
+            OpenXRAPI.Load(_instance);
+            var gi = new XrSystemGetInfo { type = XrStructureType.XR_TYPE_SYSTEM_GET_INFO, formFactor = XrConst.FORM_FACTOR_HEAD_MOUNTED_DISPLAY };
+            if (!Ok(OpenXRAPI.xrGetSystem(_instance, in gi, out ulong system), "xrGetSystem (is the headset on?)")) return false;
+            // The runtime refuses a session unless its requirements were asked for first.
+            var req = new XrGraphicsRequirementsD3D11KHR { type = XrStructureType.XR_TYPE_GRAPHICS_REQUIREMENTS_D3D11_KHR };
+            if (!Ok(OpenXRAPI.xrGetD3D11GraphicsRequirementsKHR(_instance, system, ref req), "xrGetD3D11GraphicsRequirementsKHR")) return false;
+            IntPtr device = NativeBridge.GetD3D11Device_Internal();
+            if (device == IntPtr.Zero) { VRModCore.LogError("[MimesisVR] No D3D11 device from UnityGraphicsHelper; VR off."); return false; }
+            if (!CreateSession(system, device) || !CreateEyeSwapchains(system)) return false;
+            _input = new XrControllerInput(_instance, _session, _space);
+            MimesisInput.Controllers = _input;
+            RtSubmit.Init(device, _instance);
+            // RtSubmit logs the runtime itself, unless its helper was missing.
+            if (RtSubmit.RuntimeName == "") LogRuntime();
+            // Layer memory lives for the session: RtSubmit's render thread reads the layers
+            // after Submit returns, until the next WaitPrevious.
+            _projection = Marshal.AllocHGlobal(Marshal.SizeOf<XrCompositionLayerProjection>());
+            _projViews = Marshal.AllocHGlobal(2 * Marshal.SizeOf<XrCompositionLayerProjectionView>());
+            _layerList = Marshal.AllocHGlobal(MaxLayers * IntPtr.Size);
+            _eventBuf = Marshal.AllocHGlobal(4016);
+            BuildRig(gameCam);
+            MimesisInput.VrActive = true;
+            VRModCore.Log($"[MimesisVR] OpenXR session created: {_w}x{_h} per eye, {(RtSubmit.NativeActive ? "render-thread" : "main-thread")} submit.");
+            return true;
         }
 
         static bool Ok(XrResult r, string what)
@@ -124,19 +124,18 @@ namespace UnityVRMod.Features.VrVisualization
         void LogRuntime()
         {
             var p = new XrInstanceProperties { type = XrStructureType.XR_TYPE_INSTANCE_PROPERTIES };
-            if (OpenXRAPI.xrGetInstanceProperties == null || OpenXRAPI.xrGetInstanceProperties(_instance, ref p) < 0) return;
-            RtSubmit.RuntimeName = p.runtimeName ?? "";
+            if (OpenXRAPI.xrGetInstanceProperties(_instance, ref p) < 0) return;
             ulong v = p.runtimeVersion;
             VRModCore.Log($"[MimesisVR] OpenXR runtime: {p.runtimeName} {(v >> 48) & 0xffff}.{(v >> 32) & 0xffff}.{v & 0xffffffff}");
         }
 
-        bool CreateSession()
+        bool CreateSession(ulong system, IntPtr device)
         {
             var binding = Marshal.AllocHGlobal(Marshal.SizeOf<XrGraphicsBindingD3D11KHR>());
             try
             {
-                Marshal.StructureToPtr(new XrGraphicsBindingD3D11KHR { type = XrStructureType.XR_TYPE_GRAPHICS_BINDING_D3D11_KHR, device = _device }, binding, false);
-                var ci = new XrSessionCreateInfo { type = XrStructureType.XR_TYPE_SESSION_CREATE_INFO, next = binding, systemId = _system };
+                Marshal.StructureToPtr(new XrGraphicsBindingD3D11KHR { type = XrStructureType.XR_TYPE_GRAPHICS_BINDING_D3D11_KHR, device = device }, binding, false);
+                var ci = new XrSessionCreateInfo { type = XrStructureType.XR_TYPE_SESSION_CREATE_INFO, next = binding, systemId = system };
                 if (!Ok(OpenXRAPI.xrCreateSession(_instance, in ci, out _session), "xrCreateSession")) return false;
             }
             finally { Marshal.FreeHGlobal(binding); }
@@ -150,23 +149,22 @@ namespace UnityVRMod.Features.VrVisualization
             return Ok(OpenXRAPI.xrCreateReferenceSpace(_session, in si, out _space), "xrCreateReferenceSpace");
         }
 
-        bool CreateEyeSwapchains()
+        bool CreateEyeSwapchains(ulong system)
         {
             var vc = new XrViewConfigurationView[2];
             for (int i = 0; i < 2; i++) vc[i].type = XrStructureType.XR_TYPE_VIEW_CONFIGURATION_VIEW;
-            if (!Ok(OpenXRAPI.xrEnumerateViewConfigurationViews(_instance, _system, XrConst.VIEW_CONFIGURATION_TYPE_PRIMARY_STEREO, 2, out uint n, vc), "xrEnumerateViewConfigurationViews")) return false;
+            if (!Ok(OpenXRAPI.xrEnumerateViewConfigurationViews(_instance, system, XrConst.VIEW_CONFIGURATION_TYPE_PRIMARY_STEREO, 2, out _, vc), "xrEnumerateViewConfigurationViews")) return false;
             _recW = (int)vc[0].recommendedImageRectWidth;
             _recH = (int)vc[0].recommendedImageRectHeight;
             EyeSize(out _w, out _h);
             return MakeEyeSwapchains();
         }
 
-        /// <summary>The recommended size times the render scale setting.</summary>
+        /// <summary>The recommended size times the render scale setting (which the settings keep in 0.4..1).</summary>
         void EyeSize(out int w, out int h)
         {
-            float scale = Mathf.Clamp(MimesisImage.RenderScale, 0.25f, 2f);
-            w = Mathf.Max(64, Mathf.RoundToInt(_recW * scale));
-            h = Mathf.Max(64, Mathf.RoundToInt(_recH * scale));
+            w = Mathf.RoundToInt(_recW * MimesisImage.RenderScale);
+            h = Mathf.RoundToInt(_recH * MimesisImage.RenderScale);
         }
 
         bool MakeEyeSwapchains()
@@ -180,18 +178,7 @@ namespace UnityVRMod.Features.VrVisualization
                     format = EyeFormat, sampleCount = 1, width = (uint)_w, height = (uint)_h, faceCount = 1, arraySize = 1, mipCount = 1
                 };
                 if (!Ok(OpenXRAPI.xrCreateSwapchain(_session, in ci, out _eyeSc[e]), "eye xrCreateSwapchain")) return false;
-                OpenXRAPI.xrEnumerateSwapchainImages(_eyeSc[e], 0, out uint count, IntPtr.Zero);
-                int ss = Marshal.SizeOf<XrSwapchainImageD3D11KHR>();
-                IntPtr arr = Marshal.AllocHGlobal((int)count * ss);
-                try
-                {
-                    for (int i = 0; i < count; i++)
-                        Marshal.StructureToPtr(new XrSwapchainImageD3D11KHR { type = XrStructureType.XR_TYPE_SWAPCHAIN_IMAGE_D3D11_KHR }, arr + i * ss, false);
-                    OpenXRAPI.xrEnumerateSwapchainImages(_eyeSc[e], count, out count, arr);
-                    for (int i = 0; i < count; i++)
-                        _eyeImages[e].Add(Marshal.PtrToStructure<XrSwapchainImageD3D11KHR>(arr + i * ss).texture);
-                }
-                finally { Marshal.FreeHGlobal(arr); }
+                XrQuadLayer.EnumerateImages(_eyeSc[e], _eyeImages[e]);
             }
             return true;
         }
@@ -237,15 +224,16 @@ namespace UnityVRMod.Features.VrVisualization
             Follow();
             // Hands, panel and laser hang off the rig; Setup tears down any earlier set first.
             MimesisVrExtras.Setup(_rig);
-            if (!_camerasDumped) { _camerasDumped = true; MimesisDiagnostics.DumpCameras(gameCam); }
+            // Start runs once per game, so the cameras are dumped once.
+            MimesisDiagnostics.DumpCameras(gameCam);
         }
 
         /// <summary>The game camera stops drawing the VR-only layer (hands, pointer, panel mesh) that the eyes add.</summary>
         void AttachGameCamera(Camera cam)
         {
-            _gameCam = cam.transform;
+            _gameCam = cam;
             cam.cullingMask &= ~MimesisVrExtras.VrOnlyLayerMask;
-            MimesisInput.GameCamera = _gameCam;
+            MimesisInput.GameCamera = cam.transform;
         }
 
         // --- Frame -----------------------------------------------------------------
@@ -255,7 +243,6 @@ namespace UnityVRMod.Features.VrVisualization
         {
             if (UniverseLib.Input.InputManager.GetKeyDown(KeyCode.F10)) RequestRecenter();
             PollEvents();
-            _frameOpen = false;
             if (!_running) return;
             if (RtSubmit.NativeActive)
             {
@@ -300,7 +287,6 @@ namespace UnityVRMod.Features.VrVisualization
                 displayTime = _fs.predictedDisplayTime, space = _space
             };
             var vs = new XrViewState { type = XrStructureType.XR_TYPE_VIEW_STATE };
-            for (int i = 0; i < 2; i++) _views[i].type = XrStructureType.XR_TYPE_VIEW;
             var r = OpenXRAPI.xrLocateViews(_session, in li, ref vs, 2, out uint n, _views);
             const ulong need = XrConst.ORIENTATION_VALID | XrConst.POSITION_VALID;
             _viewsValid = r == XrResult.XR_SUCCESS && n == 2 && (vs.viewStateFlags & need) == need;
@@ -323,7 +309,7 @@ namespace UnityVRMod.Features.VrVisualization
         /// </summary>
         void PollEvents()
         {
-            for (int guard = 0; guard < 32; guard++)
+            while (true)
             {
                 Marshal.WriteInt32(_eventBuf, 0, (int)XrStructureType.XR_TYPE_EVENT_DATA_BUFFER);
                 Marshal.WriteIntPtr(_eventBuf, 8, IntPtr.Zero);
@@ -364,12 +350,10 @@ namespace UnityVRMod.Features.VrVisualization
             VRModCore.Log($"[MimesisVR] Session ended after {_frames} frames.");
         }
 
-        /// <summary>Moves the rig after the game placed its camera; also run on demand before poses are read.</summary>
+        /// <summary>Moves the rig after the game placed its camera (LateUpdate); also run on demand before poses are read.</summary>
         public void RefollowNow() => Follow();
 
         public void RequestRecenter() { _recenterPending = true; MimesisVrExtras.RequestPanelReplace(); }
-
-        public void LateUpdate() => Follow();
 
         void Follow()
         {
@@ -381,9 +365,10 @@ namespace UnityVRMod.Features.VrVisualization
                 if (m == null) return;
                 AttachGameCamera(m);
             }
+            var cam = _gameCam.transform;
             // The rig keeps only the turning (snap/smooth) as yaw: the body follows the head, so
             // taking the camera's yaw as well would turn the view twice.
-            if (!MimesisInput.RigYawInitialized) { MimesisInput.RigYaw = _gameCam.eulerAngles.y; MimesisInput.RigYawInitialized = true; }
+            if (!MimesisInput.RigYawInitialized) { MimesisInput.RigYaw = cam.eulerAngles.y; MimesisInput.RigYawInitialized = true; }
             var rot = Quaternion.Euler(0f, MimesisInput.RigYaw, 0f);
             var head = MimesisInput.HeadLocalPos;
             bool recentered = _recenterPending && MimesisInput.HeadValid;
@@ -395,8 +380,8 @@ namespace UnityVRMod.Features.VrVisualization
             }
             // Room-scale folds what the body walked into the recentre point and asks the body to
             // follow the head; the rig keeps the recentre point on the camera.
-            MimesisRoomScale.Step(_gameCam, rot, _rig.lossyScale.x, ref _recenterHead, head);
-            var anchor = _gameCam.position + Vector3.up * MimesisSettings.HeightOffset + MimesisHands.EmoteCamOffset;
+            MimesisRoomScale.Step(cam, rot, _rig.lossyScale.x, ref _recenterHead, head);
+            var anchor = cam.position + Vector3.up * MimesisSettings.HeightOffset + MimesisHands.EmoteCamOffset;
             _rig.SetPositionAndRotation(anchor - rot * _recenterHead, rot);
             MimesisInput.HeadWorldRot = rot * MimesisInput.HeadLocalRot;
             if (recentered)
@@ -441,7 +426,7 @@ namespace UnityVRMod.Features.VrVisualization
             {
                 // The image as Unity sees it (not the flipped copy), from the eye the setting picks.
                 int m = MimesisVrExtras.MirrorRightEye ? 1 : 0;
-                MimesisVrExtras.MirrorToScreen(LegacyFlip ? _eyeOut[m] : _eyeRt[m], _eyes[m], _rig);
+                MimesisVrExtras.MirrorToScreen(MimesisVrExtras.LegacyFlip ? _eyeOut[m] : _eyeRt[m], _eyes[m], _rig);
             }
         }
 
@@ -478,7 +463,6 @@ namespace UnityVRMod.Features.VrVisualization
         {
             if (!active || tex == null) return;
             MimesisStream.Add(tex, pos, rot, size, w, h);
-            if (_layerCount >= MaxLayers) return;
             if (!_quads.TryGetValue(name, out var q)) _quads[name] = q = new XrQuadLayer(name);
             if (q.Submit(_session, _space, Dxgi(tex.graphicsFormat), tex, pos, rot, size, flags, w, h)) AddLayer(q.LayerPtr);
         }
@@ -498,22 +482,18 @@ namespace UnityVRMod.Features.VrVisualization
 
         void RenderEyes()
         {
-            var game = _gameCam.GetComponent<Camera>();
+            var game = _gameCam;
             for (int i = 0; i < 2; i++)
             {
                 EnsureEyeTextures(i);
                 var cam = _eyes[i];
-                if (game != null)
-                {
-                    cam.clearFlags = game.clearFlags;
-                    cam.backgroundColor = game.backgroundColor;
-                    // The eyes add the VR-only layer the game camera leaves out.
-                    cam.cullingMask = game.cullingMask | MimesisVrExtras.VrOnlyLayerMask;
-                    cam.nearClipPlane = game.nearClipPlane;
-                    cam.farClipPlane = MimesisImage.DrawDistance > 0f ? MimesisImage.DrawDistance : game.farClipPlane;
-                }
-                var urp = cam.GetUniversalAdditionalCameraData();
-                if (urp != null) urp.renderPostProcessing = MimesisImage.EyePost;
+                cam.clearFlags = game.clearFlags;
+                cam.backgroundColor = game.backgroundColor;
+                // The eyes add the VR-only layer the game camera leaves out.
+                cam.cullingMask = game.cullingMask | MimesisVrExtras.VrOnlyLayerMask;
+                cam.nearClipPlane = game.nearClipPlane;
+                cam.farClipPlane = MimesisImage.DrawDistance > 0f ? MimesisImage.DrawDistance : game.farClipPlane;
+                cam.GetUniversalAdditionalCameraData().renderPostProcessing = MimesisImage.EyePost;
                 var f = _views[i].fov;
                 float n = cam.nearClipPlane;
                 // The eye's own asymmetric frustum from the runtime's tangents.
@@ -522,7 +502,7 @@ namespace UnityVRMod.Features.VrVisualization
                 // Unity stores render textures bottom row first on D3D, the compositor reads top
                 // row first, so the image is flipped on the way: by a flipped projection (legacy,
                 // culling inverted to match) or by a flipped blit after the render.
-                if (LegacyFlip)
+                if (MimesisVrExtras.LegacyFlip)
                 {
                     cam.projectionMatrix = Matrix4x4.Scale(new Vector3(1f, -1f, 1f)) * proj;
                     cam.targetTexture = _eyeOut[i];
@@ -551,31 +531,26 @@ namespace UnityVRMod.Features.VrVisualization
 
         void EnsureEyeTextures(int i)
         {
-            int msaa = Msaa;
+            int msaa = MimesisVrExtras.MsaaSamples;
             if (_eyeRt[i] != null && _eyeRt[i].width == _w && _eyeRt[i].height == _h && _eyeRt[i].antiAliasing == msaa) return;
-            if (_eyeRt[i] != null) { _eyeRt[i].Release(); UnityEngine.Object.Destroy(_eyeRt[i]); }
-            if (_eyeOut[i] != null) { _eyeOut[i].Release(); UnityEngine.Object.Destroy(_eyeOut[i]); }
+            FreeEyeTextures(i);
             _eyeRt[i] = new RenderTexture(_w, _h, 24, GraphicsFormat.B8G8R8A8_SRGB) { antiAliasing = msaa, name = "MimesisVR_Eye" + i };
             _eyeRt[i].Create();
             _eyeOut[i] = new RenderTexture(_w, _h, 24, GraphicsFormat.B8G8R8A8_SRGB) { name = "MimesisVR_EyeOut" + i };
             _eyeOut[i].Create();
         }
 
+        void FreeEyeTextures(int i)
+        {
+            if (_eyeRt[i] != null) { _eyeRt[i].Release(); UnityEngine.Object.Destroy(_eyeRt[i]); _eyeRt[i] = null; }
+            if (_eyeOut[i] != null) { _eyeOut[i].Release(); UnityEngine.Object.Destroy(_eyeOut[i]); _eyeOut[i] = null; }
+        }
+
         /// <summary>Copies each eye into its swapchain; false if an image could not be had.</summary>
         bool CopyEyes()
         {
             for (int i = 0; i < 2; i++)
-            {
-                var src = _eyeOut[i].GetNativeTexturePtr();
-                if (RtSubmit.NativeActive) { RtSubmit.AddSwapchainCopy(_eyeSc[i], _eyeImages[i], src); continue; }
-                var acq = new XrSwapchainImageAcquireInfo { type = XrStructureType.XR_TYPE_SWAPCHAIN_IMAGE_ACQUIRE_INFO };
-                if (OpenXRAPI.xrAcquireSwapchainImage(_eyeSc[i], in acq, out uint idx) != XrResult.XR_SUCCESS) return false;
-                var wi = new XrSwapchainImageWaitInfo { type = XrStructureType.XR_TYPE_SWAPCHAIN_IMAGE_WAIT_INFO, timeout = long.MaxValue };
-                OpenXRAPI.xrWaitSwapchainImage(_eyeSc[i], in wi);
-                RtSubmit.AddCopy(_eyeImages[i][(int)idx], src);
-                // Released by RtSubmit after its copy, and so always before xrEndFrame.
-                RtSubmit.AddRelease(_eyeSc[i]);
-            }
+                if (!XrQuadLayer.CopyInto(_eyeSc[i], _eyeImages[i], _eyeOut[i].GetNativeTexturePtr())) return false;
             return true;
         }
 
@@ -596,9 +571,6 @@ namespace UnityVRMod.Features.VrVisualization
             return _projection;
         }
 
-        static int Msaa => Mathf.Clamp(MimesisVrExtras.MsaaSamples, 1, 8);
-        static bool LegacyFlip => MimesisVrExtras.LegacyFlip;
-
         // --- Shutdown ----------------------------------------------------------------
 
         /// <summary>
@@ -615,7 +587,6 @@ namespace UnityVRMod.Features.VrVisualization
                     PollEvents();
                     EndSession();
                 }
-                RtSubmit.ResetFrame();
                 MimesisInput.VrActive = false;
                 MimesisInput.Controllers = null;
                 MimesisVrExtras.Teardown();
@@ -623,11 +594,7 @@ namespace UnityVRMod.Features.VrVisualization
                 _quads.Clear();
                 _input?.Dispose(); _input = null;
                 DestroyEyeSwapchains();
-                for (int i = 0; i < 2; i++)
-                {
-                    if (_eyeRt[i] != null) { _eyeRt[i].Release(); UnityEngine.Object.Destroy(_eyeRt[i]); _eyeRt[i] = null; }
-                    if (_eyeOut[i] != null) { _eyeOut[i].Release(); UnityEngine.Object.Destroy(_eyeOut[i]); _eyeOut[i] = null; }
-                }
+                for (int i = 0; i < 2; i++) FreeEyeTextures(i);
                 if (_space != 0) OpenXRAPI.xrDestroySpace(_space);
                 if (_session != 0) OpenXRAPI.xrDestroySession(_session);
                 if (_instance != 0) OpenXRAPI.xrDestroyInstance(_instance);

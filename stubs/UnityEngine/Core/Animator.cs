@@ -17,5 +17,5 @@ namespace UnityEngine
 namespace UnityEngine.Animations
 {
     // Present because a file imports the namespace.
-    public enum Axis { None = 0, X = 1, Y = 2, Z = 4 }
+    public enum Axis { }
 }

@@ -24,7 +24,6 @@ namespace UnityEngine
 
         public T GetComponent<T>() => m_go.GetComponent<T>();
         public T[] GetComponents<T>() => m_go.GetComponents<T>();
-        public T GetComponentInChildren<T>() => m_go.GetComponentInChildren<T>(false);
         public T GetComponentInChildren<T>(bool includeInactive) => m_go.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>() => m_go.GetComponentsInChildren<T>(false);
         public T[] GetComponentsInChildren<T>(bool includeInactive) => m_go.GetComponentsInChildren<T>(includeInactive);
@@ -102,11 +101,6 @@ namespace UnityEngine
             if (routine == null || m_go == null || !m_go.activeInHierarchy) return co;
             co.Step(); // Unity runs a coroutine up to its first yield at once
             return co;
-        }
-
-        public void StopAllCoroutines()
-        {
-            foreach (var co in Coroutine.s_running) if (co.m_owner == this) co.m_done = true;
         }
     }
 

@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.Rendering.GraphicsDeviceType (only the values the launcher can choose).
 namespace UnityEngine.Rendering
 {
-    public enum GraphicsDeviceType { Direct3D11 = 2, Null = 4, OpenGLCore = 17, Direct3D12 = 18, Vulkan = 21 }
+    public enum GraphicsDeviceType { Direct3D11 = 2, Vulkan = 21 }
 }

@@ -5,14 +5,10 @@ namespace UnityEngine
 {
     public enum KeyCode
     {
-        None = 0, Backspace = 8, Tab = 9, Return = 13, Pause = 19, Escape = 27, Space = 32,
-        Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
-        A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
-        Delete = 127,
-        UpArrow = 273, DownArrow, RightArrow, LeftArrow, Insert, Home, End, PageUp, PageDown,
-        F1 = 282, F2, F3, F4, F5, F6, F7, F8, F9, F10, F11, F12,
-        RightShift = 303, LeftShift, RightControl, LeftControl, RightAlt, LeftAlt,
-        Mouse0 = 323, Mouse1, Mouse2,
+        Tab = 9, Return = 13, Escape = 27, Space = 32, Alpha1 = 49, Alpha3 = 51, A = 97, D = 100, E = 101,
+        G = 103, R = 114, S = 115, T = 116, V = 118, W = 119, Insert = 277, Home = 278,
+        End = 279, PageDown = 281, F1 = 282, F2 = 283, F3 = 284, F4 = 285, F5 = 286, F6 = 287,
+        F7 = 288, F8 = 289, F10 = 291, LeftShift = 304, Mouse0 = 323, Mouse1 = 324,
     }
 
     public static partial class Input

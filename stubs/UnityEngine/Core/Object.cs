@@ -5,7 +5,7 @@ using System.Collections.Generic;
 namespace UnityEngine
 {
     public enum FindObjectsInactive { Exclude = 0, Include = 1 }
-    public enum FindObjectsSortMode { None = 0, InstanceID = 1 }
+    public enum FindObjectsSortMode { None = 0 }
 
     public partial class Object
     {
@@ -100,8 +100,6 @@ namespace UnityEngine
             var a = Collect<T>(includeInactive, true);
             return a.Length > 0 ? a[0] : null;
         }
-
-        public static T FindObjectOfType<T>() where T : Object => FindObjectOfType<T>(false);
     }
 
     public partial class ScriptableObject : Object

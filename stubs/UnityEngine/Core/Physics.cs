@@ -1,8 +1,8 @@
 // Stand-in for Unity's physics types; plain: no collision world, queries hit nothing, a CharacterController just moves.
 namespace UnityEngine
 {
-    public enum CollisionFlags { None = 0, Sides = 1, Above = 2, Below = 4 }
-    public enum QueryTriggerInteraction { UseGlobal = 0, Ignore = 1, Collide = 2 }
+    public enum CollisionFlags { None = 0 }
+    public enum QueryTriggerInteraction { Ignore = 1 }
 
     public partial class Collider : Component
     {
@@ -48,8 +48,6 @@ namespace UnityEngine
     public partial struct LayerMask
     {
         public int value { get; set; }
-
-        public static implicit operator int(LayerMask mask) => mask.value;
         public static implicit operator LayerMask(int intVal) => new LayerMask { value = intVal };
 
         // Unity's built-in layer names; user layers are unnamed here.

@@ -7,14 +7,11 @@ using UnityEngine.Rendering;
 
 namespace UnityEngine
 {
-    public enum CursorLockMode { None = 0, Locked = 1, Confined = 2 }
+    public enum CursorLockMode { None = 0, Locked = 1 }
 
     public enum SystemLanguage
     {
-        Afrikaans, Arabic, Basque, Belarusian, Bulgarian, Catalan, Chinese, Czech, Danish, Dutch, English, Estonian,
-        Faroese, Finnish, French, German, Greek, Hebrew, Hungarian, Icelandic, Indonesian, Italian, Japanese, Korean,
-        Latvian, Lithuanian, Norwegian, Polish, Portuguese, Romanian, Russian, SerboCroatian, Slovak, Slovenian,
-        Spanish, Swedish, Thai, Turkish, Ukrainian, Vietnamese, ChineseSimplified, ChineseTraditional, Unknown,
+        English = 10, Korean = 23, Russian = 30, Ukrainian = 38,
     }
 
     public static partial class Application
@@ -70,14 +67,11 @@ namespace UnityEngine
         static readonly Dictionary<string, string> s_strings = new Dictionary<string, string>();
 
         public static string GetString(string key, string defaultValue) => s_strings.TryGetValue(key, out var v) ? v : defaultValue;
-        public static void SetString(string key, string value) => s_strings[key] = value;
     }
 
     // Prints to stdout, like a player log.
     public static partial class Debug
     {
-        public static void Log(object message) => Console.WriteLine(message);
-        public static void LogWarning(object message) => Console.WriteLine("Warning: " + message);
         public static void LogError(object message) => Console.WriteLine("Error: " + message);
         public static void LogException(Exception exception) => Console.WriteLine("Exception: " + exception);
     }

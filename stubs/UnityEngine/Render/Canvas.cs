@@ -1,7 +1,7 @@
 // Plain stand-in for Unity's Canvas, CanvasRenderer and Sprite: plain state; a Canvas object gets a RectTransform.
 namespace UnityEngine
 {
-    public enum RenderMode { ScreenSpaceOverlay = 0, ScreenSpaceCamera = 1, WorldSpace = 2 }
+    public enum RenderMode { ScreenSpaceOverlay = 0, ScreenSpaceCamera = 1 }
 
     public sealed partial class Sprite : Object
     {

@@ -2,7 +2,7 @@
 namespace UnityEngine
 {
     public enum TextAnchor { UpperLeft = 0, MiddleCenter = 4 }
-    public enum EventType { MouseDown = 0, ScrollWheel = 6, Repaint = 7, Layout = 8 }
+    public enum EventType { MouseDown = 0, ScrollWheel = 6, Repaint = 7 }
 
     public sealed partial class Event
     {

@@ -6,16 +6,13 @@ using UnityEngine.InputSystem.LowLevel;
 
 namespace Unity.Collections
 {
-    public enum Allocator { Invalid = 0, None = 1, Temp = 2, TempJob = 3, Persistent = 4 }
+    public enum Allocator { Temp = 2 }
 
     public struct NativeArray<T> : IDisposable where T : struct
     {
         T[] _items;
 
         public NativeArray(int length, Allocator allocator) { _items = new T[length]; }
-
-        public int Length => _items?.Length ?? 0;
-        public bool IsCreated => _items != null;
         public void Dispose() => _items = null;
     }
 }
@@ -39,7 +36,6 @@ namespace UnityEngine.InputSystem
     {
         // No mouse unless one is made current: the mod then skips its cursor injection.
         public static Mouse current { get; private set; }
-        public void MakeCurrent() => current = this;
 
         public ButtonControl leftButton { get; } = new ButtonControl();
         public DeltaControl scroll { get; } = new DeltaControl();

@@ -76,7 +76,6 @@ namespace UnityEngine
 
         public void SetColor(string name, Color value) => _colors[name] = value;
         public Color GetColor(string name) => _colors.TryGetValue(name, out var c) ? c : default;
-        public void SetFloat(string name, float value) => _floats[name] = value;
         public float GetFloat(string name) => _floats.TryGetValue(name, out var f) ? f : 0f;
         public void SetInt(string name, int value) => _floats[name] = value;
         public void SetTexture(string name, Texture value) => _textures[name] = value;
@@ -86,7 +85,6 @@ namespace UnityEngine
         public string[] GetTexturePropertyNames() => new[] { "_MainTex", "_BaseMap" }.Union(_textures.Keys).ToArray();
 
         public void EnableKeyword(string keyword) => _keywords.Add(keyword);
-        public bool IsKeywordEnabled(string keyword) => _keywords.Contains(keyword);
 
         public bool SetPass(int pass) => true;
     }
@@ -95,6 +93,5 @@ namespace UnityEngine
     {
         readonly Dictionary<string, Color> _colors = new Dictionary<string, Color>();
         public void SetColor(string name, Color value) => _colors[name] = value;
-        public Color GetColor(string name) => _colors.TryGetValue(name, out var c) ? c : default;
     }
 }

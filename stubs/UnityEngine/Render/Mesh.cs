@@ -83,7 +83,6 @@ namespace UnityEngine
     public partial class Renderer : Component
     {
         Material[] _materials = new Material[0];
-        bool _instanced;
 
         public bool enabled { get; set; } = true;
         public bool forceRenderingOff { get; set; }
@@ -97,21 +96,6 @@ namespace UnityEngine
         }
 
         public Material[] sharedMaterials { get => (Material[])_materials.Clone(); set => _materials = (Material[])(value ?? new Material[0]).Clone(); }
-
-        // Unity gives each renderer its own copy on first access.
-        public Material material
-        {
-            get
-            {
-                if (!_instanced && sharedMaterial != null)
-                {
-                    sharedMaterial = new Material(sharedMaterial) { name = sharedMaterial.name + " (Instance)" };
-                    _instanced = true;
-                }
-                return sharedMaterial;
-            }
-            set { sharedMaterial = value; _instanced = true; }
-        }
 
         public Bounds bounds => ComputeBounds();
         protected virtual Bounds ComputeBounds() => WorldBounds(GetComponent<MeshFilter>()?.sharedMesh, transform);

@@ -7,10 +7,10 @@ using System.Reflection;
 
 namespace UnityEngine.Rendering
 {
-    public enum AmbientMode { Skybox = 0, Trilight = 1, Flat = 3, Custom = 4 }
+    public enum AmbientMode { Skybox = 0 }
     public enum BlendMode { Zero = 0, One = 1, SrcAlpha = 5, OneMinusSrcAlpha = 10 }
-    public enum CompareFunction { Disabled = 0, LessEqual = 4, Always = 8 }
-    public enum CullMode { Off = 0, Front = 1, Back = 2 }
+    public enum CompareFunction { Always = 8 }
+    public enum CullMode { Off = 0 }
     public enum ShadowCastingMode { Off = 0, On = 1 }
 
     public struct ScriptableRenderContext { }

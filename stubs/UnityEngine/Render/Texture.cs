@@ -10,7 +10,7 @@ namespace UnityEngine
     public enum TextureWrapMode { Repeat = 0, Clamp = 1 }
     public enum TextureFormat { RGBA32 = 4 }
     public enum RenderTextureFormat { ARGB32 = 0 }
-    public enum RenderTextureReadWrite { Default = 0, Linear = 1, sRGB = 2 }
+    public enum RenderTextureReadWrite { Default = 0, sRGB = 2 }
 
     public partial class Texture : Object
     {

@@ -3,10 +3,10 @@ using System.Collections.Generic;
 
 namespace UnityEngine.Rendering.Universal
 {
-    public enum AntialiasingMode { None = 0, FastApproximateAntialiasing = 1, SubpixelMorphologicalAntiAliasing = 2 }
-    public enum CameraOverrideOption { Off = 0, On = 1, UsePipelineSettings = 2 }
-    public enum CameraRenderType { Base = 0, Overlay = 1 }
-    public enum RenderingMode { Forward = 0, Deferred = 1, ForwardPlus = 2 }
+    public enum AntialiasingMode { None = 0 }
+    public enum CameraOverrideOption { Off = 0, UsePipelineSettings = 2 }
+    public enum CameraRenderType { Base = 0 }
+    public enum RenderingMode { Forward = 0 }
 
     public abstract partial class ScriptableRendererFeature : ScriptableObject
     {
@@ -29,11 +29,11 @@ namespace UnityEngine.Rendering.Universal
     public partial class UniversalRenderPipelineAsset : RenderPipelineAsset
     {
         // Private by these names on purpose: the mod reaches them by reflection.
-#pragma warning disable CS0414, CS0649
+#pragma warning disable CS0169, CS0414, CS0649
         ScriptableRendererData[] m_RendererDataList = new ScriptableRendererData[1];
         bool m_AdditionalLightShadowsSupported;
         int m_AdditionalLightsPerObjectLimit = 4;
-#pragma warning restore CS0414, CS0649
+#pragma warning restore CS0169, CS0414, CS0649
 
         public int additionalLightsShadowmapResolution { get; set; } = 2048;
         public int mainLightShadowmapResolution { get; set; } = 2048;

@@ -19,17 +19,17 @@ namespace UnityVRMod.Features.VRVisualization.OpenXR
 
         public static PFN_xrGetInstanceProcAddr xrGetInstanceProcAddr_ptr_delegate;
 
-        /// <summary>True once the loader answered; a missing loader is logged and leaves VR off.</summary>
+        /// <summary>
+        /// True once the loader answered with xrCreateInstance (OpenXRAPI.Load(0) asks it); a
+        /// missing loader is logged and leaves VR off.
+        /// </summary>
         public static bool Load()
         {
-            if (xrGetInstanceProcAddr_ptr_delegate != null) return true;
             try
             {
-                // Asking for xrCreateInstance with no instance is the cheapest call that proves
-                // the library and its export are there.
-                GetInstanceProcAddr(0, "xrCreateInstance", out IntPtr fn);
-                if (fn == IntPtr.Zero) { VRModCore.LogError("[MimesisVR] OpenXR loader has no xrCreateInstance."); return false; }
                 xrGetInstanceProcAddr_ptr_delegate = GetInstanceProcAddr;
+                // The first call into the library is where a missing one throws.
+                OpenXRAPI.Load(0);
                 return true;
             }
             catch (Exception ex)

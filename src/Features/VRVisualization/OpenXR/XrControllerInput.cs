@@ -201,27 +201,24 @@ namespace UnityVRMod.Features.VRVisualization.OpenXR
         // whether the controllers reach the mod, without a line per press.
         readonly bool[] _seen = new bool[19];
         readonly Vector3[] _firstPos = new Vector3[2];
-        void Seen(int i, string what)
-        {
-            if (_seen[i]) return;
-            _seen[i] = true;
-            VRModCore.Log("[MimesisVR] Controller input: " + what);
-        }
+        // Checked before the line is built, so a held input costs no string each frame.
+        bool First(int i) => !_seen[i] && (_seen[i] = true);
+        static void Seen(string what) => VRModCore.Log("[MimesisVR] Controller input: " + what);
 
         void LogFirstUse()
         {
-            for (int i = 0; i < Buttons.Length; i++) if (Buttons[i]) Seen(i, ((B)i) + " pressed");
-            for (int i = 0; i < Axes.Length; i++) if (Axes[i] > 0.5f) Seen(11 + i, $"{(F)i} {Axes[i]:F2}");
-            if (LeftStick.sqrMagnitude > 0.25f) Seen(15, "left stick " + LeftStick.ToString("F2"));
-            if (RightStick.sqrMagnitude > 0.25f) Seen(16, "right stick " + RightStick.ToString("F2"));
+            for (int i = 0; i < Buttons.Length; i++) if (Buttons[i] && First(i)) Seen(((B)i) + " pressed");
+            for (int i = 0; i < Axes.Length; i++) if (Axes[i] > 0.5f && First(11 + i)) Seen($"{(F)i} {Axes[i]:F2}");
+            if (LeftStick.sqrMagnitude > 0.25f && First(15)) Seen("left stick " + LeftStick.ToString("F2"));
+            if (RightStick.sqrMagnitude > 0.25f && First(16)) Seen("right stick " + RightStick.ToString("F2"));
             // A pose counts once it moved 5 cm from where it was first tracked.
             for (int h = 0; h < 2; h++)
             {
                 if (!(h == 0 ? LeftPoseValid : RightPoseValid)) continue;
                 var p = h == 0 ? LeftPos : RightPos;
                 if (_firstPos[h] == Vector3.zero) _firstPos[h] = p;
-                else if ((p - _firstPos[h]).sqrMagnitude > 0.0025f)
-                    Seen(17 + h, $"{(h == 0 ? "left" : "right")} grip moved to {p.ToString("F2")}, aim {(h == 0 ? LeftAimPos : RightAimPos).ToString("F2")}");
+                else if ((p - _firstPos[h]).sqrMagnitude > 0.0025f && First(17 + h))
+                    Seen($"{(h == 0 ? "left" : "right")} grip moved to {p.ToString("F2")}, aim {(h == 0 ? LeftAimPos : RightAimPos).ToString("F2")}");
             }
         }
 

@@ -8,7 +8,6 @@ namespace UnityVRMod.Features.VRVisualization.OpenXR
 
     public enum XrStructureType
     {
-        XR_TYPE_UNKNOWN = 0,
         XR_TYPE_INSTANCE_CREATE_INFO = 3,
         XR_TYPE_SYSTEM_GET_INFO = 4,
         XR_TYPE_VIEW_LOCATE_INFO = 6,
@@ -111,15 +110,12 @@ namespace UnityVRMod.Features.VRVisualization.OpenXR
         XR_ERROR_RUNTIME_UNAVAILABLE = -51,
     }
 
-    public enum XrEyeVisibility { XR_EYE_VISIBILITY_BOTH = 0, XR_EYE_VISIBILITY_LEFT = 1, XR_EYE_VISIBILITY_RIGHT = 2 }
+    public enum XrEyeVisibility { XR_EYE_VISIBILITY_BOTH = 0 }
 
     [Flags]
     public enum XrSwapchainUsageFlags : ulong
     {
         XR_SWAPCHAIN_USAGE_COLOR_ATTACHMENT_BIT = 0x1,
-        XR_SWAPCHAIN_USAGE_DEPTH_STENCIL_ATTACHMENT_BIT = 0x2,
-        XR_SWAPCHAIN_USAGE_UNORDERED_ACCESS_BIT = 0x4,
-        XR_SWAPCHAIN_USAGE_TRANSFER_SRC_BIT = 0x8,
         XR_SWAPCHAIN_USAGE_TRANSFER_DST_BIT = 0x10,
         XR_SWAPCHAIN_USAGE_SAMPLED_BIT = 0x20,
     }
