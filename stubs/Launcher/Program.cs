@@ -4,6 +4,7 @@
 // runtime stand-in). Everything is printed to standard output.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -106,6 +107,8 @@ static class Program
                 {
                     if (line.StartsWith("key "))
                         Input.Press(Enum.Parse<KeyCode>(line.Substring(4).Trim()));
+                    else if (line.StartsWith("mouse "))
+                        Input.SendEvent(Mouse(line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries)));
                     else
                         (xrInput ??= LoadRuntimeInput(manifest))(line);
                 }
@@ -117,6 +120,15 @@ static class Program
         EngineLoop.Quit();
         Console.WriteLine($"[Launcher] Quit after {Time.frameCount} frames");
         return 0;
+    }
+
+    // "mouse x y left|right" clicks, "mouse x y wheel d" scrolls, at a point of the game window (GUI pixels).
+    private static Event Mouse(string[] m)
+    {
+        var pos = new Vector2(float.Parse(m[1], CultureInfo.InvariantCulture), float.Parse(m[2], CultureInfo.InvariantCulture));
+        return m[3] == "wheel"
+            ? new Event { type = EventType.ScrollWheel, mousePosition = pos, delta = new Vector2(0f, float.Parse(m[4], CultureInfo.InvariantCulture)) }
+            : new Event { type = EventType.MouseDown, mousePosition = pos, button = m[3] == "right" ? 1 : 0 };
     }
 
     // The same library the OpenXR loader opens, so both see one input state.

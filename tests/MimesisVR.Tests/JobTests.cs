@@ -12,8 +12,6 @@ namespace MimesisVR.Tests
     /// </summary>
     public class JobTests
     {
-        // The right hand turned up and away from the panel, so the ray points at nothing.
-        static string Away(int f) => $"{f} right pose 0.2 1.3 -0.3 0 60 0\n";
 
         [Fact]
         public void SettingsFileGetsEveryKeyAndAChangeIsThereOnTheNextRun()

@@ -54,6 +54,8 @@ namespace MimesisVR.Tests
         public static string Aim(int f, float x, float y) => string.Format(CultureInfo.InvariantCulture,
             "{0} right pose {1:F4} {2:F4} -0.2 0 0 0\n", f, (x / 1024f - 0.5f) * 0.8f, 1.48f + (0.5f - y / 768f) * 0.6f);
 
+        // The right hand turned up and away from the panel, so the ray points at nothing.
+        public static string Away(int f) => $"{f} right pose 0.2 1.3 -0.3 0 60 0\n";
         public static string Press(int f, string hand, string input, string on = "1", string off = "0") => $"{f} {hand} {input} {on}\n{f + 3} {hand} {input} {off}\n";
         public static string Trigger(int f) => Press(f, "right", "trigger/value");
         public static string Stick(int f, string xy) => Press(f, "right", "thumbstick", xy, "0 0");

@@ -34,6 +34,17 @@ namespace MimesisVR.Tests
         }
 
         [Fact]
+        public void MouseWorksThePanelDrawnOnTheMonitor()
+        {
+            // The panel is drawn centred, 60 % of the 1920 x 1080 window wide: its pixel (636, 84), row 0,
+            // is at (1099, 202). The right hand points away, so only the mouse works the panel.
+            string s = Away(40) + "50 mouse 1099 202 left\n60 mouse 900 500 right\n";
+            string log = Run(Gear0 + "[video]\nStreamUi = 1\n", OpenGear + s, 80, out _);
+            Assert.Contains("[MimesisVR] Setting TurnMode = Smooth", log);
+            Assert.Contains("[MimesisVR] Settings closed", log);
+        }
+
+        [Fact]
         public void ActionRowShowsTheLayoutWithASharedButtonAndBack()
         {
             // Buttons tab; Jump (row 6) from A to B, where Drop already is; then "Show the layout".

@@ -34,6 +34,10 @@ namespace UnityEngine
             foreach (var c in StableByDepth(cams))
                 try { c.Render(); } catch (Exception e) { Debug.LogException(e); }
 
+            // OnGUI runs once for each mouse event, then for the repaint.
+            var repaint = Event.current;
+            foreach (var e in Input.Events) { Event.current = e; Send(Msg.OnGUI); }
+            Event.current = repaint;
             Send(Msg.OnGUI);
             Invoke(GUI);
             Coroutine.Resume(true);

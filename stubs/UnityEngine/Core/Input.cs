@@ -1,4 +1,4 @@
-// Stand-in for Unity's legacy Input and KeyCode; keys come from the launcher's input script through Input.Press.
+// Stand-in for Unity's legacy Input and KeyCode; keys and mouse events come from the launcher's input script.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -18,9 +18,13 @@ namespace UnityEngine
         // Stand-in only: the key reads as pressed (down and held) until the end of the next EngineLoop.Frame.
         public static void Press(KeyCode key) => s_down.Add(key);
 
+        // Stand-in only: a mouse event for the next EngineLoop.Frame's OnGUI pass, sent before its repaint.
+        public static void SendEvent(Event e) => Events.Add(e);
+        internal static readonly List<Event> Events = new List<Event>();
+
         public static bool GetKeyDown(KeyCode key) => s_down.Contains(key);
         public static bool GetKey(KeyCode key) => s_down.Contains(key);
 
-        internal static void EndFrame() => s_down.Clear();
+        internal static void EndFrame() { s_down.Clear(); Events.Clear(); }
     }
 }
