@@ -1,6 +1,4 @@
-// Stand-in for Unity's SceneManagement; a plain list of named scenes (nothing creates one yet, so it stays empty).
-using System.Collections.Generic;
-
+// Stand-in for Unity's SceneManagement; plain: one loaded scene, the launcher's level, beside DontDestroyOnLoad.
 namespace UnityEngine.SceneManagement
 {
     public partial struct Scene
@@ -12,11 +10,11 @@ namespace UnityEngine.SceneManagement
 
     public static partial class SceneManager
     {
-        static readonly List<Scene> s_scenes = new List<Scene>();
+        static readonly Scene s_level = new Scene { m_name = "Level" };
         internal static readonly Scene s_dontDestroy = new Scene { m_name = "DontDestroyOnLoad" };
 
-        public static int sceneCount => s_scenes.Count;
-        public static Scene GetSceneAt(int index) => s_scenes[index];
-        public static Scene GetActiveScene() => default;
+        public static int sceneCount => 1;
+        public static Scene GetSceneAt(int index) => s_level;
+        public static Scene GetActiveScene() => s_level;
     }
 }
