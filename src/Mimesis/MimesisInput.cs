@@ -388,6 +388,8 @@ namespace UnityVRMod.Mimesis
                 {
                     ApplyBind(states, InputAction.PushToTalk);
                     MimesisBinds.TrackWheel(false, false);
+                    // Tick refuses to swing here but keeps the hand's last place, so closing reads no jump.
+                    MimesisSwing.Tick(out _, out _);
                     return;
                 }
 
@@ -442,6 +444,7 @@ namespace UnityVRMod.Mimesis
                     // Returning here keeps gameplay binds, run, slot switching and swing out of an
                     // open menu.
                     UpdateLaserMouse();
+                    MimesisSwing.Tick(out _, out _);
                     return;
                 }
 

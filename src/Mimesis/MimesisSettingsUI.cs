@@ -62,7 +62,7 @@ namespace UnityVRMod.Mimesis
         private static bool _dirty = true, _paint, _gearPaint = true;
         private static float _nextBuild, _nextErr, _gearFade, _gearDrawn = -1f;
         private static string _logged = "";
-        private static bool _gearNear, _gearArmed = true, _bWas, _trigWas;
+        private static bool _gearNear, _gearLeft, _gearArmed = true, _bWas, _trigWas;
         private static float _nextX, _nextY;
         private static Material _fill;
 
@@ -110,9 +110,12 @@ namespace UnityVRMod.Mimesis
 
         private static bool GearPose(XrControllerInput c, out Vector3 pos, out Quaternion rot, out float size, out bool byLook)
         {
-            if (MimesisWatches.GearPlace != 0) return MimesisWatches.GearPose(out pos, out rot, out size, out byLook);
+            _gearLeft = MimesisWatches.GearLeft;
+            if (MimesisWatches.GearPlace != 0 && MimesisWatches.GearPose(out pos, out rot, out size, out byLook)) return true;
+            _gearLeft = true;
             // "Left, next to the panel": the gear point LeftPanelPose keeps beside the wrist
-            // inventory, turned to the head.
+            // inventory, turned to the head. A place with nothing to sit on falls back to it, so the
+            // settings can always be opened.
             pos = default(Vector3); rot = Quaternion.identity; size = MimesisWatches.GearWatchSize; byLook = false;
             if (!c.LeftPoseValid) return false;
             MimesisHudSegments.LeftPanelPose(c, MimesisHudSegments.Wrist.Size.y, out _, out _, out pos);
@@ -134,7 +137,7 @@ namespace UnityVRMod.Mimesis
             if (!GearActive) { _gearNear = false; _gearArmed = true; return; }
 
             // Pressed with the other hand: a left gear with the right hand's tip, a right one with the left's.
-            bool right = MimesisWatches.GearLeft;
+            bool right = _gearLeft;
             bool valid = right ? c.RightPoseValid : c.LeftPoseValid;
             Vector3 tip = right ? c.RightAimPos : c.LeftAimPos;
             float d = Vector3.Distance(tip, GearPos);
@@ -288,7 +291,7 @@ namespace UnityVRMod.Mimesis
             if (trigDown && hit >= 0) Press(_items[hit]);
 
             // The stick acts along its larger axis: one step per push, repeating after 0.4 s.
-            Vector2 s = c.RightStick;
+            Vector2 s = MimesisInput.TurnStick;
             bool horiz = Mathf.Abs(s.x) >= Mathf.Abs(s.y);
             int sx = Step(horiz ? s.x : 0f, ref _nextX);
             int sy = Step(horiz ? 0f : s.y, ref _nextY);
@@ -373,7 +376,7 @@ namespace UnityVRMod.Mimesis
             string summary = ShowLayout ? BuildLayout() : BuildList();
             Add(Kind.Hint, 16, 712, TexW - 32, 24, MimesisLoc.Tr("Trigger - select     Stick left/right - change, up/down - scroll     B - close",
                 "Курок - выбрать     Стик влево/вправо - изменить, вверх/вниз - листать     B - закрыть"));
-            if (MimesisVrExtras.Mirror)
+            if (MimesisVrExtras.Mirror && MimesisStream.Mode != 2)
                 Add(Kind.Hint, 16, 738, TexW - 32, 24, MimesisLoc.Tr("Click - select or change     Wheel - scroll     Right click - close",
                     "Клик - выбрать или изменить     Колесо - листать     Правый клик - закрыть"));
             _paint = true;

@@ -1,4 +1,6 @@
 using System.Linq;
+using System.Text.RegularExpressions;
+using UnityEngine;
 using Xunit;
 using static MimesisVR.Tests.Script;
 
@@ -84,6 +86,36 @@ namespace MimesisVR.Tests
             Assert.Contains("[MimesisVR] Setting Language = Русский", log);
             Assert.Contains("Settings panel: Служебное: Язык = Русский", log);
             Assert.Contains("LanguageCode = ru", Cfg(game));
+        }
+
+        [Fact]
+        public void ClosingAfterMovingTheHandSwingsNothingButARealSwingStillHits()
+        {
+            // Shovel in hand. The right hand moves while the panel is open and rests before B; a
+            // quick push after closing (30 cm in a frame) is the only swing.
+            string s = "100 right pose 0.3 1.2 -0.3 0 60 0\n110 right pose 0.1 1.2 -0.5 0 60 0\n120 right pose 0.3 1.3 -0.3 0 0 0\n"
+                + Press(150, "right", "b/click") + "260 right pose 0.3 1.3 -0.6 0 0 0\n";
+            string log = Run(Gear0, OpenGear + s, 300, out _);
+            string after = log[log.IndexOf("[MimesisVR] Settings closed")..];
+            Assert.Equal(1, after.Split("[MimesisVR] Swing: hit started").Length - 1);
+            Assert.Contains("[MimesisVR] Hit landed", after);
+        }
+
+        [Fact]
+        public void GearWithNothingToSitOnGoesBesideTheLeftHand()
+        {
+            // The gear in the wrist panel's cell opens the panel; turning the wrist panel off (Interface,
+            // row 9) moves it beside the left hand, where the right hand opens the panel again.
+            const string cfg = "[ui]\nWristPanelMount = 0\n[watchR]\nGearPlace = 4\n";
+            Match m = WristHudTests.Shown(Run(cfg, "", 90, out _));
+            Match gear = Regex.Match(m.Value, @"gear @(\d+),(\d+) 88 px");
+            string s = $"40 right aim/pose {WristHudTests.Pose(WristHudTests.OnPanel(m, gear.Groups[1].Value, gear.Groups[2].Value), Vector3.forward)}\n"
+                + Tab(50, 3) + Row(60, 9) + Trigger(62) + Press(70, "right", "b/click")
+                + "80 left pose 0 1.3 -0.3 0 0 0\n90 right pose 0 1.46 -0.35 0 0 0\n";
+            string log = Run(cfg, s, 130, out _);
+            Assert.Contains("[MimesisVR] Setting WristPanel = Off", log);
+            Assert.Equal(2, log.Split("[MimesisVR] Settings opened").Length - 1);
+            Assert.Contains("quad 128x128", log.Split('\n').Last(l => l.Contains(" layers (projection")));
         }
     }
 }

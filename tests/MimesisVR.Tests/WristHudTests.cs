@@ -14,21 +14,21 @@ namespace MimesisVR.Tests
         static readonly Vector3 Head = new Vector3(0f, 1.6f, 0f);
 
         /// <summary>The first "Wrist panel shown" line: texture px, size m, centre (rig-local), cells.</summary>
-        static Match Shown(string log)
+        internal static Match Shown(string log)
         {
             var m = Regex.Match(log, @"Wrist panel shown (?<where>[a-z ]+), \d+ slots, (?<W>\d+)x(?<H>\d+) px, (?<w>[\d.]+) x [\d.]+ m at \((?<x>[-\d.]+), (?<y>[-\d.]+), (?<z>[-\d.]+)\):(?<cells>[^\n]*)");
             Assert.True(m.Success, log);
             return m;
         }
 
-        static float F(Match m, string g) => float.Parse(m.Groups[g].Value, CultureInfo.InvariantCulture);
+        internal static float F(Match m, string g) => float.Parse(m.Groups[g].Value, CultureInfo.InvariantCulture);
 
         /// <summary>
         /// The middle of a 88 px cell at panel pixels (px, py) from the top-left, rig-local. Above the
         /// controller the panel faces away from the head; its tilt turns it about its middle line,
         /// where the one row of cells lies.
         /// </summary>
-        static Vector3 OnPanel(Match m, string px, string py)
+        internal static Vector3 OnPanel(Match m, string px, string py)
         {
             var pos = new Vector3(F(m, "x"), F(m, "y"), F(m, "z"));
             float k = F(m, "w") / F(m, "W");
@@ -37,7 +37,7 @@ namespace MimesisVR.Tests
         }
 
         /// <summary>A script pose from a rig-local point and look direction (OpenXR: -z forward, yaw left).</summary>
-        static string Pose(Vector3 at, Vector3 dir)
+        internal static string Pose(Vector3 at, Vector3 dir)
         {
             dir = dir.normalized;
             float yaw = Mathf.Atan2(-dir.x, dir.z) * Mathf.Rad2Deg, pitch = Mathf.Asin(dir.y) * Mathf.Rad2Deg;
