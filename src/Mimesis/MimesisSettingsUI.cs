@@ -474,11 +474,16 @@ namespace UnityVRMod.Mimesis
             return on.Length == 0 ? "-" : string.Join(" + ", on);
         }
 
-        /// <summary>Option text in the panel language. Number lists have only en/ru and stay out of the translation template.</summary>
+        /// <summary>
+        /// Option text in the panel language. Number lists have only en/ru and stay out of the translation
+        /// template, but a word among them ("As in game") is taken from a loaded language's file.
+        /// </summary>
         private static string Option(MimesisSettings.Def d, int i)
         {
-            if (d.Values != null) return d.Options[MimesisSettings.Lang == 1 ? 1 : 0][i];
-            return MimesisLoc.Tr(d.Options[0][i], d.Options[1][i]);
+            if (d.Values == null) return MimesisLoc.Tr(d.Options[0][i], d.Options[1][i]);
+            string tr = null;
+            if (MimesisLoc.Langs.Count > MimesisLoc.Cur) MimesisLoc.Langs[MimesisLoc.Cur].Map.TryGetValue(d.Options[0][i], out tr);
+            return tr ?? d.Options[MimesisSettings.Lang == 1 ? 1 : 0][i];
         }
 
         // ---------------------------------------------------------------- drawing (from OnGUI)

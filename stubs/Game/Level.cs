@@ -23,7 +23,7 @@ namespace GameStandIn
         public static string F(float f) => f.ToString("0.00", CultureInfo.InvariantCulture);
         public static string V(Vector3 v) => "(" + F(v.x) + ", " + F(v.y) + ", " + F(v.z) + ")";
 
-        // Humanoid bones: name, parent, local position (T-pose, metres, facing +z).
+        // Humanoid bones: name, parent, offset from the parent (T-pose, metres, facing +z).
         private static readonly (string name, string parent, float x, float y, float z)[] Bones =
         {
             ("Hips", null, 0f, 1f, 0f), ("Spine", "Hips", 0f, 0.1f, 0f), ("Chest", "Spine", 0f, 0.15f, 0f),
@@ -41,6 +41,17 @@ namespace GameStandIn
             ("LeftFoot", "LeftLowerLeg", 0f, -0.42f, 0f), ("LeftToes", "LeftFoot", 0f, -0.07f, 0.12f),
             ("RightUpperLeg", "Hips", 0.1f, -0.05f, 0f), ("RightLowerLeg", "RightUpperLeg", 0f, -0.43f, 0f),
             ("RightFoot", "RightLowerLeg", 0f, -0.42f, 0f), ("RightToes", "RightFoot", 0f, -0.07f, 0.12f),
+        };
+
+        // Arm bones and the child each one's local +y points to, as in a humanoid rig, each rolled so its
+        // local z points back (palms forward): at rest the hands face as the mod's controller hands do.
+        // The finger tips and the weapon socket turn with their parent.
+        private static readonly (string bone, string child)[] ArmAims =
+        {
+            ("LeftShoulder", "LeftUpperArm"), ("LeftUpperArm", "LeftLowerArm"), ("LeftLowerArm", "LeftHand"),
+            ("LeftHand", "LeftHandMiddle1"), ("LeftHandIndex1", "LeftHandIndex2"),
+            ("RightShoulder", "RightUpperArm"), ("RightUpperArm", "RightLowerArm"), ("RightLowerArm", "RightHand"),
+            ("RightHand", "RightHandMiddle1"), ("RightHandIndex1", "RightHandIndex2"),
         };
 
         /// <summary>Builds the level once; the launcher calls it after the mod has initialised.</summary>
@@ -98,6 +109,12 @@ namespace GameStandIn
             var bones = new Dictionary<string, Transform>();
             foreach (var b in Bones)
                 bones[b.name] = Child(b.parent == null ? puppetT : bones[b.parent], b.name, new Vector3(b.x, b.y, b.z));
+            // The arm bones turned, parents first, then every bone put back at its T-pose place.
+            var tpose = new Dictionary<string, Vector3>();
+            foreach (var b in Bones) tpose[b.name] = bones[b.name].position;
+            foreach (var (bone, child) in ArmAims)
+                bones[bone].rotation = Quaternion.FromToRotation(Vector3.up, tpose[child] - tpose[bone]) * Quaternion.AngleAxis(180f, Vector3.up);
+            foreach (var b in Bones) bones[b.name].position = tpose[b.name];
 
             Transform camRoot = Child(p.transform, "FpvCameraRoot", new Vector3(0f, 1.6f, 0f));
             Transform camT = Child(camRoot, "Main Camera", new Vector3(0f, 0f, 0.08f));
@@ -139,7 +156,11 @@ namespace GameStandIn
             var compass = new GameObject("LT_Compass");
             compass.SetActive(false);
             Transform cover = Child(compass.transform, "Cover", Vector3.zero);
-            cover.gameObject.AddComponent<MeshFilter>().sharedMesh = new Mesh { name = "LT_Compass_cover" };
+            // A flat box of a watch lid's size: 4 x 5 cm, 6 mm thick.
+            Mesh lid = Mesh.Primitive(PrimitiveType.Cube);
+            lid.name = "LT_Compass_cover";
+            lid.vertices = Array.ConvertAll(lid.vertices, v => new Vector3(v.x * 0.04f, v.y * 0.006f, v.z * 0.05f));
+            cover.gameObject.AddComponent<MeshFilter>().sharedMesh = lid;
             cover.gameObject.AddComponent<MeshRenderer>().sharedMaterial =
                 new Material(Shader.Find("Universal Render Pipeline/Lit")) { name = "LT_Compass" };
             table.rows.Add(new MMLootingObjectTable.Row { id = 301, prefab = compass });

@@ -35,7 +35,9 @@ static class Program
                 case "--input": input = args[i + 1]; break;
                 case "--game": game = Path.GetFullPath(args[i + 1]); break;
                 case "--gfx": gfx = args[i + 1]; break;
-                default: Console.WriteLine("usage: Launcher [--frames N] [--input FILE] [--game DIR] [--gfx API]"); return 2;
+                // The game keeps its language in PlayerPrefs "language".
+                case "--lang": PlayerPrefs.SetString("language", args[i + 1]); break;
+                default: Console.WriteLine("usage: Launcher [--frames N] [--input FILE] [--game DIR] [--gfx API] [--lang CODE]"); return 2;
             }
         }
 

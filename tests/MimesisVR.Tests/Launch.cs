@@ -67,12 +67,12 @@ namespace MimesisVR.Tests
         public static string[] Panels(string log) => log.Split('\n').Where(l => l.Contains("Settings panel: ")).ToArray();
 
         /// <summary>A run in a new game folder whose settings file starts as <paramref name="cfg"/>.</summary>
-        public static string Run(string cfg, string script, int frames, out string game)
+        public static string Run(string cfg, string script, int frames, out string game, string[] args = null)
         {
             game = Launch.NewGameDir();
             Directory.CreateDirectory(Dir(game));
             File.WriteAllText(Path.Combine(Dir(game), "MimesisVR.cfg"), cfg);
-            return Launch.Run(script, frames, game);
+            return Launch.Run(script, frames, game, args);
         }
     }
 }

@@ -89,6 +89,18 @@ namespace MimesisVR.Tests
         }
 
         [Fact]
+        public void AutoLanguageFollowsTheGamesLanguage()
+        {
+            // The game set to Korean; the Performance tab holds a number list with a word in it.
+            string log = Run(Gear0, OpenGear + Tab(40, 7), 60, out _, ["--lang", "ko"]);
+            Assert.Contains("language auto -> ko", log);
+            string perf = Panels(log).Last();
+            Assert.Contains("Settings panel: 성능: ", perf);
+            Assert.Contains("시야 거리 = 게임과 동일", perf);
+            Assert.DoesNotMatch(@"\b(?!MSAA)[A-Za-z]{3,}", perf.Split("Settings panel: ")[1]);
+        }
+
+        [Fact]
         public void ClosingAfterMovingTheHandSwingsNothingButARealSwingStillHits()
         {
             // Shovel in hand. The right hand moves while the panel is open and rests before B; a

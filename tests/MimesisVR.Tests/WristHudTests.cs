@@ -77,6 +77,15 @@ namespace MimesisVR.Tests
         }
 
         [Fact]
+        public void ForearmPanelSitsOnTheArmThatReachesTheLeftController()
+        {
+            // Default settings: the panel on the left watch; the left controller's wrist at (-0.2, 1.3, 0.3).
+            string log = Run("", "", 90, out _);
+            Match m = Shown(log.Substring(log.IndexOf("Wrist panel shown on the left watch")));
+            Assert.True(Vector3.Distance(new Vector3(F(m, "x"), F(m, "y"), F(m, "z")), new Vector3(-0.2f, 1.3f, 0.3f)) < 0.2f, m.Value);
+        }
+
+        [Fact]
         public void FadesByGaze()
         {
             // Looking at the left hand, a hand above the controller, then ahead again.

@@ -5,7 +5,7 @@ namespace UnityEngine
 {
     public enum KeyCode
     {
-        Tab = 9, Return = 13, Escape = 27, Space = 32, Alpha1 = 49, Alpha3 = 51, A = 97, D = 100, E = 101,
+        Tab = 9, Return = 13, Escape = 27, Space = 32, Alpha1 = 49, Alpha2 = 50, Alpha3 = 51, Alpha4 = 52, A = 97, D = 100, E = 101,
         G = 103, R = 114, S = 115, T = 116, V = 118, W = 119, Insert = 277, Home = 278,
         End = 279, PageDown = 281, F1 = 282, F2 = 283, F3 = 284, F4 = 285, F5 = 286, F6 = 287,
         F7 = 288, F8 = 289, F10 = 291, LeftShift = 304, Mouse0 = 323, Mouse1 = 324,

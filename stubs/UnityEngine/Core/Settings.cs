@@ -67,6 +67,7 @@ namespace UnityEngine
         static readonly Dictionary<string, string> s_strings = new Dictionary<string, string>();
 
         public static string GetString(string key, string defaultValue) => s_strings.TryGetValue(key, out var v) ? v : defaultValue;
+        public static void SetString(string key, string value) => s_strings[key] = value;
     }
 
     // Prints to stdout, like a player log.
