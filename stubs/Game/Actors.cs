@@ -25,6 +25,7 @@ namespace Mimic.Actors
     {
         public int ActorID;
         public bool dead;
+        public float health = 0.8f;
         public Transform FpvCameraRoot;
         public FPSCameraInterpolation fpsCam;
         public Transform cameraTransform;
@@ -45,6 +46,7 @@ namespace Mimic.Actors
         private Vector3 loggedPos;
         private float loggedYaw;
         private int loggedFrame;
+        private float nextHurt;
 
         public bool IsMoving { get; private set; }
 
@@ -96,6 +98,13 @@ namespace Mimic.Actors
             }
             SendTransform();
 
+            // The hazard takes a tenth of the health every half second while the avatar stands in it.
+            if (Hazard.Contains(new Vector2(transform.position.x, transform.position.z)) && Time.time >= nextHurt)
+            {
+                nextHurt = Time.time + 0.5f;
+                Hurt(0.1f);
+            }
+
             float yaw = transform.eulerAngles.y;
             if (Time.frameCount - loggedFrame >= 30 &&
                 ((transform.position - loggedPos).magnitude > 0.01f || Mathf.Abs(Mathf.DeltaAngle(yaw, loggedYaw)) > 0.5f))
@@ -143,6 +152,20 @@ namespace Mimic.Actors
         }
 
         public void PlayEmote(string emote) => emotePlayer.Play(emote);
+
+        /// <summary>Takes health, shows it and the blood effect; at no health the avatar dies.</summary>
+        public void Hurt(float amount)
+        {
+            health = Mathf.Max(0f, health - amount);
+            Log("hurt, health " + F(health));
+            Hub.s.uiman.inGame.SetHp(health);
+            Hub.s.uiman.PlayScreenEffect("Blood");
+            if (health > 0f) return;
+            dead = true;
+            puppet.Stop();
+            Log("avatar died");
+            Hub.s.uiman.ShowDeath();
+        }
 
         // ---- item actions (the Hub calls these on the local avatar's input)
 

@@ -32,6 +32,7 @@ public partial class Hub : MonoBehaviour
         {
             if (Input.GetKeyDown(KeyCode.Escape)) menu.Back();
             else if (Input.GetKeyDown(KeyCode.Return)) menu.Submit();
+            else menu.Point(Mouse.current);
             return;
         }
 
@@ -92,6 +93,7 @@ public partial class UIManager : MonoBehaviour
     public UIPrefab_Inventory inventoryUi;
     public UIPrefab_InGame inGame;
     public Transform effectsRoot;
+    public GameObject deathScreen;
     private readonly List<UIMenuPanel> open = new List<UIMenuPanel>();
 
     public UIMenuPanel OpenMenu => open.Count > 0 ? open[open.Count - 1] : null;
@@ -124,6 +126,13 @@ public partial class UIManager : MonoBehaviour
         Log("status screen " + (on ? "shown" : "hidden"));
     }
 
+    public void ShowDeath()
+    {
+        inGame.isDead = true;
+        deathScreen.SetActive(true);
+        Log("death screen shown");
+    }
+
     public void PlayScreenEffect(string effect) => SpawnEffect(effect, false);
 
     public void PlayLoopingScreenEffect(string effect) => SpawnEffect(effect, true);
@@ -132,7 +141,7 @@ public partial class UIManager : MonoBehaviour
     {
         var go = new GameObject("UIScreenEffect_" + effect, typeof(RectTransform));
         go.transform.SetParent(effectsRoot, false);
-        go.AddComponent<UIScreenEffectBase>();
+        go.AddComponent<UIScreenEffectBase>().until = looping ? float.MaxValue : Time.time + 1f;
         go.AddComponent<Image>();
         Log("screen effect " + effect + (looping ? " (looping)" : ""));
     }
@@ -147,6 +156,26 @@ public partial class UIMenuPanel : MonoBehaviour
     public UIMenuPanel submenu;
     public int Selected { get; private set; }
     public string SelectedButton => buttons.Length > 0 ? buttons[Selected] : "-";
+    private float wheel;
+
+    /// <summary>Button i's rect on the game screen (pixels from the bottom left, as the mouse reads): 400 x 80 px
+    /// cells 20 px apart, the grid centred.</summary>
+    public Rect ButtonRect(int i)
+    {
+        int rows = (buttons.Length + columns - 1) / columns;
+        return new Rect((Screen.width - columns * 420f + 20f) / 2f + i % columns * 420f,
+            (Screen.height + rows * 100f - 20f) / 2f - (i / columns + 1) * 100f + 20f, 400f, 80f);
+    }
+
+    /// <summary>A left press inside a button presses it; the wheel steps the selection, a step a notch (120).</summary>
+    public void Point(Mouse m)
+    {
+        if (m.leftButton.wasPressedThisFrame)
+            for (int i = 0; i < buttons.Length; i++)
+                if (ButtonRect(i).Contains(m.position.ReadValue())) { Selected = i; Submit(); return; }
+        for (wheel += m.scroll.ReadValue().y; Mathf.Abs(wheel) >= 120f; wheel -= Mathf.Sign(wheel) * 120f)
+            Navigate(0, wheel > 0f ? 1 : -1);
+    }
 
     public void Navigate(int dx, int dy)
     {
@@ -172,16 +201,32 @@ public partial class UIMenuPanel : MonoBehaviour
     }
 }
 
-public partial class UIScreenEffectBase : MonoBehaviour { }
+/// <summary>A screen effect; a one-shot one ends after a second.</summary>
+public partial class UIScreenEffectBase : MonoBehaviour
+{
+    public float until;
+
+    private void Update()
+    {
+        if (Time.time >= until) Destroy(gameObject);
+    }
+}
 
 public partial class UIPrefab_InGame : MonoBehaviour
 {
     public bool isDead;
     public GameObject UE_HPGraph;
+    public Image hpFill;
     public Slider UE_OxyGaugeSlider;
     public Image staminaFill;
     private float latestHpPercent = 0.8f;
     private bool hasHpValue = true;
+
+    public void SetHp(float percent)
+    {
+        latestHpPercent = percent;
+        hpFill.fillAmount = percent;
+    }
 }
 
 public partial class UIPrefab_Inventory : MonoBehaviour
@@ -234,11 +279,13 @@ public partial class UIPrefab_GamepadEmote : MonoBehaviour
 {
     private static readonly string[] emotes = { "Wave", "Point", "Dance", "Sit" }; // up, right, down, left
     private bool _didUnlockCursor;
+    private string highlighted;
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void OnShow()
     {
         gameObject.SetActive(true);
+        highlighted = null;
         if (Cursor.lockState == CursorLockMode.Locked)
         {
             Hub.s.inputman.SetCapturing(false);
@@ -250,13 +297,8 @@ public partial class UIPrefab_GamepadEmote : MonoBehaviour
     public void Choose(ProtoActor actor)
     {
         if (!gameObject.activeSelf) return;
-        string pick = null;
-        if (TryGetInputContext(out bool isKBM, out Gamepad gamepad) &&
-            TryGetSelectionDirection(out Vector2 direction, out float deadzone) && direction.magnitude > deadzone)
-        {
-            float a = Mathf.Atan2(direction.x, direction.y) * Mathf.Rad2Deg;
-            pick = emotes[Mathf.RoundToInt((a + 360f) % 360f / 90f) % 4];
-        }
+        Update(); // one last read, so a stick still pushed at the release counts
+        string pick = highlighted;
         if (_didUnlockCursor)
         {
             _didUnlockCursor = false;
@@ -265,6 +307,17 @@ public partial class UIPrefab_GamepadEmote : MonoBehaviour
         gameObject.SetActive(false);
         Log("emote wheel closed: " + (pick ?? "no choice"));
         if (pick != null) actor.PlayEmote(pick);
+    }
+
+    /// <summary>While shown, the wheel highlights the emote the selection points at; a release picks the last one.</summary>
+    private void Update()
+    {
+        if (TryGetInputContext(out bool isKBM, out Gamepad gamepad) &&
+            TryGetSelectionDirection(out Vector2 direction, out float deadzone) && direction.magnitude > deadzone)
+        {
+            float a = Mathf.Atan2(direction.x, direction.y) * Mathf.Rad2Deg;
+            highlighted = emotes[Mathf.RoundToInt((a + 360f) % 360f / 90f) % 4];
+        }
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]

@@ -23,6 +23,9 @@ namespace GameStandIn
         public static string F(float f) => f.ToString("0.00", CultureInfo.InvariantCulture);
         public static string V(Vector3 v) => "(" + F(v.x) + ", " + F(v.y) + ", " + F(v.z) + ")";
 
+        // A patch of floor that hurts (x and z, metres): 2 m wide, 2 to 3 m ahead of the spawn.
+        public static readonly Rect Hazard = new Rect(-1f, 2f, 2f, 1f);
+
         // Humanoid bones: name, parent, offset from the parent (T-pose, metres, facing +z).
         private static readonly (string name, string parent, float x, float y, float z)[] Bones =
         {
@@ -190,7 +193,8 @@ namespace GameStandIn
             Transform ig = At(Ui(hud, "UIPrefab_InGame(Clone)"), -760f, 420f, 360f, 180f);
             ui.inGame = ig.gameObject.AddComponent<UIPrefab_InGame>();
             Transform hp = At(Ui(ig, "HPGraph"), 0f, 50f, 320f, 30f);
-            Img(hp, "hp_Fill_01").fillAmount = 0.8f;
+            ui.inGame.hpFill = Img(hp, "hp_Fill_01");
+            ui.inGame.hpFill.fillAmount = 0.8f;
             ui.inGame.UE_HPGraph = hp.gameObject;
             Transform oxy = At(Ui(ig, "OxyGauge"), 0f, 0f, 320f, 20f);
             ui.inGame.UE_OxyGaugeSlider = oxy.gameObject.AddComponent<Slider>();
@@ -224,6 +228,10 @@ namespace GameStandIn
             keyIcon.gameObject.SetActive(false);
             Ui(tips, "UI_GameTip_PublicTram").gameObject.SetActive(false);
             ui.effectsRoot = Ui(hud, "ScreenEffects");
+            // The death screen: a full-screen dark image over the HUD.
+            ui.deathScreen = At(Ui(hud, "UIPrefab_Death(Clone)"), 0f, 0f, 1920f, 1080f).gameObject;
+            At(Img(ui.deathScreen.transform, "Dark").transform, 0f, 0f, 1920f, 1080f).GetComponent<Image>().color = new Color(0f, 0f, 0f, 0.9f);
+            ui.deathScreen.SetActive(false);
 
             Transform pop = Canvas("Canvas_Popup");
             Transform wheel = Ui(pop, "UIPrefab_GamepadEmote(Clone)");

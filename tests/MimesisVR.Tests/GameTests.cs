@@ -93,6 +93,50 @@ namespace MimesisVR.Tests
         }
 
         [Fact]
+        public void MenuButtonsArePressedByTheLaserAndTheGrip()
+        {
+            // The menu panel is 1.25 m wide, 0.9 m ahead and 8 cm below the eyes; the right aim points
+            // straight at a button from 40 cm in front of it: "Settings", then "Graphics", then at nothing.
+            string script = Press(30, "left", "menu/click") + "40 right pose 0 1.5526 -0.5 0 0 0\n" + Press(50, "right", "squeeze/value")
+                + "60 right pose 0.136 1.585 -0.5 0 0 0\n" + Press(70, "right", "squeeze/value")
+                + "80 right pose 0.2 1.3 -0.3 0 60 0\n" + Press(90, "right", "squeeze/value");
+            string[] game = Lines(Launch.Run(script, 110), "[game] menu");
+            Assert.Equal(new[]
+            {
+                "[game] menu PauseMenu opened, selected Resume", "[game] menu PauseMenu: pressed Settings",
+                "[game] menu Settings opened, selected Sound", "[game] menu Settings: pressed Graphics",
+            }, game);
+        }
+
+        [Fact]
+        public void EmoteWheelPicksByTheHandAndByTheOtherStick()
+        {
+            // Y held, the left hand 8 cm up, Y released; later the right stick pushed down while Y is held.
+            string log = Launch.Run("30 left y/click 1\n40 left pose -0.2 1.38 -0.3 0 0 0\n50 left y/click 0\n"
+                + "400 left y/click 1\n410 right thumbstick 0 -1\n420 left y/click 0\n425 right thumbstick 0 0\n", 440);
+            Assert.Equal(new[] { "[game] emote wheel closed: Wave", "[game] emote wheel closed: Dance" }, Lines(log, "[game] emote wheel closed"));
+            Assert.Contains("[game] emote Wave plays", log);
+        }
+
+        [Fact]
+        public void HazardHurtsWhileStoodInAndKillsIntoTheDeathScreen()
+        {
+            // Walk into the hazard (z 2..3), back out, key 2 as a marker, in again until dead; then stick and A.
+            string script = "30 left thumbstick 0 1\n120 left thumbstick 0 0\n250 left thumbstick 0 -1\n290 left thumbstick 0 0\n"
+                + "395 key Alpha2\n400 left thumbstick 0 1\n440 left thumbstick 0 0\n600 left thumbstick 0 1\n" + Press(610, "right", "a/click");
+            string log = Run("[ui]\nDarkScreens2 = 5\n", script, 640, out _);
+            int marker = log.IndexOf("[game] slot 2"), died = log.IndexOf("[game] avatar died");
+            Assert.Equal(new[] { "[game] hurt, health 0.70", "[game] hurt, health 0.60", "[game] hurt, health 0.50", "[game] hurt, health 0.40" },
+                Lines(log[..marker], "[game] hurt"));
+            Assert.Contains("[xr] haptic left 0.120 s", log[..marker]);
+            Assert.Contains("[MimesisVR] Screen effect 'UIScreenEffect_Blood'", log);
+            Assert.True(died > marker, log);
+            Assert.Contains("[MimesisVR] Dark full-screen UI 'Dark' (parent 'UIPrefab_Death(Clone)') - opacity capped to 0.25 in VR.", log);
+            Assert.DoesNotContain("[game] avatar at", log[died..]);
+            Assert.DoesNotContain("[game] jump", log[died..]);
+        }
+
+        [Fact]
         public void TurnStickSwitchesTheSlotAndSnapsOncePerPush()
         {
             // Snap: pushed, eased to 0.5 (still latched), pushed again, at 0.3 re-armed, pushed: two snaps.

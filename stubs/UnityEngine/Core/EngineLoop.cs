@@ -10,7 +10,7 @@ namespace UnityEngine
 
         public static event Action Updated, LateUpdated, GUI;
 
-        // One frame in Unity's order: time, Start, Update, null-yield coroutines, LateUpdate, onBeforeRender,
+        // One frame in Unity's order: time, input, Start, Update, null-yield coroutines, LateUpdate, onBeforeRender,
         // cameras (those drawing to the screen, by depth), OnGUI, end-of-frame coroutines, then the frame's keys cleared.
         public static void Frame()
         {
@@ -18,6 +18,7 @@ namespace UnityEngine
             Time.deltaTime = Time.unscaledDeltaTime = FrameTime;
             Time.time += FrameTime;
             Time.unscaledTime += FrameTime;
+            InputSystem.InputSystem.Update();
 
             foreach (var mb in Behaviours())
                 if (!mb.m_started && mb.isActiveAndEnabled) { mb.m_started = true; mb.Send(Msg.Start); }

@@ -1,5 +1,7 @@
-// Plain stand-in for Unity's Input System (devices, controls, event injection) and Unity.Collections.NativeArray: injection is a no-op.
+// Plain stand-in for Unity's Input System (one current mouse, its controls, state changes and queued state events,
+// applied at the next frame's input update) and Unity.Collections.NativeArray.
 using System;
+using System.Collections.Generic;
 using Unity.Collections;
 using UnityEngine.InputSystem.Controls;
 using UnityEngine.InputSystem.LowLevel;
@@ -21,7 +23,11 @@ namespace UnityEngine.InputSystem
 {
     public abstract partial class InputControl { }
 
-    public abstract partial class InputControl<TValue> : InputControl where TValue : struct { }
+    public abstract partial class InputControl<TValue> : InputControl where TValue : struct
+    {
+        internal TValue value;
+        public TValue ReadValue() => value;
+    }
 
     public partial class InputDevice : InputControl { }
 
@@ -34,29 +40,47 @@ namespace UnityEngine.InputSystem
 
     public partial class Mouse : Pointer
     {
-        // No mouse unless one is made current: the mod then skips its cursor injection.
-        public static Mouse current { get; private set; }
+        public static Mouse current { get; } = new Mouse();
 
         public ButtonControl leftButton { get; } = new ButtonControl();
         public DeltaControl scroll { get; } = new DeltaControl();
-        public void WarpCursorPosition(Vector2 position) { }
+        public void WarpCursorPosition(Vector2 position) => LowLevel.InputState.Change(this.position, position);
     }
 
     public static partial class InputSystem
     {
-        public static void QueueEvent(InputEventPtr eventPtr) { }
+        static readonly List<List<Action>> s_queue = new List<List<Action>>();
+
+        public static void QueueEvent(InputEventPtr eventPtr) { if (eventPtr.writes != null) s_queue.Add(eventPtr.writes); }
+
+        // Stand-in only: the input update at the start of each frame. Deltas start at zero, the queued
+        // events' values land in their controls.
+        internal static void Update()
+        {
+            Mouse m = Mouse.current;
+            m.leftButton.atUpdate = m.leftButton.value;
+            m.scroll.value = Vector2.zero;
+            foreach (var e in s_queue) foreach (Action write in e) write();
+            s_queue.Clear();
+        }
     }
 
     public static partial class InputControlExtensions
     {
-        public static void WriteValueIntoEvent<TValue>(this InputControl<TValue> control, TValue value, InputEventPtr eventPtr) where TValue : struct { }
+        public static void WriteValueIntoEvent<TValue>(this InputControl<TValue> control, TValue value, InputEventPtr eventPtr) where TValue : struct
+            => eventPtr.writes?.Add(() => control.value = value);
     }
 }
 
 namespace UnityEngine.InputSystem.Controls
 {
     public partial class AxisControl : InputControl<float> { }
-    public partial class ButtonControl : AxisControl { }
+    public partial class ButtonControl : AxisControl
+    {
+        internal float atUpdate;
+        public bool isPressed => value >= 0.5f;
+        public bool wasPressedThisFrame => isPressed && atUpdate < 0.5f;
+    }
     public partial class Vector2Control : InputControl<Vector2> { }
     public partial class DeltaControl : Vector2Control { }
 }
@@ -65,19 +89,19 @@ namespace UnityEngine.InputSystem.LowLevel
 {
     public enum InputUpdateType { None = 0 }
 
-    public struct InputEventPtr { }
+    public struct InputEventPtr { internal List<Action> writes; }
 
     public static partial class InputState
     {
         public static void Change<TValue>(InputControl<TValue> control, TValue value, InputUpdateType updateType = InputUpdateType.None,
-            InputEventPtr eventPtr = default) where TValue : struct { }
+            InputEventPtr eventPtr = default) where TValue : struct => control.value = value;
     }
 
     public partial struct StateEvent
     {
         public static NativeArray<byte> From(InputDevice device, out InputEventPtr eventPtr, Allocator allocator = Allocator.Temp)
         {
-            eventPtr = default;
+            eventPtr = new InputEventPtr { writes = new List<Action>() };
             return new NativeArray<byte>(0, allocator);
         }
     }
