@@ -162,6 +162,7 @@ namespace Mimic.Actors
             Hub.s.uiman.PlayScreenEffect("Blood");
             if (health > 0f) return;
             dead = true;
+            IsMoving = false;
             puppet.Stop();
             Log("avatar died");
             Hub.s.uiman.ShowDeath();

@@ -71,6 +71,7 @@ namespace GameStandIn
             ProtoActor me = Avatar();
             hub.avatar = me;
             Hud(hub.uiman);
+            hub.uiman.inGame.SetHp(me.health);
             World();
 
             var vol = new GameObject("GlobalVolume").AddComponent<Volume>();
@@ -194,7 +195,6 @@ namespace GameStandIn
             ui.inGame = ig.gameObject.AddComponent<UIPrefab_InGame>();
             Transform hp = At(Ui(ig, "HPGraph"), 0f, 50f, 320f, 30f);
             ui.inGame.hpFill = Img(hp, "hp_Fill_01");
-            ui.inGame.hpFill.fillAmount = 0.8f;
             ui.inGame.UE_HPGraph = hp.gameObject;
             Transform oxy = At(Ui(ig, "OxyGauge"), 0f, 0f, 320f, 20f);
             ui.inGame.UE_OxyGaugeSlider = oxy.gameObject.AddComponent<Slider>();
