@@ -128,7 +128,13 @@ namespace UnityVRMod.Cfg
 					string value = line.Substring(eq + 1).Trim();
 
 					// Values for keys not yet bound are held here so a later Bind can apply them.
-					if (_entries.TryGetValue(def, out var entry)) entry.SetFromText(value);
+					if (_entries.TryGetValue(def, out var entry))
+					{
+						// Assigning from file must not rewrite the file, which would drop the
+						// orphans not read yet
+						bool resave = SaveOnConfigSet; SaveOnConfigSet = false;
+						try { entry.SetFromText(value); } finally { SaveOnConfigSet = resave; }
+					}
 					else OrphanedEntries[def] = value; // bound later
 				}
 			}

@@ -27,16 +27,19 @@ namespace UnityVRMod.Mimesis
         public static void Install(Harmony h)
         {
             MethodInfo am = AccessTools.Method(typeof(ProtoActor), "MyPosWithAngle");
+            // Without it only the hand direction is lost; the jump and pitch patches below stand
+            // on their own.
             if (am == null)
             {
                 VRModCore.LogWarning(
                     "[MimesisVR] ProtoActor.MyPosWithAngle not found - actions stay by gaze.");
-                // Returning here also skips the jump and pitch patches below.
-                return;
             }
-            h.Patch(am, postfix: new HarmonyMethod(
-                typeof(MimesisActions), "MyPosWithAngle_Postfix"));
-            VRModCore.Log("[MimesisVR] Item actions follow the hand (MyPosWithAngle patched).");
+            else
+            {
+                h.Patch(am, postfix: new HarmonyMethod(
+                    typeof(MimesisActions), "MyPosWithAngle_Postfix"));
+                VRModCore.Log("[MimesisVR] Item actions follow the hand (MyPosWithAngle patched).");
+            }
 
             // Camera jump lift: scale jumpHeightScale in VR before the jump
             // offset is started.

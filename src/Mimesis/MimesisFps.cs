@@ -35,9 +35,9 @@ namespace UnityVRMod.Mimesis
         public static void Update(bool gearActive, Vector3 gearPos, Quaternion gearRot, float gearSize)
         {
             // Reset on every call so the counter hides whenever the gear is off or nothing has
-            // been drawn yet.
+            // been drawn yet. While hidden the window starts again, so no time unseen is counted.
             Active = false;
-            if (!Enabled || !gearActive) return;
+            if (!Enabled || !gearActive) { _windowStart = -1f; _frames = 0; return; }
             float now = Time.unscaledTime;
             if (_windowStart < 0f) _windowStart = now;
             _frames++;

@@ -792,12 +792,11 @@ namespace UnityVRMod.Mimesis
             }
             if (!_bodyMoved || _puppet == null) return;
             Transform t = _puppet.transform;
-            // The rest values are relative to the parent, so a root-level puppet is not written.
-            if (t.parent != null)
-            {
-                t.localPosition = _bodyRestLocal;
-                t.localRotation = _bodyRestRot;
-            }
+            // The rest values are relative to the body (the local actor, as ApplyBodyOffset took
+            // them), which need not be the puppet's parent; a root-level puppet is not written.
+            ProtoActor la = MimesisInput.LocalActor;
+            if (t.parent != null && la != null)
+                t.SetPositionAndRotation(la.transform.TransformPoint(_bodyRestLocal), la.transform.rotation * _bodyRestRot);
             _bodyMoved = false;
         }
 

@@ -262,10 +262,13 @@ namespace UnityVRMod.Mimesis
                 if (wantFx) SaveAndSetAlpha(_fxGraphics, 0f);
                 bool hideNoise = !UiNoise && _noiseGraphics.Count > 0;
                 if (hideNoise) SaveAndSetAlpha(_noiseGraphics, 0f);
+                // Lens rain off keeps rain off the panel in every mode, Hud included.
+                bool hideRain = !LensRain && _rainGraphics.Count > 0;
+                if (hideRain) SaveAndSetAlpha(_rainGraphics, 0f);
                 MimesisHudSegments.HideStamina(MimesisSettingsUI.WristHud.On && MimesisWatches.StatusOnWatch);
                 // The camera is disabled, so it only draws on these explicit Render calls.
                 _uiCam.Render();
-                if (wantFx || hideNoise) RestoreAlpha();
+                if (wantFx || hideNoise || hideRain) RestoreAlpha();
                 if (doComposite)
                 {
                     // _fxRaw is kept at _raw's size, so the aspect CompositeFx reads from it is
@@ -425,6 +428,7 @@ namespace UnityVRMod.Mimesis
         /// <summary>Opacity cap for full-screen dark panels.</summary>
         public static float DimCap = 0f;
         static readonly List<Graphic> _dimmers = new List<Graphic>();
+        static readonly Dictionary<CanvasRenderer, float> _dimSaved = new Dictionary<CanvasRenderer, float>();
         static readonly HashSet<int> _dimLogged = new HashSet<int>();
         static float _nextDimScan;
         static void ScanDimOverlays()
@@ -475,7 +479,8 @@ namespace UnityVRMod.Mimesis
                 // Scales the renderer alpha so colour alpha times renderer alpha equals DimCap.
                 // With a = 0.8 and DimCap 0.3, SetAlpha(0.375) gives 0.3; with DimCap 0 the
                 // overlay disappears.
-                if (a * inh > DimCap) cr.SetAlpha(DimCap / Mathf.Max(0.01f, a));
+                // The game's own alpha is kept for RestoreAll.
+                if (a * inh > DimCap) { if (!_dimSaved.ContainsKey(cr)) _dimSaved[cr] = inh; cr.SetAlpha(DimCap / Mathf.Max(0.01f, a)); }
             }
         }
         static int _treeDumps;
@@ -555,6 +560,9 @@ namespace UnityVRMod.Mimesis
         }
         static void RestoreAll()
         {
+            // Capped dark overlays get their alpha back for the flat screen.
+            foreach (var kv in _dimSaved) if (kv.Key != null) kv.Key.SetAlpha(kv.Value);
+            _dimSaved.Clear();
             if (_converted.Count == 0) return;
             foreach (var c in _converted)
             {

@@ -108,6 +108,8 @@ namespace UnityVRMod.Mimesis
                 // when the limit started; then nothing is restored.
                 if (_origVsync != -99) { QualitySettings.vSyncCount = _origVsync; Application.targetFrameRate = _origTarget; }
                 VRModCore.Log($"[MimesisVR] Game frame limit restored: VSync {_origVsync}, target frame rate {_origTarget}.");
+                // Forgotten once restored, so a later session restores only what it recorded itself.
+                _origVsync = _origTarget = -99;
             }
         }
 

@@ -184,11 +184,11 @@ namespace UnityVRMod.Mimesis
         }
 
         /// <summary>
-        /// Replacement order: a backslash followed by n becomes a real line break first, then a
-        /// doubled backslash becomes one. For example, "Line one\nLine two" in a file becomes two
-        /// lines.
+        /// Read in one pass from the left: a backslash followed by n becomes a real line break and
+        /// a doubled backslash becomes one, so an escaped backslash before an n stays a backslash
+        /// and an n. For example, "Line one\nLine two" in a file becomes two lines.
         /// </summary>
-        private static string Unescape(string s) { return s.Replace("\\n", "\n").Replace("\\\\", "\\"); }
+        private static string Unescape(string s) { return Regex.Replace(s, @"\\[\\n]", m => m.Value == "\\n" ? "\n" : "\\"); }
         /// <summary>
         /// Backslashes are doubled before line breaks are written as backslash-n, so the written
         /// pair is not doubled again. Carriage returns are dropped so each record stays on one

@@ -159,6 +159,7 @@ namespace UnityVRMod.Mimesis
         private static void SavePng(Texture t, string file)
         {
             RenderTexture rt = null;
+            Texture2D tex = null;
             // The previous active target is restored in finally, so a failure does not leave rt
             // bound.
             var prev = RenderTexture.active;
@@ -171,7 +172,7 @@ namespace UnityVRMod.Mimesis
                 Graphics.Blit(t, rt);
                 // ReadPixels reads from the active render texture, so rt must be active first.
                 RenderTexture.active = rt;
-                var tex = new Texture2D(w, h, TextureFormat.RGBA32, false);
+                tex = new Texture2D(w, h, TextureFormat.RGBA32, false);
                 tex.ReadPixels(new Rect(0, 0, w, h), 0, 0);
                 tex.Apply();
                 // The lookup is cached only once it succeeds. While it is not found, every call
@@ -182,13 +183,13 @@ namespace UnityVRMod.Mimesis
                 // The exception lands in the catch below, which skips only this texture.
                 if (_encode == null) throw new Exception("ImageConversion.EncodeToPNG not found");
                 System.IO.File.WriteAllBytes(file, (byte[])_encode.Invoke(null, new object[] { tex }));
-                UnityEngine.Object.Destroy(tex);
             }
             catch (Exception e) { VRModCore.LogWarning("[MimesisVR] Could not save texture '" + t.name + "': " + e.Message); }
             finally
             {
                 RenderTexture.active = prev;
                 if (rt != null) RenderTexture.ReleaseTemporary(rt);
+                if (tex != null) UnityEngine.Object.Destroy(tex);
             }
         }
 
@@ -206,6 +207,8 @@ namespace UnityVRMod.Mimesis
             // vt lines are written whenever there are any UVs, but faces reference them only when
             // there is exactly one UV per vertex.
             bool hasUv = uvs != null && uvs.Length == m.vertexCount;
+            // Faces reference normals only when there is one per vertex too.
+            bool hasN = m.normals.Length == m.vertexCount;
             for (int s = 0; s < m.subMeshCount; s++)
             {
                 sb.AppendLine("g sub" + s);
@@ -216,7 +219,9 @@ namespace UnityVRMod.Mimesis
                 {
                     // Unity triangle (0,1,2) is written as "f 1 3 2".
                     int a = idx[i] + 1, b = idx[i + 2] + 1, c = idx[i + 1] + 1; // X mirrored → winding flipped
-                    sb.AppendLine(hasUv
+                    sb.AppendLine(!hasN
+                        ? string.Format(hasUv ? "f {0}/{0} {1}/{1} {2}/{2}" : "f {0} {1} {2}", a, b, c)
+                        : hasUv
                         ? string.Format("f {0}/{1}/{2} {3}/{4}/{5} {6}/{7}/{8}", a, a, a, b, b, b, c, c, c)
                         : string.Format("f {0}//{1} {2}//{3} {4}//{5}", a, a, b, b, c, c));
                 }

@@ -258,7 +258,14 @@ namespace UnityVRMod.Mimesis
         public static void Teardown()
         {
             foreach (var g in new[] { _leftHand, _rightHand, _panel, _laser, _pointer, _dot, _stub })
-                if (g != null) UnityEngine.Object.Destroy(g);
+                if (g != null)
+                {
+                    // Each has a material of its own, and the beam stub a mesh of its own: they go
+                    // with it.
+                    UnityEngine.Object.Destroy(g.GetComponent<Renderer>().sharedMaterial);
+                    if (g == _stub) UnityEngine.Object.Destroy(g.GetComponent<MeshFilter>().sharedMesh);
+                    UnityEngine.Object.Destroy(g);
+                }
             _stub = null; _dot = null;
             _pointer = null; _laser = null; _panel = null; _rightHand = null; _leftHand = null;
             // Render textures are released before they are destroyed.
@@ -624,7 +631,7 @@ namespace UnityVRMod.Mimesis
                 _pointer.transform.position = origin + dir * (len * .5f);
                 _pointer.transform.rotation = Quaternion.LookRotation(dir);
                 _pointer.transform.localScale = new Vector3(.0025f, .0025f, len * inv);
-                UpdateDot(BeamShort && (gotHit || hit), gotHit,
+                UpdateDot(gotHit || hit, gotHit,
                     PointerEndWorld - dir * .010f,
                     Vector3.Distance(origin, PointerEndWorld), inv);
             }

@@ -621,7 +621,10 @@ namespace UnityVRMod.Mimesis
                 // The nearer of the lid and the screen is the one moved.
                 s.GrabScreen = screenDist < lidDist;
                 Vector3 grabbedPos = s.GrabScreen ? screenPos : lidPos;
-                Quaternion grabbedRot = s.GrabScreen ? screenRot : lidRot;
+                // The screen is held by its turn before the eye-facing swing, which ScreenOn adds
+                // again; the angles read back below hold no part of it.
+                Quaternion grabbedRot = s.GrabScreen
+                    ? lidRot * Quaternion.Euler(0f, 0f, s.SRoll) * Quaternion.Euler(s.STilt, 0f, 0f) * Quaternion.Euler(0f, s.SBank, 0f) : lidRot;
                 // The held pose is stored relative to the hand, so the piece keeps its offset
                 // while the hand moves.
                 s.GrabPos = Quaternion.Inverse(handRot) * (grabbedPos - handPos);
@@ -1096,6 +1099,10 @@ namespace UnityVRMod.Mimesis
             // Both targets are recreated whenever either is missing or not created.
             if (_out != null && _out.IsCreated() && _draw != null && _draw.IsCreated())
                 return;
+            // Lost targets and the material are released before they are made anew.
+            if (_draw != null) { _draw.Release(); UnityEngine.Object.Destroy(_draw); }
+            if (_out != null) { _out.Release(); UnityEngine.Object.Destroy(_out); }
+            if (_mat2 != null) UnityEngine.Object.Destroy(_mat2);
             GraphicsFormat format = GraphicsFormat.B8G8R8A8_SRGB;
             _draw = new RenderTexture(new RenderTextureDescriptor(PxW, PxH, format, 0) { msaaSamples = 4 });
             _draw.Create();

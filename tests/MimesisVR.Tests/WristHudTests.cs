@@ -86,6 +86,22 @@ namespace MimesisVR.Tests
         }
 
         [Fact]
+        public void ScreenGrippedWithAStillHandKeepsItsTurn()
+        {
+            // Screen turned 60% to the eyes; "by hand" on (Left watch tab, first row), the panel
+            // closed, the left hand back in place, the right on its screen (the wrist panel) gripped
+            // and let go twice.
+            string s = OpenGear + Tab(40, 4) + Row(50, 0) + Stick(55, "1 0") + Press(65, "right", "b/click")
+                + "70 left pose -0.2 1.3 -0.3 0 0 0\n75 right pose -0.34 1.26 -0.19 0 0 0\n"
+                + Press(90, "right", "squeeze/value") + Press(110, "right", "squeeze/value");
+            string log = Run(Gear0 + "[watchL]\nFaceEyes = 12\n", s, 130, out _);
+            var moved = Regex.Matches(log, @"Watch left screen moved by hand: .*; (turn .*)");
+            Assert.Equal(2, moved.Count);
+            // The angles set in the file (turn 90, tilt 0, sideways -2) hold no part of the turn to the eyes.
+            foreach (Match m in moved) Assert.Equal("turn 90, tilt 0, sideways -2 deg.", m.Groups[1].Value.TrimEnd());
+        }
+
+        [Fact]
         public void FadesByGaze()
         {
             // Looking at the left hand, a hand above the controller, then ahead again.
