@@ -55,7 +55,13 @@ namespace UnityVRMod.Cfg
 		/// <summary>
 		/// A value that fails to parse is ignored, and the entry keeps its current value.
 		/// </summary>
-		internal void SetFromText(string text) { if (Conv.TryParse(text, SettingType, out var v)) BoxedValue = v; }
+		internal void SetFromText(string text)
+		{
+			if (!Conv.TryParse(text, SettingType, out var v)) return;
+			// Assigning from file must not rewrite the file, which may not be read to its end yet
+			bool resave = ConfigFile.SaveOnConfigSet; ConfigFile.SaveOnConfigSet = false;
+			try { BoxedValue = v; } finally { ConfigFile.SaveOnConfigSet = resave; }
+		}
 	}
 
 	public sealed class ConfigEntry<T> : ConfigEntryBase
@@ -128,13 +134,7 @@ namespace UnityVRMod.Cfg
 					string value = line.Substring(eq + 1).Trim();
 
 					// Values for keys not yet bound are held here so a later Bind can apply them.
-					if (_entries.TryGetValue(def, out var entry))
-					{
-						// Assigning from file must not rewrite the file, which would drop the
-						// orphans not read yet
-						bool resave = SaveOnConfigSet; SaveOnConfigSet = false;
-						try { entry.SetFromText(value); } finally { SaveOnConfigSet = resave; }
-					}
+					if (_entries.TryGetValue(def, out var entry)) entry.SetFromText(value);
 					else OrphanedEntries[def] = value; // bound later
 				}
 			}
@@ -153,9 +153,7 @@ namespace UnityVRMod.Cfg
 				_entries[def] = entry;
 				if (OrphanedEntries.TryGetValue(def, out var orphan))
 				{
-					// Assigning from file must not rewrite the file
-					bool resave = SaveOnConfigSet; SaveOnConfigSet = false;
-					try { entry.SetFromText(orphan); } finally { SaveOnConfigSet = resave; }
+					entry.SetFromText(orphan);
 					OrphanedEntries.Remove(def);
 				}
 				// Each new Bind rewrites the file so missing keys appear with their defaults.

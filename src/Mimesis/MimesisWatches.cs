@@ -186,7 +186,7 @@ namespace UnityVRMod.Mimesis
             // The lid's outward normal is -z, so its outer face lies half a thickness along -z.
             Vector3 face = lidPos + lidRot * new Vector3(0f, 0f, -s.Thick * 0.5f);
             pos = face + lidRot * new Vector3(-s.SAcross, s.SAlong, -s.SHeight);
-            rot = lidRot * Quaternion.Euler(0f, 0f, s.SRoll) * Quaternion.Euler(s.STilt, 0f, 0f) * Quaternion.Euler(0f, s.SBank, 0f);
+            rot = lidRot * ScreenTurn(s);
             if (s.FaceEyes > 0.001f)
             {
                 Vector3 toScreen = pos - MimesisInput.HeadLocalPos;
@@ -200,6 +200,9 @@ namespace UnityVRMod.Mimesis
                 }
             }
         }
+
+        /// <summary>The screen's turn on the lid, before the eye-facing swing.</summary>
+        private static Quaternion ScreenTurn(Side s) => Quaternion.Euler(0f, 0f, s.SRoll) * Quaternion.Euler(s.STilt, 0f, 0f) * Quaternion.Euler(0f, s.SBank, 0f);
 
         public static bool LeftScreen(Transform rig, out Vector3 pos, out Quaternion rot)
         {
@@ -601,7 +604,7 @@ namespace UnityVRMod.Mimesis
             float grip = c.Axes[useRight ? 3 : 2];
             // Hysteresis: a grab starts above 0.6 grip and holds until the grip drops to 0.35.
             bool down = s.Grabbing ? grip > 0.35f : grip > 0.6f;
-            ScreenOn(s, lidPos, lidRot, out Vector3 screenPos, out Quaternion screenRot);
+            ScreenOn(s, lidPos, lidRot, out Vector3 screenPos, out _);
             // Whatever is not in use counts as infinitely far, so it can be neither near nor
             // chosen.
             float lidDist = lidShown ? (handPos - lidPos).magnitude : float.MaxValue;
@@ -623,8 +626,7 @@ namespace UnityVRMod.Mimesis
                 Vector3 grabbedPos = s.GrabScreen ? screenPos : lidPos;
                 // The screen is held by its turn before the eye-facing swing, which ScreenOn adds
                 // again; the angles read back below hold no part of it.
-                Quaternion grabbedRot = s.GrabScreen
-                    ? lidRot * Quaternion.Euler(0f, 0f, s.SRoll) * Quaternion.Euler(s.STilt, 0f, 0f) * Quaternion.Euler(0f, s.SBank, 0f) : lidRot;
+                Quaternion grabbedRot = s.GrabScreen ? lidRot * ScreenTurn(s) : lidRot;
                 // The held pose is stored relative to the hand, so the piece keeps its offset
                 // while the hand moves.
                 s.GrabPos = Quaternion.Inverse(handRot) * (grabbedPos - handPos);
