@@ -1,9 +1,5 @@
-using HarmonyLib;
 using UnityEngine;
 using UnityEngine.Experimental.Rendering;
-using UnityEngine.Rendering;
-using UnityVRMod.Core;
-using UnityVRMod.Features.VRVisualization.OpenXR;
 
 namespace UnityVRMod.Mimesis
 {

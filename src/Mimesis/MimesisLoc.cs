@@ -11,11 +11,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text.RegularExpressions;
-using MelonLoader;
 using UnityEngine;
 using UnityVRMod.Core;
-using UnityVRMod.Mimesis;
-#nullable disable
 namespace UnityVRMod.Mimesis
 {
     // Language support. Every mod text is written in English in the code wrapped in Tr(), which
@@ -320,7 +317,7 @@ namespace UnityVRMod.Mimesis
             // Keys are the ENGLISH text (what the mod asks Tr() with), so the template is built
             // from the mod's own text lists: labels / descriptions / option lists. Texts without
             // a word of at least two letters are skipped.
-            Action<string, string> K = delegate (string en, string ru)
+            Action<string, string> addKey = delegate (string en, string ru)
             {
                 // The pattern needs two ASCII letters in a row. "Everywhere: " and " Nothing in
                 // the right hand now." pass, while "-", "{0}" or a number alone are skipped.
@@ -333,19 +330,19 @@ namespace UnityVRMod.Mimesis
             };
             // Index 0 of each pair is the English text and index 1 the Russian one, as in
             // Tr(string[] pair).
-            foreach (MimesisSettings.TabDef t in MimesisSettings.Tabs) K(t.Label[0], t.Label[1]);
+            foreach (MimesisSettings.TabDef t in MimesisSettings.Tabs) addKey(t.Label[0], t.Label[1]);
             foreach (MimesisSettings.Def d in MimesisSettings.All)
             {
                 // Label and description pairs follow the same English/Russian layout.
-                K(d.Label[0], d.Label[1]);
-                K(d.Desc[0], d.Desc[1]);
+                addKey(d.Label[0], d.Label[1]);
+                addKey(d.Desc[0], d.Desc[1]);
                 // Options are taken only when d.Values is null. Options[0] and Options[1] are read
                 // in parallel, with the English and Russian text at the same index.
                 if (d.Options != null && d.Values == null)
-                    for (int i = 0; i < d.Options[0].Length; i++) K(d.Options[0][i], d.Options[1][i]);
+                    for (int i = 0; i < d.Options[0].Length; i++) addKey(d.Options[0][i], d.Options[1][i]);
             }
             // Texts the mod asked Tr() for.
-            foreach (KeyValuePair<string, string> kv in _seen) K(kv.Key, kv.Value);
+            foreach (KeyValuePair<string, string> kv in _seen) addKey(kv.Key, kv.Value);
             // The template is prefilled with the active language's translations. Init must have
             // run, or this index fails.
             LangInfo cur = Langs[Cur];
@@ -363,13 +360,13 @@ namespace UnityVRMod.Mimesis
                 // Prefill order: the active language's map; for Russian, the built-in text kept in
                 // ruOf, with null becoming empty; otherwise empty. Example: with Korean active,
                 // "Controls" gets "= 조작"; a disk language lacking the key gets a bare "=" line.
-                string cur2 = cur.Map.TryGetValue(en, out tr) ? tr : cur.Code == "ru" ? ruOf[en] ?? "" : "";
+                string prefill = cur.Map.TryGetValue(en, out tr) ? tr : cur.Code == "ru" ? ruOf[en] ?? "" : "";
                 // A blank line separates records. Escape keeps multi-line texts on a single "@ "
                 // line, which is what Parse reads back.
                 sb.Append('\n').Append("@ ").Append(Escape(en)).Append('\n');
                 // Always written, even when empty, so each key has an "=" line ready for the
                 // translator; Parse skips it while it stays empty.
-                sb.Append("= ").Append(Escape(cur2)).Append('\n');
+                sb.Append("= ").Append(Escape(prefill)).Append('\n');
             }
             // Creates the Lang folder if it is missing and does nothing when it exists.
             Directory.CreateDirectory(Dir);

@@ -1244,8 +1244,8 @@ namespace UnityVRMod.Mimesis
             bool left = !w.Right;
             // Rotation of the body and the screen: their own option lists (the standard ones step by
             // 5 degrees, which is too coarse along the arm - hence "2" ids).
-            float[] roll = R(-180f, 180f, 1f);
-            float[] step = R(-180f, 180f, 5f);
+            float[] angles = R(-180f, 180f, 1f);
+            float[] oldAngles = R(-180f, 180f, 5f);
             Bool(t, "EditByHand", "Move the watches and screens by hand", "Двигать часы и экраны рукой",
                 "While on, the watch bodies glow: grip a body or its screen with the other hand and move and turn it as you like; let go - it stays, the values below follow. The screen keeps its place on the body. Not saved (off at the next start).", "Пока включено, корпуса часов светятся: возьми корпус или его экран грипом другой руки и двигай и крути как удобно; отпустил - остается, значения ниже следуют за ним. Экран держится за корпус. Не сохраняется (при следующем запуске выключено).",
                 () => MimesisWatches.EditMode, v => MimesisWatches.EditMode = v, false);
@@ -1295,13 +1295,13 @@ namespace UnityVRMod.Mimesis
             // The old 5° lists carry over to the 1° lists through Nearest, at the same angle.
             Num(t, "Roll2", "Watch: turn on the arm", "Часы: поворот на руке",
                 "Turns the watch flat on the arm (around the axis out of the arm).", "Поворот часов, лежащих на руке (вокруг оси, выходящей из руки).",
-                roll, Deg, () => w.Roll, v => w.Roll = v, w.Roll, oldId: "Roll", oldValues: step);
+                angles, Deg, () => w.Roll, v => w.Roll = v, w.Roll, oldId: "Roll", oldValues: oldAngles);
             Num(t, "Tilt2", "Watch: tilt along the arm", "Часы: наклон вдоль руки",
                 "Tilts the watch: the end towards the hand up (+) or down (-).", "Наклон часов: край к кисти вверх (+) или вниз (-).",
-                roll, Deg, () => w.Tilt, v => w.Tilt = v, w.Tilt, oldId: "Tilt", oldValues: step);
+                angles, Deg, () => w.Tilt, v => w.Tilt = v, w.Tilt, oldId: "Tilt", oldValues: oldAngles);
             Num(t, "Bank2", "Watch: tilt across the arm", "Часы: наклон поперек руки",
                 "Tilts the watch sideways (around the arm). 180 turns it over.", "Наклон часов вбок (вокруг руки). 180 переворачивает.",
-                roll, Deg, () => w.Bank, v => w.Bank = v, w.Bank, oldId: "Bank", oldValues: step);
+                angles, Deg, () => w.Bank, v => w.Bank = v, w.Bank, oldId: "Bank", oldValues: oldAngles);
             Num(t, "Length", "Watch: length", "Часы: длина",
                 "Size of the body along the arm.", "Размер корпуса вдоль руки.", R(0.03f, 0.30f, 0.005f), Cm,
                 () => w.Length, v => w.Length = v, w.Length);
@@ -1322,13 +1322,13 @@ namespace UnityVRMod.Mimesis
                 R(-0.03f, 0.10f, 0.001f), SignedMm, () => w.SHeight, v => w.SHeight = v, w.SHeight);
             Num(t, "SRoll2", "Screen: turn", "Экран: поворот",
                 "Turns the screen in its plane (+ = counterclockwise). 90 / -90 = along the arm.", "Поворот экрана в его плоскости (+ = против часовой). 90 / -90 = вдоль руки.",
-                roll, Deg, () => w.SRoll, v => w.SRoll = v, w.SRoll, oldId: "SRoll", oldValues: step);
+                angles, Deg, () => w.SRoll, v => w.SRoll = v, w.SRoll, oldId: "SRoll", oldValues: oldAngles);
             Num(t, "STilt2", "Screen: tilt", "Экран: наклон",
                 "Tilts the screen towards your eyes. 180 flips it if it faces the wrong way.", "Наклон экрана к глазам. 180 переворачивает, если он смотрит не туда.",
-                roll, Deg, () => w.STilt, v => w.STilt = v, w.STilt, oldId: "STilt", oldValues: step);
+                angles, Deg, () => w.STilt, v => w.STilt = v, w.STilt, oldId: "STilt", oldValues: oldAngles);
             Num(t, "SBank2", "Screen: tilt sideways", "Экран: наклон вбок",
                 "Tilts the screen around its other axis.", "Наклон экрана вокруг второй оси.",
-                roll, Deg, () => w.SBank, v => w.SBank = v, w.SBank, oldId: "SBank", oldValues: step);
+                angles, Deg, () => w.SBank, v => w.SBank = v, w.SBank, oldId: "SBank", oldValues: oldAngles);
             // The left screen's size is relative to the wrist inventory size, and the right one's
             // to a 6 cm width.
             Num(t, "SScale", "Screen: size", "Экран: размер",
