@@ -1,12 +1,8 @@
-using HarmonyLib;
 using System;
-using System.Reflection;
 using UnityEngine;
-using UnityEngine.Experimental.Rendering;
 using UnityEngine.Rendering;
 using UnityEngine.Rendering.Universal;
 using UnityVRMod.Core;
-using UnityVRMod.Features.VRVisualization.OpenXR;
 
 namespace UnityVRMod.Mimesis
 {

@@ -140,7 +140,7 @@ namespace UnityVRMod.Mimesis
         private static Transform _stamRoot;
         private static RenderTexture _draw;
         private static RenderTexture _out;
-        private static Material _mat2;
+        private static Material _drawMat;
         private static Material _fadeMat;
         private static bool _linear;
         private static readonly float[] _trace = new float[Ring];
@@ -338,9 +338,8 @@ namespace UnityVRMod.Mimesis
                 }
                 // The fade moves 6 per second, about 0.17 s from hidden to fully shown.
                 _fade = Mathf.MoveTowards(_fade, Facing(pos, rot), Time.unscaledDeltaTime * 6f);
-                bool wantCorners = MimesisStream.WantCorners;
                 // The screen is still drawn while faded out if the stream wants it.
-                if (_fade <= 0.01f && !wantCorners)
+                if (_fade <= 0.01f && !MimesisStream.WantCorners)
                     return;
                 Draw(ig);
                 // The stream copy is taken before the fade is applied, so it always gets the
@@ -1104,7 +1103,7 @@ namespace UnityVRMod.Mimesis
             // Lost targets and the material are released before they are made anew.
             if (_draw != null) { _draw.Release(); UnityEngine.Object.Destroy(_draw); }
             if (_out != null) { _out.Release(); UnityEngine.Object.Destroy(_out); }
-            if (_mat2 != null) UnityEngine.Object.Destroy(_mat2);
+            if (_drawMat != null) UnityEngine.Object.Destroy(_drawMat);
             GraphicsFormat format = GraphicsFormat.B8G8R8A8_SRGB;
             _draw = new RenderTexture(new RenderTextureDescriptor(PxW, PxH, format, 0) { msaaSamples = 4 });
             _draw.Create();
@@ -1114,18 +1113,18 @@ namespace UnityVRMod.Mimesis
             _out.Create();
             // The colour space is read once, when the targets are made.
             _linear = QualitySettings.activeColorSpace == ColorSpace.Linear;
-            _mat2 = new Material(Shader.Find("Hidden/Internal-Colored"));
-            _mat2.SetInt("_SrcBlend", (int)BlendMode.One);
-            _mat2.SetInt("_DstBlend", (int)BlendMode.OneMinusSrcAlpha);
-            _mat2.SetInt("_ZTest", (int)CompareFunction.Always);
-            _mat2.SetInt("_ZWrite", 0);
-            _mat2.SetInt("_Cull", (int)CullMode.Off);
+            _drawMat = new Material(Shader.Find("Hidden/Internal-Colored"));
+            _drawMat.SetInt("_SrcBlend", (int)BlendMode.One);
+            _drawMat.SetInt("_DstBlend", (int)BlendMode.OneMinusSrcAlpha);
+            _drawMat.SetInt("_ZTest", (int)CompareFunction.Always);
+            _drawMat.SetInt("_ZWrite", 0);
+            _drawMat.SetInt("_Cull", (int)CullMode.Off);
             VRModCore.Log(string.Format("[MimesisVR] Right watch screen {0}x{1} px, MSAA x4, {2} colours.", PxW, PxH, _linear ? "linear" : "gamma"));
         }
 
         /// <summary>
         /// Turns a colour into premultiplied alpha, in linear space when the project renders
-        /// linear. _mat2 blends One / OneMinusSrcAlpha, so rgb has to be pre-scaled by a. Example:
+        /// linear. _drawMat blends One / OneMinusSrcAlpha, so rgb has to be pre-scaled by a. Example:
         /// gold at 0.75 becomes rgb × 0.75, alpha 0.75.
         /// </summary>
         private static Color P(Color c, float a)
@@ -1189,7 +1188,7 @@ namespace UnityVRMod.Mimesis
             GL.Clear(true, true, new Color(0f, 0f, 0f, 0f));
             GL.PushMatrix();
             GL.LoadPixelMatrix(0f, PxW, PxH, 0f);
-            _mat2.SetPass(0);
+            _drawMat.SetPass(0);
             GL.Begin(GL.TRIANGLES);
 
             Color gold = new Color(0.8f, 0.66f, 0.42f);
@@ -1272,7 +1271,7 @@ namespace UnityVRMod.Mimesis
                 // Bubbles fade in over their first third of a second and fade out over the last 8
                 // px below the top.
                 float vis = Mathf.Clamp01(b.Age * 3f) * Mathf.Clamp01((b.Y - contaY) / 8f);
-                Ring2(b.X, b.Y, b.R, 1.6f, P(bubbleCol, 0.85f * vis));
+                Annulus(b.X, b.Y, b.R, 1.6f, P(bubbleCol, 0.85f * vis));
                 Disc(b.X - b.R * 0.3f, b.Y - b.R * 0.3f, b.R * 0.28f, P(Color.white, 0.6f * vis));
             }
             RoundFrame(barX, contaY, barW, contaH, contaH * 0.5f, 2f, P(new Color(0.85f, 0.85f, 0.85f), 0.35f));
@@ -1384,7 +1383,7 @@ namespace UnityVRMod.Mimesis
             Fan(cx, cy, r, 0f, Mathf.PI * 2f, c, 20);
         }
 
-        private static void Ring2(float cx, float cy, float r, float th, Color c)
+        private static void Annulus(float cx, float cy, float r, float th, Color c)
         {
             GL.Color(c);
             for (int i = 0; i < 16; i++)
