@@ -393,11 +393,11 @@ namespace UnityVRMod.Mimesis
         {
             if (a.LowerTwist.Count > 0)
             {
-                Quaternion restLocal = Quaternion.Inverse(a.Lower.rotation * a.HandRestRot) * a.Hand.rotation;
+                Quaternion fromRest = Quaternion.Inverse(a.Lower.rotation * a.HandRestRot) * a.Hand.rotation;
                 // Twist about the hand bone's local Y, taken from the y and w parts of the hand's
                 // rotation relative to its rest under the lower arm. DeltaAngle wraps it into
                 // -180..180.
-                float raw = Mathf.DeltaAngle(0f, 2f * Mathf.Atan2(restLocal.y, restLocal.w) * Mathf.Rad2Deg);
+                float raw = Mathf.DeltaAngle(0f, 2f * Mathf.Atan2(fromRest.y, fromRest.w) * Mathf.Rad2Deg);
                 // Unwraps across the ±180 seam so a turning wrist keeps counting. For example, a
                 // previous 170 and a raw -175 give 170 + 15 = 185 instead of jumping to -175.
                 float unwrapped = a.TwistInit ? a.Twist + Mathf.DeltaAngle(a.Twist, raw) : raw;
@@ -434,9 +434,9 @@ namespace UnityVRMod.Mimesis
         {
             float t = Mathf.Max(0.2f, ArmThickness);
             a.Upper.localScale = Vector3.one * t;
-            Vector3 dir = body.rotation * new Vector3(right ? ShoulderOut : -ShoulderOut,
-                                                      ShoulderUp,
-                                                      ShoulderForward);
+            Vector3 offset = body.rotation * new Vector3(right ? ShoulderOut : -ShoulderOut,
+                                                         ShoulderUp,
+                                                         ShoulderForward);
             Transform parent = a.Upper.parent;
             if (ShoulderFromHead && Rig != null)
             {
@@ -447,7 +447,7 @@ namespace UnityVRMod.Mimesis
             else
             {
                 a.Upper.localPosition = a.UpperRest
-                    + (parent != null ? Quaternion.Inverse(parent.rotation) * dir / Mathf.Max(1e-4f, parent.lossyScale.x) : dir);
+                    + (parent != null ? Quaternion.Inverse(parent.rotation) * offset / Mathf.Max(1e-4f, parent.lossyScale.x) : offset);
                 if (ShoulderMode == 2)
                 {
                     // Model shoulder smoothed in body space; a large jump is taken at once.
@@ -557,9 +557,9 @@ namespace UnityVRMod.Mimesis
             if (!CharacterArms || !_bound || rig == null || a.Lower == null || a.Hand == null
                 || _deadSkip || _emoteSkip)
                 return false;
-            Vector3 sw = a.Lower.position;
-            Vector3 hw = a.Hand.position;
-            Vector3 step = hw - sw;
+            Vector3 elbow = a.Lower.position;
+            Vector3 wrist = a.Hand.position;
+            Vector3 step = wrist - elbow;
             float stepLen = step.magnitude;
             if (stepLen < 0.001f) return false;
             step /= stepLen;
@@ -589,7 +589,7 @@ namespace UnityVRMod.Mimesis
             if (perp.sqrMagnitude < 1e-6f) return false;
             perp.Normalize();
             // Placed 3.5 cm out from the bone line along the roll direction.
-            Vector3 mid = Vector3.Lerp(sw, hw, 0.55f) + perp * 0.035f;
+            Vector3 mid = Vector3.Lerp(elbow, wrist, 0.55f) + perp * 0.035f;
             // Forward points into the arm and up runs toward the hand.
             Quaternion world = Quaternion.LookRotation(-perp, step);
             pos = rig.InverseTransformPoint(mid);

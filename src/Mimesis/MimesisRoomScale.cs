@@ -145,16 +145,16 @@ namespace UnityVRMod.Mimesis
             Diag();
 
             Transform actorCam = body.FpvCameraRoot;
-            Vector3 spawn = anchor.position - body.transform.position;
-            spawn.y = 0f;
+            Vector3 camFromBody = anchor.position - body.transform.position;
+            camFromBody.y = 0f;
             // -1 means there is no camera root, and the check below treats that as apart.
             float headGap = actorCam != null ? (anchor.position - actorCam.position).magnitude : -1f;
             // More than 1 m from the character and not near its camera root: the
             // camera has come apart from the body, so don't drive the body toward it.
-            if (spawn.magnitude > 1f && (headGap < 0f || headGap > 0.6f))
+            if (camFromBody.magnitude > 1f && (headGap < 0f || headGap > 0.6f))
             {
                 _pausedFrames++;
-                _pauseWhy = $"camera '{anchor.name}' {spawn.magnitude:F2} m from the character, {headGap:F2} m from its camera root";
+                _pauseWhy = $"camera '{anchor.name}' {camFromBody.magnitude:F2} m from the character, {headGap:F2} m from its camera root";
                 if (anchor.GetInstanceID() != _loggedAnchor)
                 {
                     _loggedAnchor = anchor.GetInstanceID();
@@ -166,12 +166,12 @@ namespace UnityVRMod.Mimesis
             // is logged again.
             _loggedAnchor = 0;
 
-            Vector3 local2 = head - recenterHeadLocal;
-            local2.y = 0f;
+            Vector3 headOffset = head - recenterHeadLocal;
+            headOffset.y = 0f;
             // Offsets under 1 cm request no move.
-            if (local2.sqrMagnitude < 0.0001f) return;
+            if (headOffset.sqrMagnitude < 0.0001f) return;
 
-            _want = rigRot * (local2 * scale);
+            _want = rigRot * (headOffset * scale);
             if (_want.magnitude > 0.5f) _want = _want.normalized * 0.5f;   // no lurching
             _hasWant = true;
             _wantFrames++;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using HarmonyLib;
 using UnityEngine;
 using UnityVRMod.Core;
-using UnityVRMod.Features.VRVisualization.OpenXR;
 
 namespace UnityVRMod.Mimesis
 {
@@ -43,8 +42,8 @@ namespace UnityVRMod.Mimesis
             _test.Add((1.8f, 0.4f, 1f, 320f, "3: 0.4 s, 320 Hz"));
             _test.Add((2.7f, -1f, 1f, 0f, "4: shortest pulse"));
             _testStart = Time.unscaledTime;
-            var c0 = MimesisInput.Controllers;
-            if (c0 != null) c0._hapticLogged = 0;
+            var c = MimesisInput.Controllers;
+            if (c != null) c._hapticLogged = 0;
             VRModCore.Log("[MimesisVR] Vibration test started (right controller): 4 pulses.");
         }
         private static float _testStart;
