@@ -76,7 +76,7 @@ namespace UnityVRMod.Mimesis
             foreach (var r in rig.GetComponentsInChildren<Renderer>())
             {
                 if (r == null || !r.enabled || !r.gameObject.activeInHierarchy) continue;
-                if (r.gameObject.layer == 30) continue;
+                if (r.gameObject.layer == MimesisVrExtras.VrOnlyLayer) continue;
                 // A rig renderer is recorded before its distance check, so it is left out of the
                 // second list even when it was too far for the first.
                 if (!seen.Add(r.GetInstanceID())) continue;
@@ -93,7 +93,7 @@ namespace UnityVRMod.Mimesis
             {
                 if (r == null || !r.enabled || !r.gameObject.activeInHierarchy) continue;
                 if (seen.Contains(r.GetInstanceID())) continue;
-                if (r.gameObject.layer == 30) continue;
+                if (r.gameObject.layer == MimesisVrExtras.VrOnlyLayer) continue;
                 // Closest point rather than bounds center, so a large mesh enclosing the camera
                 // reads 0.
                 var d = Vector3.Distance(cam.position, r.bounds.ClosestPoint(cam.position));

@@ -162,7 +162,7 @@ namespace UnityVRMod.Mimesis
             }
         }
 
-        private const int LightsFirst = 1, LightsNext = 2;
+        private const int LightsMany = 1, LightsSome = 2;
 
         static void ApplyFeatures()
         {
@@ -254,7 +254,7 @@ namespace UnityVRMod.Mimesis
             }
             if (fPerObject != null && _origPerObject >= 0)
             {
-                int target = LightsPerObject == LightsFirst ? 4 : LightsPerObject == LightsNext ? 2 : LightsPerObject == 3 ? 1 : _origPerObject;
+                int target = LightsPerObject == LightsMany ? 4 : LightsPerObject == LightsSome ? 2 : LightsPerObject == 3 ? 1 : _origPerObject;
                 // Capped at the game's own limit: with a game value of 2, Many (4) gives 2.
                 target = System.Math.Min(target, _origPerObject);
                 if ((int)fPerObject.GetValue(asset) != target)

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using System.Text;
-using Mimic.Actors;
 using UnityEngine;
 using UnityVRMod.Core;
 
@@ -31,7 +30,7 @@ namespace UnityVRMod.Mimesis
         {
             try
             {
-                var actor = MimesisInput.LocalActor as ProtoActor;
+                var actor = MimesisInput.LocalActor;
                 Transform item = null;
                 // A failure while asking for the held item counts as an empty hand, so the asset
                 // list below is still written.

@@ -8,7 +8,6 @@ using UnityEngine.Rendering;
 using UnityEngine.Rendering.Universal;
 using UnityVRMod.Core;
 using UnityVRMod.Features.VrVisualization;
-using UnityVRMod.Features.VRVisualization.OpenXR;
 
 namespace UnityVRMod.Mimesis
 {
@@ -518,7 +517,7 @@ namespace UnityVRMod.Mimesis
                 {
                     var w = prof[u];
                     // RGB scaled by its own alpha.
-                    var cCol = new Color(Mathf.Lerp(.15f, StubSolidShare, w * w) * w, 1f * w,
+                    var cCol = new Color(Mathf.Lerp(.15f, .80f, w * w) * w, 1f * w,
                         Mathf.Lerp(.15f, .7f, w * w) * w, w);
                     g.SetPixel(u, v, cCol);
                 }
@@ -565,7 +564,7 @@ namespace UnityVRMod.Mimesis
                 pr.sharedMaterial = _pointerMat;
             }
 
-            var gotHit = MimesisInput.HasPickTarget;
+            var onTarget = MimesisInput.HasPickTarget;
             var dist = 2.5f; var hit = false;
             // Skip Ignore Raycast, layers 20 and 21 and the VR-only layer (our own
             // hand/pointer/panel primitives) — the ray must reach the real world.
@@ -577,7 +576,7 @@ namespace UnityVRMod.Mimesis
             { hit = true; dist = Mathf.Max(.05f, hitInfo.distance); }
             // Settings UI ray hit, scaled to world distance.
             var uiDist = MimesisSettingsUI.UiRayHit * _rig.lossyScale.x;
-            if (uiDist > 0 && uiDist < dist) { dist = uiDist; hit = true; gotHit = true; }
+            if (uiDist > 0 && uiDist < dist) { dist = uiDist; hit = true; onTarget = true; }
             PointerEndWorld = origin + dir * dist;
 
             // The pointer objects are children of the rig, so local scales are divided by the
@@ -593,15 +592,15 @@ namespace UnityVRMod.Mimesis
                     _stub = new GameObject("MimesisVR_BeamStub") { layer = VrOnlyLayer };
                     _stub.transform.SetParent(_rig, false);
                     _stub.AddComponent<MeshFilter>().sharedMesh = MakeStubMesh();
-                    var r2 = _stub.AddComponent<MeshRenderer>();
-                    r2.shadowCastingMode = ShadowCastingMode.Off;
+                    var stubRenderer = _stub.AddComponent<MeshRenderer>();
+                    stubRenderer.shadowCastingMode = ShadowCastingMode.Off;
                     _stubMat = MakeOverlayMaterial(new Color(.35f, 1f, .45f, .10f), true);
                     _stubMat.renderQueue = 3500;
-                    r2.sharedMaterial = _stubMat;
+                    stubRenderer.sharedMaterial = _stubMat;
                 }
                 var len = Mathf.Min(dist, StubLength);
                 // Brighter while on a target, otherwise the idle alpha.
-                _stubMat.color = new Color(.35f, 1f, .45f, gotHit ? .5f : BeamIdleAlpha);
+                _stubMat.color = new Color(.35f, 1f, .45f, onTarget ? .5f : BeamIdleAlpha);
                 _stub.SetActive(true);
                 _stub.transform.SetPositionAndRotation(origin, Quaternion.LookRotation(dir));
                 // The stub mesh is 1 long, so the z scale is the beam length. It is capped at
@@ -609,7 +608,7 @@ namespace UnityVRMod.Mimesis
                 _stub.transform.localScale = new Vector3(thick * 1.4f * inv, thick * 1.4f * inv, len * inv);
                 _pointer.SetActive(false);
                 // End dot on a target, or on any hit while the idle beam is visible.
-                UpdateDot((gotHit || (hit && BeamIdleAlpha > 0)), gotHit,
+                UpdateDot((onTarget || (hit && BeamIdleAlpha > 0)), onTarget,
                     PointerEndWorld - dir * .010f,
                     Vector3.Distance(origin, PointerEndWorld), inv);
             }
@@ -619,19 +618,19 @@ namespace UnityVRMod.Mimesis
 
                 var len = dist;
                 if (_pointerMat != null)
-                    _pointerMat.color = gotHit
+                    _pointerMat.color = onTarget
                         ? new Color(.35f, 1f, .45f, .6f)
                         : new Color(.35f, 1f, .45f, BeamIdleAlpha);
                 // The beam is hidden entirely when it has no target and the idle alpha is
                 // effectively zero.
-                if (r != null) r.enabled = gotHit || BeamIdleAlpha > .001f;
+                if (r != null) r.enabled = onTarget || BeamIdleAlpha > .001f;
                 _pointer.SetActive(true);
                 // A cube is centred on its position, so it is placed at the midpoint and stretched
                 // to the full length.
                 _pointer.transform.position = origin + dir * (len * .5f);
                 _pointer.transform.rotation = Quaternion.LookRotation(dir);
-                _pointer.transform.localScale = new Vector3(.0025f, .0025f, len * inv);
-                UpdateDot(gotHit || hit, gotHit,
+                _pointer.transform.localScale = new Vector3(thick, thick, len * inv);
+                UpdateDot(onTarget || hit, onTarget,
                     PointerEndWorld - dir * .010f,
                     Vector3.Distance(origin, PointerEndWorld), inv);
             }
@@ -788,10 +787,10 @@ namespace UnityVRMod.Mimesis
                 // Beam as a composition layer (or the mesh laser without one).
                 EnsureLaserTex();
                 var mid = origin + dir * (len * .5f);
-                var toHead2 = MimesisInput.HeadLocalPos - mid;
-                var along2 = toHead2 - Vector3.Project(toHead2, dir);      // face the viewer
-                if (along2.sqrMagnitude < 1e-6f) along2 = Vector3.Cross(dir, Vector3.right);
-                LaserLocalRot = Quaternion.LookRotation(-along2.normalized, dir);
+                var toHead = MimesisInput.HeadLocalPos - mid;
+                var along = toHead - Vector3.Project(toHead, dir);      // face the viewer
+                if (along.sqrMagnitude < 1e-6f) along = Vector3.Cross(dir, Vector3.right);
+                LaserLocalRot = Quaternion.LookRotation(-along.normalized, dir);
                 LaserLocalPos = mid;
                 LaserSize = new Vector2(.006f, len);
                 // The composition-layer beam and the mesh laser are exclusive, chosen by
@@ -1040,12 +1039,12 @@ namespace UnityVRMod.Mimesis
             foreach (var cam in new[] { left, right })
             {
                 if (cam == null) continue;
-                var muad = cam.GetUniversalAdditionalCameraData();
+                var camData = cam.GetUniversalAdditionalCameraData();
                 // Post-process anti-aliasing is turned off only while MSAA is above 1 and legacy
                 // flip is off. It is not turned back on when those change.
-                if (muad != null && !LegacyFlip && MsaaSamples > 1)
+                if (camData != null && !LegacyFlip && MsaaSamples > 1)
                 {
-                    muad.antialiasing = AntialiasingMode.None;
+                    camData.antialiasing = AntialiasingMode.None;
                 }
             }
             // Cleared every frame, so PostEyes only undoes what this frame changed.
@@ -1135,12 +1134,12 @@ namespace UnityVRMod.Mimesis
                           || nm.IndexOf("Index", StringComparison.OrdinalIgnoreCase) >= 0
                           || nm.IndexOf("Socket", StringComparison.OrdinalIgnoreCase) >= 0))
                         continue;
-                    var path = t;
-                    var pth = nm;
+                    var node = t;
+                    var path = nm;
                     // Up to three parents are added to the path. The walk stops at the model root.
-                    for (var d = 0; d < 3 && path.parent != null && path.parent != root; d++)
-                    { path = path.parent; pth = path.name + "/" + pth; }
-                    sb.Append($"  bone {pth} localPos={t.localPosition} localRot={t.localRotation.eulerAngles} scale={t.localScale}\n");
+                    for (var d = 0; d < 3 && node.parent != null && node.parent != root; d++)
+                    { node = node.parent; path = node.name + "/" + path; }
+                    sb.Append($"  bone {path} localPos={t.localPosition} localRot={t.localRotation.eulerAngles} scale={t.localScale}\n");
                     if (++n > 120) break;
                 }
                 var an = root.GetComponentInChildren<Animator>(true);
