@@ -200,7 +200,7 @@ namespace UnityVRMod.Mimesis
         /// <summary>Buttons that start more than one action.</summary>
         public static string Conflicts(int lang)
         {
-            List<string> outConflicts = new List<string>();
+            List<string> conflicts = new List<string>();
             foreach (Btn x in Enum.GetValues(typeof(Btn)))
             {
                 // None is skipped, so several unbound slots are not reported as sharing a button.
@@ -210,10 +210,10 @@ namespace UnityVRMod.Mimesis
                 // When nothing clashes, the result is an empty string.
                 List<Slot> hit = Slots.Where(s => s.Cur == x).ToList();
                 if (hit.Count > 1)
-                    outConflicts.Add(MimesisLoc.Tr(BtnEn[(int)x], BtnRu[(int)x]) + ": " +
+                    conflicts.Add(MimesisLoc.Tr(BtnEn[(int)x], BtnRu[(int)x]) + ": " +
                         string.Join(" + ", hit.Select(s => MimesisLoc.Tr(s.En, s.Ru))));
             }
-            return string.Join("; ", outConflicts);
+            return string.Join("; ", conflicts);
         }
 
         public static void Install(Harmony h)
@@ -232,9 +232,9 @@ namespace UnityVRMod.Mimesis
                 h.Patch(AccessTools.Method(typeof(UIPrefab_KeyIcon), nameof(UIPrefab_KeyIcon.SetKey)),
                     prefix: new HarmonyMethod(typeof(MimesisBinds), nameof(KeyIcon_SetKey_Prefix)));
             }
-            catch (Exception outErr)
+            catch (Exception e)
             {
-                VRModCore.LogError("[MimesisVR] Button hint patches failed:", outErr);
+                VRModCore.LogError("[MimesisVR] Button hint patches failed:", e);
             }
 
             try
@@ -250,9 +250,9 @@ namespace UnityVRMod.Mimesis
                 h.Patch(AccessTools.Method(typeof(UIPrefab_GamepadEmote), "TryGetSelectionDirection"),
                     prefix: new HarmonyMethod(typeof(MimesisBinds), nameof(Emote_Direction_Prefix)));
             }
-            catch (Exception outErr)
+            catch (Exception e)
             {
-                VRModCore.LogError("[MimesisVR] Emote wheel patches failed:", outErr);
+                VRModCore.LogError("[MimesisVR] Emote wheel patches failed:", e);
             }
 
             // Hold the local emote pose: the pose send is skipped while the
@@ -262,9 +262,9 @@ namespace UnityVRMod.Mimesis
                 h.Patch(AccessTools.Method(typeof(ProtoActor), nameof(ProtoActor.SendTransform)),
                     prefix: new HarmonyMethod(typeof(MimesisBinds), nameof(SendTransform_Prefix)));
             }
-            catch (Exception outErr)
+            catch (Exception e)
             {
-                VRModCore.LogError("[MimesisVR] Emote hold patch failed:", outErr);
+                VRModCore.LogError("[MimesisVR] Emote hold patch failed:", e);
             }
         }
 

@@ -1,9 +1,7 @@
 using System.Collections.Generic;
-using System.Linq;
 using System.Text;
 using HarmonyLib;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.Rendering.Universal;
 using UnityEngine.UI;
 using UnityVRMod.Core;
@@ -219,7 +217,7 @@ namespace UnityVRMod.Mimesis
             {
                 MimesisHudSegments.SetHudHidden(false);
                 MimesisHudSegments.HideStamina(false);
-                foreach (var d0 in MimesisHudSegments.All) d0.Active = false;
+                foreach (var seg in MimesisHudSegments.All) seg.Active = false;
                 RestoreAll(); Active = false; OutputReady = false; return;
             }
             try
@@ -312,7 +310,7 @@ namespace UnityVRMod.Mimesis
                 {
                     // A full-screen menu is up: no HUD segments on the wrists
                     MimesisHudSegments.SetHudHidden(true);
-                    foreach (var dm in MimesisHudSegments.All) dm.Active = false;
+                    foreach (var seg in MimesisHudSegments.All) seg.Active = false;
                     MimesisSettingsUI.WristHud.PlaceFrozen(rig);
                 }
                 else
@@ -413,10 +411,10 @@ namespace UnityVRMod.Mimesis
                         {
                             if (!p.gameObject.activeInHierarchy) continue;
                             if (!p.name.StartsWith("UIPrefab_")) continue;
-                            bool mine = false;
-                            foreach (var m in HudPrefabs) if (p.name.StartsWith(m)) { mine = true; break; }
+                            bool isHud = false;
+                            foreach (var m in HudPrefabs) if (p.name.StartsWith(m)) { isHud = true; break; }
                             // Any other active UIPrefab means a death or menu screen is showing.
-                            if (!mine) return false; // a full-screen prefab other than the gameplay HUD is up
+                            if (!isHud) return false; // a full-screen prefab other than the gameplay HUD is up
                         }
                     }
                 }
@@ -475,12 +473,12 @@ namespace UnityVRMod.Mimesis
                 if (cr == null) continue;
                 // This is the renderer's own alpha rather than the inherited one, because that is
                 // the value SetAlpha overwrites.
-                float a = g.color.a, inh = cr.GetAlpha();
+                float a = g.color.a, rendererAlpha = cr.GetAlpha();
                 // Scales the renderer alpha so colour alpha times renderer alpha equals DimCap.
                 // With a = 0.8 and DimCap 0.3, SetAlpha(0.375) gives 0.3; with DimCap 0 the
                 // overlay disappears.
                 // The game's own alpha is kept for RestoreAll.
-                if (a * inh > DimCap) { if (!_dimSaved.ContainsKey(cr)) _dimSaved[cr] = inh; cr.SetAlpha(DimCap / Mathf.Max(0.01f, a)); }
+                if (a * rendererAlpha > DimCap) { if (!_dimSaved.ContainsKey(cr)) _dimSaved[cr] = rendererAlpha; cr.SetAlpha(DimCap / Mathf.Max(0.01f, a)); }
             }
         }
         static int _treeDumps;

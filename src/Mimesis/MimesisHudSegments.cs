@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Reflection;
 using Mimic.Actors;
-using MelonLoader;
 using UnityEngine;
 using UnityEngine.UI;
 namespace UnityVRMod.Mimesis
@@ -404,9 +403,9 @@ namespace UnityVRMod.Mimesis
                     // An element already enclosed with at least 6 px to spare adds nothing. Growth
                     // uses a 10 px margin, so an element that caused growth is enclosed on the
                     // next pass and cannot grow the rect again.
-                    bool closedBy = cur.xMin <= o.xMin - 6f && cur.yMin <= o.yMin - 6f
+                    bool enclosed = cur.xMin <= o.xMin - 6f && cur.yMin <= o.yMin - 6f
                                  && cur.xMax >= o.xMax + 6f && cur.yMax >= o.yMax + 6f;
-                    if (closedBy) continue;
+                    if (enclosed) continue;
                     cur = Rect.MinMaxRect(Mathf.Min(cur.xMin, o.xMin - 10), Mathf.Min(cur.yMin, o.yMin - 10),
                         Mathf.Max(cur.xMax, o.xMax + 10), Mathf.Max(cur.yMax, o.yMax + 10));
                     grew = true;
@@ -536,8 +535,8 @@ namespace UnityVRMod.Mimesis
             foreach (int idx in order)
             {
                 if (idx < 0 || idx >= slots.Count || slots[idx] == null || slots[idx].root == null) continue;
-                RectTransform ert = slots[idx].root.transform as RectTransform;
-                if (ert == null || !ert.gameObject.activeInHierarchy) continue;
+                RectTransform slotRt = slots[idx].root.transform as RectTransform;
+                if (slotRt == null || !slotRt.gameObject.activeInHierarchy) continue;
                 // The highlight takes the first slot frame's colour at 55% brightness with alpha
                 // 0.45.
                 if (!colored && slots[idx].frame != null)
@@ -551,7 +550,7 @@ namespace UnityVRMod.Mimesis
                         colored = true;
                     }
                 }
-                ert.GetWorldCorners(_corners);
+                slotRt.GetWorldCorners(_corners);
                 float xmin = float.MaxValue, ymin = float.MaxValue, xmax = float.MinValue, ymax = float.MinValue;
                 for (int i = 0; i < 4; i++)
                 {
@@ -698,10 +697,10 @@ namespace UnityVRMod.Mimesis
             // still fits and is at most twice the target, so small jitter in the cut size does not
             // reallocate. For example, w=130 gives a target of 192, and a 256 wide texture is
             // kept. The cut sits at the texture origin; only W and H of it are valid.
-            int target = Mathf.Max(64, Mathf.CeilToInt(w / 64f) * 64);
+            int targetW = Mathf.Max(64, Mathf.CeilToInt(w / 64f) * 64);
             int targetH = Mathf.Max(64, Mathf.CeilToInt(h / 64f) * 64);
             if (s.Tex != null && s.Tex.width >= w && s.Tex.height >= h
-                && s.Tex.width <= target * 2 && s.Tex.height <= targetH * 2)
+                && s.Tex.width <= targetW * 2 && s.Tex.height <= targetH * 2)
             {
                 return;
             }
@@ -710,9 +709,9 @@ namespace UnityVRMod.Mimesis
                 s.Tex.Release();
                 UnityEngine.Object.Destroy(s.Tex);
             }
-            s.Tex = new RenderTexture(target, targetH, 0, like.graphicsFormat);
+            s.Tex = new RenderTexture(targetW, targetH, 0, like.graphicsFormat);
             s.Tex.Create();
-            Core.VRModCore.Log($"[MimesisVR] HUD segment '{s.Name}' texture {target}x{targetH}");
+            Core.VRModCore.Log($"[MimesisVR] HUD segment '{s.Name}' texture {targetW}x{targetH}");
         }
 
         private static void ClearRect(RenderTexture rt, int x, int y, int w, int h)
