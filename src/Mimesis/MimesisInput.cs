@@ -6,9 +6,7 @@ using Mimic.Actors;
 using Mimic.Animation;
 using Mimic.Extensions;
 using Mimic.InputSystem;
-using MelonLoader;
 using UnityEngine;
-using UnityEngine.Animations;
 using UnityEngine.InputSystem;
 using UnityEngine.InputSystem.LowLevel;
 using Mimic.Objects.Items;
@@ -315,9 +313,9 @@ namespace UnityVRMod.Mimesis
                 // immediately end the emote.
                 if (s.Cur == MimesisBinds.Btn.None || s.Action == InputAction.PushToTalk ||
                     s.Action == InputAction.Emote) { continue; }
-                bool d2, p2, r2;
-                Btn(s.Cur, out d2, out p2, out r2);
-                if (p2) { return true; }
+                bool down, pressed, released;
+                Btn(s.Cur, out down, out pressed, out released);
+                if (pressed) { return true; }
             }
             return false;
         }
@@ -452,14 +450,14 @@ namespace UnityVRMod.Mimesis
                 MimesisRoomScale.MoveNow();
 
                 // A swing can press or release Fire.
-                bool thrown;
-                bool thrownHold;
-                MimesisSwing.Tick(out thrown, out thrownHold);
+                bool swingPress;
+                bool swingRelease;
+                MimesisSwing.Tick(out swingPress, out swingRelease);
                 // No swing actions while the local player is emoting.
                 if (MimesisHands.LocalEmote)
                 {
-                    thrown = false;
-                    thrownHold = false;
+                    swingPress = false;
+                    swingRelease = false;
                 }
                 // BlockButton keeps the bound button from driving Fire, so only the
                 // swing does.
@@ -469,11 +467,11 @@ namespace UnityVRMod.Mimesis
                 }
                 // The bound button is applied first. Because Apply ORs, a swing release cannot
                 // cancel a held button; it only adds a release edge.
-                if (thrown)
+                if (swingPress)
                 {
                     Apply(states, InputAction.Fire, true, true, false);
                 }
-                else if (thrownHold)
+                else if (swingRelease)
                 {
                     Apply(states, InputAction.Fire, false, false, true);
                 }
@@ -496,22 +494,22 @@ namespace UnityVRMod.Mimesis
                 }
 
                 // The emote wheel follows its bound button.
-                MimesisBinds.TrackWheel(BindDown(InputAction.Emote, out bool coRaw), coRaw);
+                MimesisBinds.TrackWheel(BindDown(InputAction.Emote, out bool emotePressed), emotePressed);
                 ApplyBind(states, InputAction.Emote);
 
                 // Run: while on, it feeds the game's own run action, so the
                 // game decides for itself whether running is allowed right now.
                 bool prevRun = _runToggle;
-                // coRel carries the bind's press edge, so in toggle mode running flips when the
+                // sprintPressed carries the bind's press edge, so in toggle mode running flips when the
                 // button goes down.
-                bool coPress = BindDown(InputAction.Sprint, out bool coRel);
+                bool sprintDown = BindDown(InputAction.Sprint, out bool sprintPressed);
                 if (RunHold)
                 {
-                    _runToggle = coPress;
+                    _runToggle = sprintDown;
                 }
                 else
                 {
-                    if (coRel)
+                    if (sprintPressed)
                     {
                         _runToggle = !_runToggle;
                     }
@@ -594,13 +592,13 @@ namespace UnityVRMod.Mimesis
                 }
 
                 // Walk direction is relative to where the stick's hand points (yaw only).
-                bool onLeft = MimesisBinds.SwapSticks;
+                bool moveOnRight = MimesisBinds.SwapSticks;
                 if (WalkByController)
                 {
-                    bool handValid = onLeft ? Controllers.RightPoseValid : Controllers.LeftPoseValid;
+                    bool handValid = moveOnRight ? Controllers.RightPoseValid : Controllers.LeftPoseValid;
                     if (handValid)
                     {
-                        Quaternion handRot = onLeft ? Controllers.RightAimRot : Controllers.LeftAimRot;
+                        Quaternion handRot = moveOnRight ? Controllers.RightAimRot : Controllers.LeftAimRot;
                         Vector3 f = handRot * Vector3.forward;
                         Vector3 fh = HeadLocalRot * Vector3.forward;
                         // This is the yaw difference between the walking hand and the head in rig

@@ -320,8 +320,8 @@ namespace UnityVRMod.Mimesis
             }
             int r = Marshal.ReadInt32(_job, OffResult);
             if (r < 0) VRModCore.LogWarning($"[MimesisVR] xrEndFrame (render thread) -> {(XrResult)r}");
-            int sw2 = Marshal.ReadInt32(_job, OffSwErr);
-            if (sw2 < 0) VRModCore.LogWarning($"[MimesisVR] swapchain op (render thread) -> {(XrResult)sw2}");
+            int swErr = Marshal.ReadInt32(_job, OffSwErr);
+            if (swErr < 0) VRModCore.LogWarning($"[MimesisVR] swapchain op (render thread) -> {(XrResult)swErr}");
             // This flag must be read before Clear below wipes it. _frameBegun only changes for
             // jobs that asked for wait/begin.
             if (Marshal.ReadInt32(_job, OffDoWaitBegin) != 0)

@@ -70,7 +70,7 @@ namespace UnityVRMod.Mimesis
             OpenXRAPI.xrEnumerateSwapchainImages(swapchain, 0, out uint n, IntPtr.Zero);
             int ss = Marshal.SizeOf<XrSwapchainImageD3D11KHR>();
             // Multiplied as long so a large count cannot overflow int before the cast.
-            IntPtr arr = Marshal.AllocHGlobal((int)((long)n * ss));
+            IntPtr arr = Marshal.AllocHGlobal((int)(n * ss));
             try
             {
                 // Each element needs its type set before the runtime fills it.

@@ -6,7 +6,7 @@ using static MimesisVR.Tests.Script;
 
 namespace MimesisVR.Tests
 {
-    /// <summary>The own wrist panel (issue 6) through the launcher's level: 4 slots, Shovel, Flashlight, Scrap.</summary>
+    /// <summary>The own wrist panel through the launcher's level: 4 slots, Shovel, Flashlight, Scrap.</summary>
     public class WristHudTests
     {
         // The tuned defaults put the panel on the forearm; these runs keep it above the left controller.

@@ -293,14 +293,14 @@ namespace UnityVRMod.Features.VrVisualization
             MimesisInput.HeadValid = _viewsValid;
             if (!_viewsValid) return;
             // The head is midway between the eyes, turned as the eyes are.
-            var l = XrControllerInput.ToUnity(_views[0].pose.position);
-            var rr = XrControllerInput.ToUnity(_views[1].pose.position);
-            MimesisInput.HeadLocalPos = (l + rr) * 0.5f;
+            var leftPos = XrControllerInput.ToUnity(_views[0].pose.position);
+            var rightPos = XrControllerInput.ToUnity(_views[1].pose.position);
+            MimesisInput.HeadLocalPos = (leftPos + rightPos) * 0.5f;
             MimesisInput.HeadLocalRot = XrControllerInput.ToUnity(_views[0].pose.orientation);
             // The game turns the body to this in its RotateByInput postfix, before LateUpdate.
             MimesisInput.HeadWorldRot = Quaternion.Euler(0f, MimesisInput.RigYaw, 0f) * MimesisInput.HeadLocalRot;
             for (int i = 0; i < 2; i++)
-                _eyes[i].transform.SetLocalPositionAndRotation(i == 0 ? l : rr, XrControllerInput.ToUnity(_views[i].pose.orientation));
+                _eyes[i].transform.SetLocalPositionAndRotation(i == 0 ? leftPos : rightPos, XrControllerInput.ToUnity(_views[i].pose.orientation));
         }
 
         /// <summary>
@@ -475,7 +475,7 @@ namespace UnityVRMod.Features.VrVisualization
                 case GraphicsFormat.R8G8B8A8_UNorm: return 28;
                 case GraphicsFormat.R8G8B8A8_SRGB: return 29;
                 case GraphicsFormat.B8G8R8A8_UNorm: return 87;
-                default: return 91;   // B8G8R8A8_SRGB, what the mod's own textures use
+                default: return EyeFormat;   // B8G8R8A8_SRGB, what the mod's own textures use
             }
         }
         int _renderFails;
