@@ -21,7 +21,7 @@ namespace MimesisVR.Tests
             return m;
         }
 
-        internal static float F(Match m, string g) => float.Parse(m.Groups[g].Value, CultureInfo.InvariantCulture);
+        static float F(Match m, string g) => float.Parse(m.Groups[g].Value, CultureInfo.InvariantCulture);
 
         /// <summary>
         /// The middle of a 88 px cell at panel pixels (px, py) from the top-left, rig-local. Above the
